@@ -3,7 +3,6 @@ using TMPro;
 using PlayFab;
 using UnityEngine.UI;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Assets.Scripts;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts.UserData;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,7 +8,6 @@ using PlayFab.AuthenticationModels;
 using PlayFab.ClientModels;
 using PlayFab.MultiplayerModels;
 using PlayFab.MultiplayerAgent.Model;
-using PlayFab.EventsModels;
 using PlayFab.ServerModels;
 using IngameDebugConsole;
 using Assets.Scripts;

@@ -2,8 +2,6 @@ using Assets.Scripts;
 using Newtonsoft.Json;
 using PlayFab;
 using PlayFab.ClientModels;
-using PlayFab.SharedModels;
-using Steamworks;
 using System;
 using System.Collections;
 using System.Collections.Generic;

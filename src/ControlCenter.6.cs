@@ -4,15 +4,11 @@ using PlayFab.ClientModels;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts;
-using awrtc;
 using Newtonsoft.Json;
 using PlayFab.Json;
-using PlayFab.Public;
-using PlayFab.Internal;
 using PlayFab.ProfilesModels;
 using PlayFab.DataModels;
 using PlayFab.GroupsModels;
-using PlayFab.CloudScriptModels;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

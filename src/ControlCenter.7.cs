@@ -7,32 +7,19 @@ using System;
 
 using PlayFab;
 using PlayFab.ClientModels;
-using ExitGames.Client.Photon;
 using Random = UnityEngine.Random;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
-using Hashtable = ExitGames.Client.Photon.Hashtable;
-using OmniSARTechnologies.Extensions;
-using OmniSARTechnologies.VisualEffects;
 using Assets.Scripts;
 using Image = UnityEngine.UI.Image;
-using OmniSARTechnologies.PlayFabCloud;
-using OmniSARTechnologies.SceneManagmentUI;
-using OmniSARTechnologies.Shaders;
-using OmniSARTechnologies.WindowsManager;
 
 using Text = TMPro.TMP_Text;
 using OmniSARTechnologies.Helper;
-using OmniSARTechnologies.Pawn;
 using JetBrains.Annotations;
-using OmniSARTechnologies.GridSystem3D;
-using OmniSARTechnologies.Pool;
 using System.Runtime.CompilerServices;
-using OmniSARTechnologies.SpatialPartitioning;
 using PlayFab.MultiplayerModels;
 using UnityEngine.UI;
 using UnityEngine.Rendering.Universal;
-using Assets.Scripts.GameMode;
 
 // -----------------------------------------------------------------------------
 // ControlCenter.cs

@@ -7,7 +7,6 @@ using PlayFab.ClientModels;
 using Assets.Scripts;
 using UnityEngine.UI;
 using PlayFab;
-using static ConnectionMonitor;
 using System.Linq;
 
 public class FriendsListItem : MonoBehaviour

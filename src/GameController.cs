@@ -11,7 +11,6 @@ using static Assets.Scripts.ObjectControlCommand;
 using System.Text.RegularExpressions;
 using UnityEngine.SceneManagement;
 using static Buff;
-using static AdsHandler;
 
 public class GameController : MonoBehaviour
 {

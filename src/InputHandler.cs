@@ -1,13 +1,10 @@
 using Assets.Scripts;
 using Byn.Awrtc.Unity;
-using PlayFab.EconomyModels;
 using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Users;
-using UnityEngine.UIElements;
 
 internal class InputHandler : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using static Assets.Scripts.LeaderboardHandler;
-using static Leaderboard;
 using Assets.Scripts;
 using PlayFab;
 using PlayFab.ClientModels;

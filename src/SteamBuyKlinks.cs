@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Steamworks;
 using Assets.Scripts;
 
 public class SteamBuyKlinks : MonoBehaviour

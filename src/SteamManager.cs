@@ -1,7 +1,6 @@
 using UnityEngine;
 
 #if !DISABLESTEAMWORKS
-using Steamworks;
 
 [DisallowMultipleComponent]
 public class SteamManager : MonoBehaviour

@@ -1,6 +1,5 @@
 using PlayFab;
 using PlayFab.ClientModels;
-using Steamworks;
 using System;
 using UnityEngine;
 using Assets.Scripts;

@@ -11,7 +11,6 @@ using TMPro;
 using System;
 using static Assets.Scripts.PersistentData;
 using Assets.Scripts;
-using Assets.Scripts.Purchases;
 
 /// <summary>
 /// Builds the store lists from the catalog, previews and buys items, and marks what the player

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
-using Byn.Net;
 using System.Linq;
 using System.Net.WebSockets;
 using PlayFab.ClientModels;
-using UnityEngine.SocialPlatforms.Impl;
 
 namespace Assets.Scripts
 {

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using TMPro;
-using Byn.Net;
 using System.Text;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
