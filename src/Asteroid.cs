@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Assets.Scripts.ObjectControlCommand;
+using static Assets.Scripts.ObjectControlCommand;
 using UnityEngine.Rendering.Universal;
 using Assets.Scripts;
 using System.Security.Cryptography.X509Certificates;
@@ -251,12 +251,12 @@ using System.Security.Cryptography.X509Certificates;
          }
       }
 
-      public static void PlaceAnAsteroid(AsteroidType asteroidType, Vector2 position, int SpaceObjectId, bool SaveSpawnInfo, bool createRandom, int ancestorSpaceObjectId, int randomSeedOffset = 0)
+      public static void PlaceAnAsteroid(AsteroidType asteroidType, Vector2 position, int SpaceObjectId, bool SaveSpawnInfo, bool createRandom, int ancestorSpaceObjectId = -1, int randomSeedOffset = 0)
       {
          PlaceAnAsteroid(new SpaceObjedctStatusClass(SpaceObjectId, position, Vector2.one, 0, Vector2.zero, 0f, SpaceObjedctStatusClass.AsteroidState.Active, asteroidType, ancestorSpaceObjectId), SaveSpawnInfo, createRandom, randomSeedOffset);
       }
 
-      public static void PlaceAnAsteroid(SpaceObjedctStatusClass asteroidInfo, bool SaveSpawnInfo, bool createRandom, int randomSeedOffset = 0)
+      public static void PlaceAnAsteroid(SpaceObjedctStatusClass asteroidInfo, bool SaveSpawnInfo = false, bool createRandom = false, int randomSeedOffset = 0)
       {
          int SpaceObjectId = asteroidInfo.SpaceObjectId;
          AsteroidType asteroidType = asteroidInfo.asteroidType;

@@ -252,7 +252,7 @@ public class Buff : SpaceObject
                     ObjectControlCommand occ = new ObjectControlCommand(bufSpaceObjectId, ObjectControlCommand.eCommand.Destroy);
                     // The destroy is sent even when the buff only went into inventory, so the
                     // space object disappears for everyone.
-                    gameController.TransmitOcc2Server(occ, connectionOnly: false);
+                    gameController.TransmitOcc2Server(occ, useUdp: false);
                 }
 
                 // set properties of the ship affected by the buffs

@@ -51,7 +51,6 @@ public class GameController : MonoBehaviour
     public float TimeToGameStart = -1f;
     public float TimeToSendClientPosition = 0;
     public static int RandomGeneratorSeed = 0;
-    public GameLift gamelift;
     public static bool DisplayHealth = false;
     public int ShipsAlive = 10;
     public bool gameOver = false;
@@ -325,7 +324,6 @@ public class GameController : MonoBehaviour
 
         PlayerLastKillStatReported = new int[GameParameters.MaxShips];
         KillHistory = new List<KillInfo>(GameParameters.MaxShips);
-        gamelift = null;
         TimeForNextClientKeepAlive = 0;
         TimeForNextServerKeepAlive = 0;
         TimeForNextClashCashExpirationUpdate = 0;
@@ -1503,7 +1501,7 @@ public class GameController : MonoBehaviour
             if (i == PlayerShipID)
             {
                 var so = AllSpaceGameObjects[i];
-                if (so != null && so.myType == SpaceObject.SpaceObjectTypes.Ship)
+                if (so != null && so.myType == SpaceObject.SpaceObjectType.Ship)
                 {
                     bool wasActive = so.gameObject.activeSelf;
                     if (!wasActive)

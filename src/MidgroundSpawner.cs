@@ -191,7 +191,7 @@ public class MidgroundSpawner : MonoBehaviour
         var shipVelocity = Vector3.one;
         if (game.AllSpaceGameObjects[game.CameraFollowID] != null)
         {
-            shipVelocity = game.AllSpaceGameObjects[game.CameraFollowID].GetVelocity().Value;
+            shipVelocity = game.AllSpaceGameObjects[game.CameraFollowID].GetVelocity();
         }
         for (var i = 0; i < SpawnTemplates.Count; i++)
         {

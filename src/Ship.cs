@@ -873,11 +873,11 @@ public class Ship : SpaceObject
             }
             ShieldBreakSoundPlayed = false;
         }
-        if (Buff.DoesShipCarryBuff(SpaceObjectId) == true && RadarMarkerSprite.color != GameParameters.RadarColorShipWithBuff)
+        if (Buff.DoesShipCarryBuff(SpaceObjectId) == true && RadarMarkerSprite.color != (Color)GameParameters.RadarColorShipWithBuff)
         {
             RadarMarkerSprite.color = GameParameters.RadarColorShipWithBuff;
         }
-        else if (Buff.DoesShipCarryBuff(SpaceObjectId) == false && RadarMarkerSprite.color != GameParameters.RadarColorShip)
+        else if (Buff.DoesShipCarryBuff(SpaceObjectId) == false && RadarMarkerSprite.color != (Color)GameParameters.RadarColorShip)
         {
             RadarMarkerSprite.color = GameParameters.RadarColorShip;
         }
@@ -2022,7 +2022,7 @@ public class Ship : SpaceObject
             {
                 shoot = TargetInSight();
             }
-            AIocc = new ObjectControlCommand(SpaceObjectId, null, thruster, false, boostShip, rotateRight, shoot);
+            AIocc = new ObjectControlCommand(SpaceObjectId, null, thruster, false, rotateRight, false, shoot, boostShip);
         }
     }
 

@@ -14,6 +14,7 @@ public partial class SpaceObject : MonoBehaviour
         /// asteroid bounce behavior.
         /// </summary>
         Freighter,
+        Buff,
         /// <summary>
         /// Null is a placeholder for assert checks.
         /// </summary>

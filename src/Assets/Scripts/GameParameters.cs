@@ -564,6 +564,15 @@ namespace Assets.Scripts
         public static float FreighterMaxSpeed = 11;
 
         [DataMember]
+        public static float FreighterMaxSize = 10;
+
+        /// <summary>
+        /// Offset on each axis from the object a freighter is spawned by, or a ship is warped to.
+        /// </summary>
+        [DataMember]
+        public static float RRSpawnDistanceFromSource = 50;
+
+        [DataMember]
         public static int PercentChanceFreighterStartsRedZone = 20;
 
         // Distance from the center of the map that the freighter will be destroyed
@@ -765,6 +774,27 @@ namespace Assets.Scripts
         /// load. It is recomputed in UpdateConstants.
         /// </summary>
         public static int MaxShips = MaxAiShips + MaxPlayerShips + bMaxExtraSpectators;
+
+        /// <summary>
+        /// The buff slot (after the three pickup slots) that holds the bounty weapon.
+        /// </summary>
+        public const int ExtraBuffSlot = 3;
+
+        /// <summary>
+        /// GameController.ActiveShips value of a ship with no death recorded; any other value is
+        /// the id of what killed it.
+        /// </summary>
+        public const int PlayerNotSeenYetFromServer = -1;
+
+        /// <summary>
+        /// Killer id for deaths by asteroid collision or with no ship to blame.
+        /// </summary>
+        public const int ShotByAsteroid = -4;
+
+        /// <summary>
+        /// First field of every room message.
+        /// </summary>
+        public static string messageMagic = "GS";
         /// <summary>
         /// Also reads fields that are still 0 at load time.
         /// </summary>
@@ -874,6 +904,12 @@ namespace Assets.Scripts
         /// </summary>
         [DataMember]
         public static float ParallaxStarSpacing = 120f;
+
+        [DataMember]
+        public static float ParallaxStarScaleMin = 0.5f;
+
+        [DataMember]
+        public static float ParallaxStarScaleMax = 1.5f;
 
         [DataMember]
         public static float ParallaxV1FarStarModifier = 3333f;
@@ -1468,6 +1504,12 @@ namespace Assets.Scripts
         
         [DataMember]
         public static int TimeBetweenShipRespawn = 5;
+
+        /// <summary>
+        /// Seconds a client trusts its own destroy of an object over the server still listing it.
+        /// </summary>
+        [DataMember]
+        public static float MaxLatancy = 2f;
        
         [DataMember]
         public static int TimeToDoomMode = 300;

@@ -932,7 +932,7 @@ namespace Assets.Scripts
                             Asteroid ast = (Asteroid)gameController.AllSpaceGameObjects[AstrId];
                             if (ast != null)
                             {
-                                ast.DestroyThisAsteroid();
+                                ast.DestroyThisAsteroid(false);
                             }
                         }
                     }

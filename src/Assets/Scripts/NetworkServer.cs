@@ -518,7 +518,11 @@ namespace Assets.Scripts
             OFF,
             LEFT,
             RIGHT,
-            STRAIGHT
+            STRAIGHT,
+            Neutral = OFF,
+            Forward = STRAIGHT,
+            ThrustersOff = OFF,
+            ThrustersOn = STRAIGHT
         };
 
         public enum WeaponSelectedEnum
