@@ -116,6 +116,13 @@ namespace UnityEngine
                 if (co.stack.Count == 0)
                 {
                     co.done = true;
+                    foreach (Coroutine waiter in coroutines.ToArray())
+                    {
+                        if (waiter.wait == co && !waiter.done)
+                        {
+                            Advance(waiter);
+                        }
+                    }
                     return;
                 }
                 IEnumerator top = co.stack.Peek();

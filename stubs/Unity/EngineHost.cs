@@ -11,6 +11,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly List<MonoBehaviour> startQueue = new List<MonoBehaviour>();
         static readonly List<(Object obj, double due)> pendingDestroys = new List<(Object, double)>();
         static readonly Dictionary<int, (string name, Action build)> scenes = new Dictionary<int, (string, Action)>();
         static readonly Dictionary<(Type, string, int), MethodInfo> messageCache = new Dictionary<(Type, string, int), MethodInfo>();
@@ -54,6 +55,7 @@ namespace UnityEngine
             }
             objects.Clear();
             behaviours.Clear();
+            startQueue.Clear();
             pendingDestroys.Clear();
             coroutines.Clear();
             scenes.Clear();
@@ -127,16 +129,15 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            bool any = true;
-            while (any)
+            while (startQueue.Count > 0)
             {
-                any = false;
-                foreach (MonoBehaviour mb in behaviours.ToArray())
+                MonoBehaviour[] due = startQueue.ToArray();
+                startQueue.Clear();
+                foreach (MonoBehaviour mb in due)
                 {
                     if (mb.live && !mb.started)
                     {
                         mb.started = true;
-                        any = true;
                         Call(mb, "Start");
                     }
                 }
@@ -154,6 +155,10 @@ namespace UnityEngine
             if (mb.enabledValue && !mb.live && !mb.destroyed && mb.gameObject.activeInHierarchy)
             {
                 mb.live = true;
+                if (!mb.started)
+                {
+                    startQueue.Add(mb);
+                }
                 Call(mb, "OnEnable");
             }
         }

@@ -26,7 +26,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(InstanceFields))
                 {
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized && IsSerializable(f.FieldType))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && IsSerializable(f.FieldType))
                     {
                         list.Add(f);
                     }
@@ -60,7 +60,7 @@ namespace UnityEngine
                 return IsSerializable(t.GetGenericArguments()[0]);
             }
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
-                || (t.IsValueType || !t.IsGenericType && !t.IsAbstract) && (t.Assembly == engine || t.IsSerializable && t.Assembly != typeof(object).Assembly)
+                || (t.IsValueType || !t.IsGenericType && !t.IsAbstract) && (t.Assembly == engine || t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly)
                 && !typeof(Delegate).IsAssignableFrom(t);
         }
 
@@ -172,7 +172,7 @@ namespace UnityEngine
                     return nl;
             }
             Type t = value.GetType();
-            if (t.IsValueType || t == typeof(string) || depth > 5 || !t.IsSerializable || !IsPlainSerializable(t))
+            if (t.IsValueType || t == typeof(string) || depth > 5 || !t.IsDefined(typeof(SerializableAttribute), false) || !IsPlainSerializable(t))
             {
                 return value;
             }
