@@ -504,12 +504,13 @@ public partial class ControlCenter : MonoBehaviour
         {
             // A profile without a "PlayerData" key is treated as unusable, and the player is
             // logged out instead of being given default data.
-            if (!result.Data.TryGetValue("PlayerData", out string playerDataSerialised))
+            if (!result.Data.TryGetValue("PlayerData", out UserDataRecord playerDataRecord))
             {
                 LogHandler.LogError("Unable to get PlayerData. Logging player out ");
                 Logout();
                 return; 
             }
+            string playerDataSerialised = playerDataRecord.Value;
             LogHandler.Log("player Data: " + playerDataSerialised);
             PlayerData.Deserialize(playerDataSerialised);
         }

@@ -609,6 +609,27 @@ public partial class ControlCenter : MonoBehaviour
 
             --retryNumber;
         } while (retryNumber > 0);
+
+        // Written with the current context, the one ReadPlayerObject reads with.
+        if (CurrentAuthenticationContext == null)
+        {
+            Debug.LogError($"WritePlayerObject {dictionaryName} not logged in");
+            ResultCallBack?.Invoke($"WritePlayerObject {dictionaryName} not logged in");
+            yield break;
+        }
+        PlayFabDataAPI.SetObjects(new PlayFab.DataModels.SetObjectsRequest
+        {
+            Entity = new PlayFab.DataModels.EntityKey { Id = CurrentAuthenticationContext.EntityId, Type = CurrentAuthenticationContext.EntityType },
+            Objects = new List<PlayFab.DataModels.SetObject> { new PlayFab.DataModels.SetObject { ObjectName = dictionaryName, DataObject = data } }
+        }, result =>
+        {
+            Debug.Log($"WritePlayerObject {dictionaryName} written");
+            ResultCallBack?.Invoke(string.Empty);
+        }, error =>
+        {
+            Debug.LogError($"WritePlayerObject {dictionaryName} error: {error.GenerateErrorReport()}");
+            ResultCallBack?.Invoke(error.GenerateErrorReport());
+        });
     }
     #endregion
 

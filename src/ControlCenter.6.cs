@@ -91,7 +91,7 @@ public partial class ControlCenter : MonoBehaviour
                     // today's day gets recorded before the counter moves.
                     if (DoStatRequested)
                     {
-                        GameController.instance.SendRequestStatIncrmentToServer(StatisticHandler.StatisticEnums.DailyConsecutiveLogins);
+                        GameController.instance.SendRequestStatIncrmentToServer(StatisticHandler.StatisticEnums.DailyConsecutiveLogins, 1);
                     }
                 }
             }));

@@ -210,6 +210,8 @@ public partial class ControlCenter : MonoBehaviour
 
     }
 
+    public static string GetBuildVersion() => GameParameters.PlayFabBuildName;
+
     public static void ExcuteCloudScriptHelloWorld()
     {
     }

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static Assets.Scripts.LeaderboardHandler;
+using static LeaderboardHandler;
 using Assets.Scripts;
 using PlayFab;
 using PlayFab.ClientModels;

@@ -46,6 +46,17 @@ namespace Assets.Scripts
         // ***CRITICAL***  This string has to match the ClientVersion on PlayFab. It should match the
         // version above.
         public const string ClientVersion = "126.1g";
+        public static string VersionString => ClientVersion;
+        public static bool IsSteamBuild => SteamManager.Initialized;
+
+        /// <summary>
+        /// Suffix of the server build name for this platform; the desktop build has none, so the
+        /// build name the client looks for is PlayFabBuildName.
+        /// </summary>
+        public static class ClientPlatform
+        {
+            public const string BuildName = "";
+        }
 
         #region Data
         [DataMember]

@@ -36,6 +36,7 @@ namespace Assets.Scripts
             ShipTypeKey = string.Empty,
             ShipIonTrailKey = "IonColorWhite"
         };
+        public static readonly ShipTemplate GuestTemplate = new ShipTemplate(PlayerTemplate);
 
         public static float VolumeLevel = 0.8f;
 
@@ -80,6 +81,7 @@ namespace Assets.Scripts
                 }
             }
         }
+        public static string ServerVersion = GameParameters.PlayFabBuildName;
         public static string ErrorMessageForMenu = string.Empty;
         public static string ErrorMessageForClashForCash = string.Empty;
 
