@@ -44,8 +44,6 @@ namespace UnityEngine
 
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
 
-        internal long id;
-
         internal override void OnAdded() => Physics2D.Register(this);
         internal override void OnRemoved() => Physics2D.Forget(this);
 
@@ -151,8 +149,6 @@ namespace UnityEngine
         internal static readonly List<Collider2D> colliders = new List<Collider2D>();
         static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 
-        static long nextId;
-
         static void Subscribe()
         {
             EngineHost.AfterFixedStep -= Simulate;
@@ -167,7 +163,6 @@ namespace UnityEngine
 
         internal static void Register(Collider2D c)
         {
-            c.id = ++nextId;
             colliders.Add(c);
             Subscribe();
         }
@@ -209,7 +204,7 @@ namespace UnityEngine
                         continue;
                     if (a.b.min.y > b.b.max.y || b.b.min.y > a.b.max.y)
                         continue;
-                    var pair = a.c.id < b.c.id ? (a.c, b.c) : (b.c, a.c);
+                    var pair = a.c.GetInstanceID() < b.c.GetInstanceID() ? (a.c, b.c) : (b.c, a.c);
                     now.Add(pair);
                     if (!touching.Contains(pair)) entered.Add(pair);
                 }

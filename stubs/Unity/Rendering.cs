@@ -53,6 +53,8 @@ namespace UnityEngine
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
+        internal Renderer owner;
+
         internal Material() { }
 
         public Material(Material source)
@@ -84,19 +86,34 @@ namespace UnityEngine
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
 
+        // As in Unity, reading material(s) gives this renderer its own copies of the shared materials.
         public Material[] materials
         {
             get
             {
                 if (mats == null || mats.Length == 0)
                 {
-                    var blank = new Material { name = GetType().Name + " material" };
+                    var blank = new Material { name = GetType().Name + " material", owner = this };
                     blank.mainTexture = new Texture2D(1, 1) { name = blank.name };
                     mats = new[] { blank };
                 }
+                for (int i = 0; i < mats.Length; i++)
+                {
+                    if (mats[i] != null && mats[i].owner != this)
+                    {
+                        mats[i] = new Material(mats[i]) { owner = this, name = mats[i].name + " (Instance)" };
+                    }
+                }
                 return (Material[])mats.Clone();
             }
-            set => mats = (Material[])value?.Clone();
+            set
+            {
+                mats = (Material[])value?.Clone();
+                foreach (Material m in mats ?? new Material[0])
+                {
+                    if (m != null && m.owner == null) m.owner = this;
+                }
+            }
         }
 
         public Material material
@@ -106,7 +123,7 @@ namespace UnityEngine
             {
                 Material[] m = materials;
                 m[0] = value;
-                mats = m;
+                materials = m;
             }
         }
     }
