@@ -157,13 +157,13 @@ namespace UnityEngine
 
         internal static void Register(Rigidbody2D body)
         {
-            bodies.Add(body);
+            if (!bodies.Contains(body)) bodies.Add(body);
             Subscribe();
         }
 
         internal static void Register(Collider2D c)
         {
-            colliders.Add(c);
+            if (!colliders.Contains(c)) colliders.Add(c);
             Subscribe();
         }
 

@@ -171,7 +171,7 @@ namespace UnityEngine
         internal override void OnAdded()
         {
             base.OnAdded();
-            all.Add(this);
+            if (!all.Contains(this)) all.Add(this);
         }
 
         internal override void OnRemoved()
