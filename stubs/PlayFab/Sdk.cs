@@ -184,13 +184,12 @@ namespace PlayFab.Internal
 
     /// <summary>
     /// Runs each call on a later frame and hands the answer to its callbacks, as the SDK's own
-    /// PlayFabHttp does. A call made during frame N runs in the Update of frame N+1 (or N+2).
+    /// PlayFabHttp does: a call made during frame N is answered in the Update of frame N+1.
     /// </summary>
     public class PlayFabHttp : MonoBehaviour
     {
         private static PlayFabHttp instance;
-        private static readonly List<(long frame, Action run)> queue = new List<(long, Action)>();
-        private static long frames;
+        private static readonly List<(int frame, Action run)> queue = new List<(int, Action)>();
 
         internal static void Clear()
         {
@@ -205,7 +204,7 @@ namespace PlayFab.Internal
                 DontDestroyOnLoad(go);
                 instance = go.AddComponent<PlayFabHttp>();
             }
-            queue.Add((frames, () =>
+            queue.Add((Time.frameCount, () =>
             {
                 T result;
                 try
@@ -231,8 +230,9 @@ namespace PlayFab.Internal
 
         void Update()
         {
-            var due = queue.FindAll(q => q.frame < frames);
-            queue.RemoveAll(q => q.frame < frames);
+            var frame = Time.frameCount;
+            var due = queue.FindAll(q => q.frame < frame);
+            queue.RemoveAll(q => q.frame < frame);
             foreach (var item in due)
             {
                 try
@@ -244,11 +244,6 @@ namespace PlayFab.Internal
                     Debug.LogError("PlayFab callback threw: " + e);
                 }
             }
-        }
-
-        void LateUpdate()
-        {
-            frames++;
         }
     }
 }
