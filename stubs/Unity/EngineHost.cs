@@ -60,7 +60,7 @@ namespace UnityEngine
             coroutines.Clear();
             scenes.Clear();
             pendingScene = -1;
-            SceneManager.active = default;
+            SceneManager.active = new Scene(-1, null);
             QuitRequested = false;
             Time.Reset();
             Application.ResetEvents();

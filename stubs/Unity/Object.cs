@@ -176,6 +176,7 @@ namespace UnityEngine
                 if (pair.Key is Component c && !(c is Transform))
                 {
                     Serialization.CopyFields(c, (Component)pair.Value, map);
+                    ((Component)pair.Value).OnAdded();
                 }
             }
             Transform rt = root.transform;
