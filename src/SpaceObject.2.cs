@@ -291,6 +291,11 @@ public partial class SpaceObject
             ship != null ? ship.Buffs : Buffs, ship != null ? ship.NextBuffSlot : -1, Weapon, GetSpin(), GodMode, boosting, ship?.BuffInventory);
     }
 
+    public bool IsFreighterAlive()
+    {
+        return Freighter.IsFreighterAlive(SpaceObjectId);
+    }
+
     public List<int> GetSpaceObjectsInRange()
     {
         List<int> inRange = new List<int>();
