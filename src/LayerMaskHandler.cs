@@ -5,7 +5,7 @@ public static class LayerMaskHandler
 {
     public enum MyLayer
     {
-        Ground = 18,
-        RadarOnly = 19
+        RadarOnly = 18,
+        Ground = 19
     }
 }
