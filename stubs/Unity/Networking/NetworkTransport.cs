@@ -131,28 +131,33 @@ namespace UnityEngine.Networking
             {
                 foreach (Host host in hosts.Values)
                 {
-                    if (host.Events.Count == 0)
+                    if (host.Events.Count == 0 || host.ReadByHost)
                     {
                         continue;
                     }
-                    Event ev = host.Events.Dequeue();
                     hostId = host.Id;
-                    connectionId = ev.ConnectionId;
-                    channelId = ev.ChannelId;
-                    receivedSize = ev.Data == null ? 0 : ev.Data.Length;
-                    error = (byte)ev.Error;
-                    if (receivedSize > bufferSize)
-                    {
-                        error = (byte)NetworkError.MessageToLong;
-                    }
-                    else if (ev.Data != null)
-                    {
-                        Array.Copy(ev.Data, buffer, receivedSize);
-                    }
-                    return ev.Type;
+                    return Take(host, out connectionId, out channelId, buffer, bufferSize, out receivedSize, out error);
                 }
             }
             hostId = -1;
+            connectionId = 0;
+            channelId = 0;
+            receivedSize = 0;
+            error = (byte)NetworkError.Ok;
+            return NetworkEventType.Nothing;
+        }
+
+        // A host read this way is left out of Receive, so a server and clients sharing one process
+        // (tests) do not take each other's events.
+        public static NetworkEventType ReceiveFromHost(int hostId, out int connectionId, out int channelId, byte[] buffer, int bufferSize, out int receivedSize, out byte error)
+        {
+            lock (sync)
+            {
+                if (hosts.TryGetValue(hostId, out Host host) && (host.ReadByHost = true) && host.Events.Count > 0)
+                {
+                    return Take(host, out connectionId, out channelId, buffer, bufferSize, out receivedSize, out error);
+                }
+            }
             connectionId = 0;
             channelId = 0;
             receivedSize = 0;
@@ -213,6 +218,24 @@ namespace UnityEngine.Networking
             {
                 RemoveHost(id);
             }
+        }
+
+        static NetworkEventType Take(Host host, out int connectionId, out int channelId, byte[] buffer, int bufferSize, out int receivedSize, out byte error)
+        {
+            Event ev = host.Events.Dequeue();
+            connectionId = ev.ConnectionId;
+            channelId = ev.ChannelId;
+            receivedSize = ev.Data == null ? 0 : ev.Data.Length;
+            error = (byte)ev.Error;
+            if (receivedSize > bufferSize)
+            {
+                error = (byte)NetworkError.MessageToLong;
+            }
+            else if (ev.Data != null)
+            {
+                Array.Copy(ev.Data, buffer, receivedSize);
+            }
+            return ev.Type;
         }
 
         static NetworkError Find(int hostId, int connectionId, out Host host, out Connection c)
@@ -316,6 +339,7 @@ namespace UnityEngine.Networking
             public readonly Dictionary<int, Connection> Connections = new Dictionary<int, Connection>();
             public readonly Queue<Event> Events = new Queue<Event>();
             public TcpListener Listener;
+            public bool ReadByHost;
             int nextConnectionId = 1;
 
             public Host(int id, HostTopology topology)
