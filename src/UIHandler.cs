@@ -53,6 +53,8 @@ public class UIHandler : MonoBehaviour
     {
         LogHandler.Log($"UIHandler Awake InGame: {InGame}");
         instance = this;
+        // The stats screen opens only at the end of a match.
+        MatchStats.gameObject.SetActive(false);
     }
 
     void Start()
