@@ -24,9 +24,9 @@ public class RewardsHandler : MonoBehaviour
     public Sprite[] RewardWinsSkins;
     public Sprite[] RewardWinsShips;
 
-    [HideInInspector]
+    [field: HideInInspector]
     public static bool GetStatsInProgress { get; private set; }
-    [HideInInspector]
+    [field: HideInInspector]
     public static bool LifetimeStatsValid { get; private set; }
 
     /// <summary>
