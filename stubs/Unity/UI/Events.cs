@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Events: UnityEvent and UnityAction, run-time listeners only.
+// Stand-in for Unity's UnityEngine.Events: UnityEvent and UnityAction, run-time listeners only
+// (a copy made by Instantiate starts with none).
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -6,6 +7,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    [System.Serializable]
     public class UnityEvent
     {
         private readonly List<UnityAction> _calls = new List<UnityAction>();
@@ -23,6 +25,7 @@ namespace UnityEngine.Events
         }
     }
 
+    [System.Serializable]
     public class UnityEvent<T0>
     {
         private readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();

@@ -65,6 +65,7 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
+        [System.Serializable]
         public class OnChangeEvent : UnityEvent<string>
         {
         }

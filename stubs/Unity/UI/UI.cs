@@ -95,6 +95,7 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
+        [System.Serializable]
         public class ButtonClickedEvent : UnityEvent
         {
         }
@@ -104,6 +105,7 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
+        [System.Serializable]
         public class ToggleEvent : UnityEvent<bool>
         {
         }
@@ -139,6 +141,7 @@ namespace UnityEngine.UI
             public string text { get; set; }
         }
 
+        [System.Serializable]
         public class DropdownEvent : UnityEvent<int>
         {
         }
@@ -172,6 +175,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        [System.Serializable]
         public class SliderEvent : UnityEvent<float>
         {
         }
