@@ -192,6 +192,11 @@ namespace PlayFab
                 resultCallback, errorCallback);
         }
 
+        public static void GetTime(GetTimeRequest request, Action<GetTimeResult> resultCallback, Action<PlayFabError> errorCallback)
+        {
+            Call("GetTime", request, me => new GetTimeResult { Time = DateTime.UtcNow }, resultCallback, errorCallback);
+        }
+
         public static void GetPlayerStatistics(GetPlayerStatisticsRequest request, Action<GetPlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Call("GetPlayerStatistics", request, me => new GetPlayerStatisticsResult
@@ -239,6 +244,7 @@ namespace PlayFab
                 {
                     throw new BackendError(PlayFabErrorCode.AccountNotFound, "User not found");
                 }
+                Backend.ByPlayFabId(request.FriendPlayFabId)?.Friends.Remove(me.PlayFabId);
                 Backend.Save();
                 return new RemoveFriendResult();
             }, resultCallback, errorCallback);
@@ -496,6 +502,15 @@ namespace PlayFab.ClientModels
 
     public class GetTitleDataRequest : PlayFabRequestCommon
     {
+    }
+
+    public class GetTimeRequest : PlayFabRequestCommon
+    {
+    }
+
+    public class GetTimeResult
+    {
+        public DateTime Time;
     }
 
     public class GetTitleDataResult

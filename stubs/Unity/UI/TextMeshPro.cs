@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public abstract class TMP_Text : MaskableGraphic
+    public class TMP_Text : MaskableGraphic
     {
         private string _text = "";
 
