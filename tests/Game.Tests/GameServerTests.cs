@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Assets.Scripts;
+using Byn.Awrtc;
+using Byn.Awrtc.Unity;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+using static Assets.Scripts.ObjectControlCommand;
+
+// The stand-in game server on a free port, played by clients that speak NetworkClient's side of the
+// protocol through the transport with the game's own ObjectControlCommand and Compression.
+public class GameServerTests : IDisposable
+{
+    readonly CancellationTokenSource stop = new CancellationTokenSource();
+    readonly int port;
+
+    public GameServerTests()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        RoomServerContext.CountdownSeconds = 0.3f;
+        RoomServerContext.DoomAfterSeconds = 1000;
+        RoomServerContext.RespawnSeconds = 0.5f;
+        RoomServerContext.LogWriter = null;
+        new Thread(() => GameServer.GameServerProgram.Run(port, stop.Token)) { IsBackground = true }.Start();
+        Thread.Sleep(300);
+    }
+
+    public void Dispose()
+    {
+        stop.Cancel();
+        Thread.Sleep(100);
+    }
+
+    class Client
+    {
+        readonly int host;
+        readonly int conn;
+        readonly byte[] buf = new byte[GameParameters.MaxPacketSize];
+        readonly List<string> got = new List<string>();
+        public IBasicNetwork WebRtc;
+        public int Slot;
+        public string Room;
+
+        public Client(int port, string name)
+        {
+            ConnectionConfig config = new ConnectionConfig();
+            config.AddChannel(QosType.ReliableSequenced);
+            host = NetworkTransport.AddWebsocketHost(new HostTopology(config, 1), port);
+            conn = NetworkTransport.Connect(host, "127.0.0.1", port, 0, out byte error);
+            Wait("CONNECTED");
+            Send($"CONNECT:{Guid.NewGuid()};X;False;False");
+            Slot = Occ("S:", o => o.Command == eCommand.SetPlayerShipNumber).SpaceObjectId;
+            Room = Wait("W:").Substring(2);
+            Send($"READY:{name} (ship,skin,thr,ion,ex,bul,boo,0,0);pf{name}");
+        }
+
+        public void Send(string msg)
+        {
+            byte[] c = Compression.CompressToByte(Encoding.UTF8.GetBytes(msg));
+            NetworkTransport.Send(host, conn, 0, c, c.Length, out byte error);
+        }
+
+        public void Report(AllShipsPositionsClass pos)
+        {
+            Send("OCCINPUT:" + new ObjectControlCommand(Slot, pos).Serialize());
+        }
+
+        void Pump()
+        {
+            NetworkEventType t;
+            while ((t = NetworkTransport.ReceiveFromHost(host, out int c, out int ch, buf, buf.Length, out int size, out byte e)) != NetworkEventType.Nothing)
+            {
+                if (t == NetworkEventType.ConnectEvent)
+                {
+                    got.Add("CONNECTED");
+                }
+                else if (t == NetworkEventType.DataEvent)
+                {
+                    int i = Array.IndexOf(buf, (byte)':');
+                    got.Add(Compression.DecompressToString(buf, i + 1, size - i - 1));
+                }
+            }
+            WebRtc?.Update();
+            while (WebRtc != null && WebRtc.Dequeue(out NetworkEvent evt))
+            {
+                if (evt.MessageData != null)
+                {
+                    int i = Array.IndexOf(evt.MessageData.Buffer, (byte)':');
+                    got.Add("webrtc " + Compression.DecompressToString(evt.MessageData.Buffer, i + 1, evt.MessageData.ContentLength - i - 1));
+                }
+            }
+        }
+
+        public string Wait(string prefix, Func<string, bool> match = null)
+        {
+            for (int n = 0; n < 500; n++)
+            {
+                Pump();
+                string m = got.FirstOrDefault(s => s.StartsWith(prefix) && (match == null || match(s)));
+                if (m != null)
+                {
+                    got.RemoveRange(0, got.IndexOf(m) + 1);
+                    return m;
+                }
+                Thread.Sleep(10);
+            }
+            throw new Exception($"no {prefix} in: " + string.Join(" | ", got.Select(s => s.Substring(0, Math.Min(60, s.Length)))));
+        }
+
+        public ObjectControlCommand Occ(string prefix, Func<ObjectControlCommand, bool> match)
+        {
+            string m = Wait(prefix, s => match(CreateFromSerial(s.Substring(prefix.Length))));
+            return CreateFromSerial(m.Substring(prefix.Length));
+        }
+    }
+
+    static AllShipsPositionsClass Ship(float x, float health)
+    {
+        return new AllShipsPositionsClass(new Vector2(x, 5), health, 0, 0, 3, 90, Vector2.zero, ThrusterStateEnum.STRAIGHT, null, -1, WeaponSelectedEnum.SingleShot, 0, false, false, null);
+    }
+
+    (Client, Client) Join()
+    {
+        Client a = new Client(port, "Ann");
+        Client b = new Client(port, "Bob");
+        a.Wait("B:", s => s.Contains("0=Ann") && s.Contains("1=Bob"));
+        b.Wait("B:");
+        a.Report(Ship(10, 10));
+        b.Report(Ship(20, 10));
+        return (a, b);
+    }
+
+    [Fact]
+    public void JoiningOneMatchShowsTheOthersShip()
+    {
+        Client a = new Client(port, "Ann");
+        Client b = new Client(port, "Bob");
+        int seedA = a.Occ("S:", o => o.Command == eCommand.CreateShip).RandomSeed;
+        Assert.Equal(seedA, b.Occ("S:", o => o.Command == eCommand.CreateShip).RandomSeed);
+        Assert.Contains("1=Bob (ship", a.Wait("N:", s => s.Contains("1=Bob")));
+        a.Wait("B:");
+        b.Report(Ship(20, 10));
+        ObjectControlCommand y = a.Occ("Y:", o => o.IsAllPositionValidForShip(1));
+        Assert.Equal(20, y.AllPositions[1].Position.x);
+        Assert.Equal(eCommand.SyncClients, y.Command);
+    }
+
+    [Fact]
+    public void ShotShowsOnTheOtherAndCostsHealth()
+    {
+        (Client a, Client b) = Join();
+        a.Send("OCCINPUT:" + new ObjectControlCommand(a.Slot, eCommand.FireOnly).Serialize());
+        Assert.Equal("F:0", b.Wait("F:"));
+        b.Report(Ship(20, 7));
+        Assert.Equal(7, a.Occ("Y:", o => o.IsAllPositionValidForShip(1) && o.AllPositions[1].Health < 10).AllPositions[1].Health);
+    }
+
+    [Fact]
+    public void KillIsCountedAndRespawnGranted()
+    {
+        (Client a, Client b) = Join();
+        b.Send("OCCINPUT:" + new ObjectControlCommand(b.Slot, eCommand.Destroy, a.Slot).Serialize());
+        Assert.Equal(0, a.Occ("S:", o => o.Command == eCommand.Destroy).KillersId);
+        ObjectControlCommand y = a.Occ("Y:", o => o.ActiveShips[1] == 0);
+        Assert.Equal(1, y.PlayerStats.PlayerKillsById[0]);
+        Assert.True(y.RespawnTimers.ContainsKey(1));
+        Assert.Equal(10, a.Occ("Y:", o => o.ActiveShips[1] == -1 && o.IsAllPositionValidForShip(1)).AllPositions[1].Health);
+    }
+
+    [Fact]
+    public void InDoomTheDeadLosesAndTheLastAliveWins()
+    {
+        RoomServerContext.DoomAfterSeconds = 0.2f;
+        (Client a, Client b) = Join();
+        a.Occ("Y:", o => o.DoomModeInfo < 0);
+        b.Send("OCCINPUT:" + new ObjectControlCommand(b.Slot, eCommand.Destroy, a.Slot).Serialize());
+        Assert.EndsWith(";-1", b.Wait("E:"));
+        Assert.EndsWith(";0", a.Wait("E:"));
+    }
+
+    [Fact]
+    public void WebRtcCarriesSnapshotsAndFallsBackToWebsocket()
+    {
+        (Client a, Client b) = Join();
+        UnityCallFactory.EnsureInit(() => { }, e => { });
+        a.WebRtc = UnityCallFactory.Instance.CreateBasicNetwork(string.Empty, new IceServer[0]);
+        a.WebRtc.Connect(a.Room);
+        a.Send(a.Wait("webrtc I:").Substring(7));
+        a.Wait("webrtc Y:");
+        a.WebRtc.Dispose();
+        a.WebRtc = null;
+        Thread.Sleep(200);
+        a.Wait("Y:");
+    }
+}
