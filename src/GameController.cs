@@ -1763,6 +1763,15 @@ public class GameController : MonoBehaviour
 			{
 				PlayerStats = occ.PlayerStats;
 			}
+			ShipsAlive = occ.ShipsAlive;
+			if (occ.RespawnTimers != null && occ.RespawnTimers.TryGetValue(PlayerShipID, out int respawnSeconds))
+			{
+				CountDownToShipRespawn = respawnSeconds;
+			}
+			if (occ.Bounties != null && PlayerShipID >= 0 && PlayerShipID < occ.Bounties.Length)
+			{
+				BountySpaceObjectId = occ.Bounties[PlayerShipID];
+			}
 			if (occ.AsteroidsChanges != null)
 			{
 				for (int i = 0; i < GameParameters.MaxAsteroids; i++)

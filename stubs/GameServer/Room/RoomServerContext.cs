@@ -155,7 +155,7 @@ namespace Assets.Scripts
                 }
                 fires.Clear();
             }
-            if (now >= nextSync && (phase == Phase.Countdown || phase == Phase.Running))
+            if (now >= nextSync && phase != Phase.Ended)
             {
                 nextSync = now + SyncInterval;
                 SendSnapshot();
