@@ -178,6 +178,9 @@ namespace Assets.Scripts
                     case NetworkEventType.ConnectEvent:
                         Log($"Connection {connectionId}");
                         break;
+                    case NetworkEventType.DataEvent when channel == 1 && rxBuffer.Take(size).SequenceEqual(GameController.EndMessage):
+                        HandleEnd();
+                        break;
                     case NetworkEventType.DataEvent:
                         string text = Compression.DecompressToString(rxBuffer, 0, size);
                         if (text != null)
