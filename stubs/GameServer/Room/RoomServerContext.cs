@@ -465,12 +465,10 @@ namespace Assets.Scripts
             {
                 int winner = alive.Length == 1 ? alive[0] : -1;
                 Log($"Match over, winner {winner}");
-                for (int i = 0; i < players.Length; i++)
+                if (winner >= 0)
                 {
-                    if (players[i] != null && players[i].Ready)
-                    {
-                        SendEnd(i, winner);
-                    }
+                    // The others already had END with no winner when they died; VictoryWeWon is the winner's screen.
+                    SendEnd(winner, winner);
                 }
                 phase = Phase.Ended;
                 endTime = Now;
