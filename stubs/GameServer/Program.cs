@@ -1,8 +1,12 @@
 // Stand-in for the game server program (a separate host this source does not hold): serves matches on
-// 127.0.0.1 through NetworkServer and its room. Usage: GameServer [port] [--countdown s] [--doom s] [--respawn s]
+// 127.0.0.1 through NetworkServer and its room, and steps the engine stand-in, whose frames carry the PlayFab
+// stand-in's answers. Usage: GameServer [port] [--countdown s] [--doom s] [--respawn s] [--data folder]
+// (--data: the PlayFab stand-in's data folder, shared with the clients' state file).
 using System;
 using System.Threading;
 using Assets.Scripts;
+using PlayFab;
+using UnityEngine;
 
 namespace GameServer
 {
@@ -23,6 +27,9 @@ namespace GameServer
                         break;
                     case "--respawn":
                         RoomServerContext.RespawnSeconds = float.Parse(args[++i]);
+                        break;
+                    case "--data":
+                        PlayFabStandIn.DataFolder = args[++i];
                         break;
                     default:
                         port = int.Parse(args[i]);
@@ -47,6 +54,7 @@ namespace GameServer
             while (!stop.IsCancellationRequested)
             {
                 server.FixedUpdate();
+                EngineHost.Step(0.005f);
                 Thread.Sleep(5);
             }
             server.DisconnectAllClients();

@@ -66,6 +66,7 @@ namespace PlayFab.Internal
         public const string TitlePlayer = "title_player_account";
         private static State state;
         private static string statePath;
+        private static DateTime stateWritten;
         private static Seed seed;
         private static readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
         private static readonly Dictionary<string, (string Id, string Type)> entityTokens = new Dictionary<string, (string, string)>();
@@ -89,10 +90,13 @@ namespace PlayFab.Internal
             get
             {
                 var path = Path.Combine(PlayFabStandIn.DataFolder, "state.json");
-                if (state == null || path != statePath)
+                // Another process (the game server) may share the file: what it wrote is read before serving.
+                if (state == null || path != statePath || File.GetLastWriteTimeUtc(path) != stateWritten)
                 {
                     statePath = path;
+                    stateWritten = File.GetLastWriteTimeUtc(path);
                     state = File.Exists(path) ? JsonConvert.DeserializeObject<State>(File.ReadAllText(path)) : new State();
+                    var count = state.Accounts.Count;
                     foreach (var customId in Seed.ServiceCustomIds)
                     {
                         if (!state.Accounts.Any(a => a.CustomIds.Contains(customId)))
@@ -100,7 +104,10 @@ namespace PlayFab.Internal
                             NewAccount().CustomIds.Add(customId);
                         }
                     }
-                    Save();
+                    if (state.Accounts.Count != count)
+                    {
+                        Save();
+                    }
                 }
                 return state;
             }
@@ -109,7 +116,11 @@ namespace PlayFab.Internal
         internal static void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(statePath));
-            File.WriteAllText(statePath, JsonConvert.SerializeObject(state, Formatting.Indented));
+            // Written aside and moved in, so a reader never sees half a file.
+            var temp = statePath + "." + Environment.ProcessId;
+            File.WriteAllText(temp, JsonConvert.SerializeObject(state, Formatting.Indented));
+            File.Move(temp, statePath, true);
+            stateWritten = File.GetLastWriteTimeUtc(statePath);
         }
 
         internal static void Reset()

@@ -1,7 +1,7 @@
 // Stand-in for the PlayFab Unity SDK's entity APIs (PlayFabAuthenticationAPI, PlayFabMultiplayerAPI and
 // PlayFabMultiplayerInstanceAPI, PlayFabDataAPI, PlayFabGroupsAPI, PlayFabProfilesAPI), PlayFabServerAPI's
-// WriteTitleEvent and the game server SDK's PlayFabMultiplayerAgentAPI, with their models; answered by the
-// in-process Backend. Multiplayer servers are the stand-in game server at PlayFabStandIn's address.
+// WriteTitleEvent and UpdatePlayerStatistics, and the game server SDK's PlayFabMultiplayerAgentAPI, with their
+// models; answered by the in-process Backend. Multiplayer servers are the stand-in game server at PlayFabStandIn's address.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -279,7 +279,7 @@ namespace PlayFab
         }
     }
 
-    /// <summary>Server API, signed with the title's secret key: the event is recorded in the state file.</summary>
+    /// <summary>Server API, signed with the title's secret key (no session): it writes the state file.</summary>
     public static class PlayFabServerAPI
     {
         public static void WriteTitleEvent(WriteTitleEventRequest request, Action<WriteEventResponse> resultCallback, Action<PlayFabError> errorCallback)
@@ -295,6 +295,23 @@ namespace PlayFab
                 Backend.State.Events.Add(record);
                 Backend.Save();
                 return new WriteEventResponse { EventId = record.Id };
+            }, resultCallback, errorCallback);
+        }
+
+        /// <summary>Every statistic here aggregates as "Sum": the value given is added to the player's.</summary>
+        public static void UpdatePlayerStatistics(UpdatePlayerStatisticsRequest request, Action<UpdatePlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback)
+        {
+            PlayFabHttp.Call("/Server/UpdatePlayerStatistics", () =>
+            {
+                var account = Backend.ByPlayFabId(request.PlayFabId) ?? throw new BackendError(PlayFabErrorCode.AccountNotFound, "User not found");
+                foreach (var update in request.Statistics ?? new List<StatisticUpdate>())
+                {
+                    EntityCall.Require(update.StatisticName, "StatisticName");
+                    account.Statistics.TryGetValue(update.StatisticName, out var value);
+                    account.Statistics[update.StatisticName] = value + update.Value;
+                }
+                Backend.Save();
+                return new UpdatePlayerStatisticsResult();
             }, resultCallback, errorCallback);
         }
     }
@@ -542,5 +559,21 @@ namespace PlayFab.ServerModels
     public class WriteEventResponse
     {
         public string EventId;
+    }
+
+    public class StatisticUpdate
+    {
+        public string StatisticName;
+        public int Value;
+    }
+
+    public class UpdatePlayerStatisticsRequest : PlayFabRequestCommon
+    {
+        public string PlayFabId;
+        public List<StatisticUpdate> Statistics;
+    }
+
+    public class UpdatePlayerStatisticsResult
+    {
     }
 }

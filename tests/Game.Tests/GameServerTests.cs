@@ -15,17 +15,24 @@ using static Assets.Scripts.ObjectControlCommand;
 
 // The stand-in game server on a free port, played by clients that speak NetworkClient's side of the
 // protocol through the transport with the game's own ObjectControlCommand and Compression.
+[Collection("GameServer")]
 public class GameServerTests : IDisposable
 {
     readonly CancellationTokenSource stop = new CancellationTokenSource();
     readonly int port;
 
-    public GameServerTests()
+    internal static int FreePort()
     {
         TcpListener l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
-        port = ((IPEndPoint)l.LocalEndpoint).Port;
+        int free = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
+        return free;
+    }
+
+    public GameServerTests()
+    {
+        port = FreePort();
         RoomServerContext.CountdownSeconds = 0.3f;
         RoomServerContext.DoomAfterSeconds = 1000;
         RoomServerContext.RespawnSeconds = 0.5f;
@@ -40,7 +47,7 @@ public class GameServerTests : IDisposable
         Thread.Sleep(100);
     }
 
-    class Client
+    internal class Client
     {
         readonly int host;
         readonly int conn;
@@ -50,7 +57,7 @@ public class GameServerTests : IDisposable
         public int Slot;
         public string Room;
 
-        public Client(int port, string name)
+        public Client(int port, string name, string playfabId = null)
         {
             ConnectionConfig config = new ConnectionConfig();
             config.AddChannel(QosType.ReliableSequenced);
@@ -60,7 +67,7 @@ public class GameServerTests : IDisposable
             Send($"CONNECT:{Guid.NewGuid()};X;False;False");
             Slot = Occ("S:", o => o.Command == eCommand.SetPlayerShipNumber).SpaceObjectId;
             Room = Wait("W:").Substring(2);
-            Send($"READY:{name} (ship,skin,thr,ion,ex,bul,boo,0,0);pf{name}");
+            Send($"READY:{name} (ship,skin,thr,ion,ex,bul,boo,0,0);{playfabId ?? "pf" + name}");
         }
 
         public void Send(string msg)

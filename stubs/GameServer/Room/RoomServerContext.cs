@@ -2,8 +2,9 @@
 // source does not hold. It plays the server's side of what NetworkClient speaks over the websocket
 // transport on 127.0.0.1:Port and over the awrtc stand-in's room: ship slots, CreateShip with the
 // match seed, names, countdown, begin, SyncClients snapshots of every player's reported ship, fire
-// relays, ping echoes, kills counted, respawns granted, zones and doom on a timer, END. No AI, no
-// physics: what it sends is what clients reported, relayed and counted.
+// relays, ping echoes, kills counted, respawns granted, zones and doom on a timer, END; the statistics
+// a player reports (T:) are added to its PlayFab account through the server API. No AI, no physics:
+// what it sends is what clients reported, relayed and counted.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -13,6 +14,8 @@ using System.Text;
 using Byn.Awrtc;
 using Byn.Awrtc.Unity;
 using Newtonsoft.Json;
+using PlayFab;
+using PlayFab.ServerModels;
 using UnityEngine;
 using UnityEngine.Networking;
 using static Assets.Scripts.ObjectControlCommand;
@@ -299,6 +302,14 @@ namespace Assets.Scripts
                     string[] s = body.Split(':');
                     players[slot].Spectator = s.Length == 3 && s[2] == "1";
                     break;
+                case "T":
+                    string[] stat = body.Trim().Split(',');
+                    if (stat.Length == 2 && int.TryParse(stat[0], out int statId) && int.TryParse(stat[1], out int amount)
+                        && statId > 0 && statId < (int)StatisticHandler.StatisticEnums.MustBeLastenum)
+                    {
+                        WriteStatistic(slot, StatisticHandler.GetStatName(statId), amount);
+                    }
+                    break;
                 case "DISCONNECT":
                     Drop(slot, "left");
                     break;
@@ -368,6 +379,16 @@ namespace Assets.Scripts
                 participants++;
                 Send(slot, "B:" + NameSet());
             }
+        }
+
+        void WriteStatistic(int slot, string name, int amount)
+        {
+            string id = players[slot].PlayfabId;
+            PlayFabServerAPI.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest
+            {
+                PlayFabId = id,
+                Statistics = new List<StatisticUpdate> { new StatisticUpdate { StatisticName = name, Value = amount } }
+            }, r => Log($"{name} +{amount} for {id}"), e => Log($"{name} +{amount} for {id} failed: {e.ErrorMessage}"));
         }
 
         string NameSet()
