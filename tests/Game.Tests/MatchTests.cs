@@ -1,11 +1,128 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using Assets.Scripts;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static Assets.Scripts.ObjectControlCommand;
 
 // Issue 4: the match's rules through the game's own classes as GameController joins them.
 public class MatchTests : SceneTest
 {
+    const string GameScene = "needs Player's game scene (GameController, HUD, ship prefab)";
+    readonly TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+    Task<TcpClient> accepted;
+
+    // Into the game scene as the menu goes there: the server address typed in, then Play. The "server" here only
+    // accepts the connection; the tests hand GameController the commands a server sends.
+    GameController JoinGame()
+    {
+        server.Start();
+        accepted = server.AcceptTcpClientAsync();
+        UIHandler.instance.SubmitServerIP("127.0.0.1");
+        UIHandler.instance.SubmitServerPort(((IPEndPoint)server.LocalEndpoint).Port.ToString());
+        Matchmaker.ForceServerSelectedTrue = true;
+        UIHandler.instance.JoinGameNow();
+        for (int i = 0; i < 300 && !accepted.IsCompleted; i++)
+        {
+            EngineHost.Step(1f / 60f);
+            Thread.Sleep(5);
+        }
+        return GameController.instance;
+    }
+
+    static AllShipsPositionsClass Entry(Vector2 position, float health, float shields, float angle, Vector2 velocity)
+    {
+        return new AllShipsPositionsClass(position, health, 0, 0, shields, angle, velocity, ThrusterStateEnum.OFF, null, -1, WeaponSelectedEnum.None, 0, false, false, null);
+    }
+
+    // A SyncClients snapshot as the server sends it, every ship alive.
+    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions)
+    {
+        int[] alive = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
+        return new ObjectControlCommand(100, positions, alive, null, null, seq, null, null, null, null, null, positions.Count, null);
+    }
+
+    // Our ship 0 and another player's ship 1, as the server's ship slot, CreateShip and first sync make them.
+    Ship[] Ships(GameController gc)
+    {
+        gc.HandleOcc(new ObjectControlCommand(0, eCommand.SetPlayerShipNumber));
+        gc.HandleOcc(new ObjectControlCommand(0, 10, 10, new List<MidgroundAssetInfo>(), 7));
+        gc.HandleOcc(Sync(1, new Dictionary<int, AllShipsPositionsClass> { [1] = Entry(new Vector2(50, 50), 100, 0, 0, Vector2.zero) }));
+        EngineHost.Step(1f / 60f);
+        return new[] { (Ship)gc.AllSpaceGameObjects[0], (Ship)gc.AllSpaceGameObjects[1] };
+    }
+
+    public override void Dispose()
+    {
+        server.Stop();
+        base.Dispose();
+    }
+
+    [Fact(Skip = GameScene)]
+    public void SubmitServerIP_IsTheAddressNetworkClientConnectsTo()
+    {
+        JoinGame();
+        Assert.True(accepted.IsCompletedSuccessfully);
+        Assert.Equal("127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port, GameController.ServerIP + ":" + GameController.ServerPort);
+    }
+
+    [Fact(Skip = GameScene)]
+    public void SyncClients_EntrySetsAnotherShipButNotOurs()
+    {
+        GameController gc = JoinGame();
+        Ship[] ships = Ships(gc);
+        Vector2 ours = ships[0].GetPosition();
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass>
+        {
+            [0] = Entry(new Vector2(-300, -300), 5, 5, 45, Vector2.one),
+            [1] = Entry(new Vector2(30, 40), 70, 20, 90, new Vector2(1, 2)),
+        }));
+        Assert.Equal(new Vector2(30, 40), ships[1].GetPosition());
+        Assert.Equal(90, ships[1].GetRotation(), 3);
+        Assert.Equal(new Vector2(1, 2), ships[1].GetVelocity());
+        Assert.Equal(70, ships[1].GetHealth());
+        Assert.Equal(20, ships[1].shield, 3);
+        Assert.Equal(ours, ships[0].GetPosition());
+
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [1] = Entry(new Vector2(-1, -1), 1, 0, 0, Vector2.zero) }));
+        Assert.Equal(new Vector2(30, 40), ships[1].GetPosition()); // a stale snapshot changes nothing
+    }
+
+    [Fact(Skip = GameScene)]
+    public void TakeDamage_ShieldThenHealthThenDeathCreditedToTheAttacker()
+    {
+        GameController gc = JoinGame();
+        Ship[] ships = Ships(gc);
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [1] = Entry(new Vector2(30, 40), 70, 20, 0, Vector2.zero) }));
+        Ship victim = ships[1];
+
+        victim.TakeDamage(15, 0);
+        Assert.Equal((5f, 70), (victim.shield, victim.GetHealth()));
+        victim.TakeDamage(10.5f, 0);
+        Assert.Equal((0f, 64), (victim.shield, victim.GetHealth()));
+        victim.shield = 10;
+        victim.TakeDamage(4, 0, healthOnly: true);
+        Assert.Equal((10f, 60), (victim.shield, victim.GetHealth()));
+        Assert.Empty(gc.KillHistory);
+
+        victim.TakeDamage(1000, 0);
+        Assert.Equal(0, victim.GetHealth());
+        Assert.False(victim.gameObject.activeSelf);
+        Assert.Equal(1, gc.PlayerStats.PlayerKillsById[0]);
+        KillInfo kill = Assert.Single(gc.KillHistory);
+        Assert.Equal((0, 1), (kill.KillerId, kill.VictimId));
+        victim.TakeDamage(1000, 0);
+        Assert.Equal(1, gc.PlayerStats.PlayerKillsById[0]); // a dead ship dies once
+
+        ships[0].TakeDamage(1000, 0, redZone: true);
+        Assert.Equal(1, gc.PlayerStats.PlayerKillsById[0]); // no credit for one's own death
+        Assert.True(gc.KillHistory[1].KillerId < 0);
+    }
     [Fact]
     public void InputMap_TurnsKeysIntoShipActions()
     {

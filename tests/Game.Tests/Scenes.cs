@@ -23,15 +23,16 @@ public abstract class SceneTest : IDisposable
         EngineHost.LogWriter = new StringWriter(Log);
         ControlCenter.ControlCenterAwoke = false; // a fresh program each test
         PersistentData.HasMenuRunAtLeastOnce = false;
+        Matchmaker.ForceServerSelectedTrue = false;
+        UIHandler.InGame = false;
         Program.Start(folder, "127.0.0.1", 8888);
         RunUntil(() => AccountPage.instance != null && GameObject.Find("CanvaStartupErrors") == null); // the menu, ready
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         EngineHost.Reset();
         EngineHost.LogWriter = null;
-        File.WriteAllText("/tmp/tests_scratch/" + GetType().Name + ".log", Log.ToString());
         try { Directory.Delete(folder, true); } catch (IOException) { }
     }
 
