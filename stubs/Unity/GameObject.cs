@@ -224,9 +224,10 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        void Collect<T>(List<T> list, bool recurse, bool includeInactive)
+        // The object itself is searched even when inactive (when self), its children only when active or includeInactive.
+        void Collect<T>(List<T> list, bool recurse, bool includeInactive, bool self = false)
         {
-            if (!includeInactive && !activeInHierarchy)
+            if (!includeInactive && !activeInHierarchy && !self)
             {
                 return;
             }
@@ -250,7 +251,7 @@ namespace UnityEngine
         {
             CheckType(typeof(T));
             List<T> list = new List<T>();
-            Collect(list, true, includeInactive);
+            Collect(list, true, includeInactive, true);
             return list.Count > 0 ? list[0] : default;
         }
 
