@@ -302,7 +302,7 @@ public static class Commands
         StringBuilder sb = new StringBuilder();
         IEnumerable<Transform> roots = target == null
             ? UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
-            : new[] { ((Component)Walk(target, 0, out _)).transform };
+            : new[] { Walk(target, 0, out _) is GameObject go ? go.transform : ((Component)Walk(target, 0, out _)).transform };
         foreach (Transform root in roots)
         {
             Texts(root, sb);

@@ -15,6 +15,7 @@ public static partial class Scenes
         canvas.GetComponent<UIHandler>().ShipSelectionBody = FreeShips;
         canvas.GetComponent<UIHandler>().ShipSelectionColors = FreeSkins;
         NavbarHandler nav = canvas.GetComponent<NavbarHandler>();
+        canvas.GetComponent<AnimatedCursor>().FPS = 10;
         Obj(canvas, "InputValidator", typeof(InputValidator));
         Texts(canvas, "VersionDisplay");
         Obj(Obj(canvas, "MenuOverlay"), "Rejoining", typeof(TextMeshProUGUI)).SetActive(false);
@@ -131,6 +132,7 @@ public static partial class Scenes
         GameObject popup = Panel(page, "PurchasePopup", false);
         Texts(popup, "PurchasePopupItem", "PurchasePopupPrice", "PurchaseResultText", "NotEnoughKlinksText", "ItemOwnedText");
         Buttons(popup, "PurchaseButtonObject", "ConfirmPurchaseButton", "NotEnoughKlinksBuyMoreButton");
+        Get<Button>("ConfirmPurchaseButton").gameObject.AddComponent<Animator>();
         Obj(popup, "PurchasePopupImage", typeof(Image));
         Obj(popup, "PurchasePopupBackgroundFront", typeof(Image));
         Obj(popup, "PurchasePopupBackgroundBack", typeof(Image));

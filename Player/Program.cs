@@ -11,12 +11,12 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-    const string Usage = "usage: Player [-v] [--data <folder>] [--server <address>:<port>] [<command file>]";
+    const string Usage = "usage: Player [-v] [--data <folder>] [--playfab <folder>] [--server <address>:<port>] [<command file>]";
 
     public static int Main(string[] args)
     {
         bool verbose = false;
-        string script = null, data = null, server = "127.0.0.1:8888";
+        string script = null, data = null, playfab = null, server = "127.0.0.1:8888";
         for (int i = 0; i < args.Length; i++)
         {
             switch (args[i])
@@ -26,6 +26,9 @@ public static class Program
                     break;
                 case "--data" when i + 1 < args.Length:
                     data = args[++i];
+                    break;
+                case "--playfab" when i + 1 < args.Length:
+                    playfab = Path.GetFullPath(args[++i]);
                     break;
                 case "--server" when i + 1 < args.Length:
                     server = args[++i];
@@ -48,7 +51,7 @@ public static class Program
         Directory.CreateDirectory(Application.persistentDataPath);
         using StreamWriter log = new StreamWriter(Path.Combine(Application.persistentDataPath, "Player.log")) { AutoFlush = true };
         EngineHost.LogWriter = verbose ? new Tee(log, Console.Error) : log;
-        Start(null, server.Substring(0, colon), int.Parse(server.Substring(colon + 1)));
+        Start(null, playfab, server.Substring(0, colon), int.Parse(server.Substring(colon + 1)));
 
         TextReader input = script != null ? new StreamReader(script) : Console.In;
         BlockingCollection<string> lines = new BlockingCollection<string>();
@@ -78,13 +81,13 @@ public static class Program
     }
 
     // Settings the stand-ins read, the scenes, and the boot scene started; tests call it too.
-    public static void Start(string dataFolder, string serverAddress, int serverPort)
+    public static void Start(string dataFolder, string playfabFolder, string serverAddress, int serverPort)
     {
         if (dataFolder != null)
         {
             EngineHost.DataPath = dataFolder;
         }
-        PlayFabStandIn.DataFolder = Application.persistentDataPath;
+        PlayFabStandIn.DataFolder = playfabFolder ?? Application.persistentDataPath;
         PlayFabStandIn.BuildName = GameParameters.PlayFabBuildName + GameParameters.ClientPlatform.BuildName;
         PlayFabStandIn.GameServerAddress = serverAddress;
         PlayFabStandIn.GameServerPort = serverPort;

@@ -48,6 +48,10 @@ public static partial class Scenes
         {
             Labels(Root("AssetLabeler", typeof(AssetLabeler)).GetComponent<AssetLabeler>());
         }
+        if (SteamScript.instance == null)
+        {
+            Root("SteamScript", typeof(SteamScript));
+        }
         Root("SoundsLibrary", typeof(SoundsLibrary));
         Root("EventSystem", typeof(EventSystem));
     }
@@ -197,9 +201,14 @@ public static partial class Scenes
                 {
                     f.SetValue(mb, Art(type, f.Name));
                 }
-                else if (type == typeof(Sprite[]) && ((Array)value)?.Length == 0)
+                else if ((type == typeof(Sprite[]) || type == typeof(Texture2D[])) && ((Array)value)?.Length == 0)
                 {
-                    f.SetValue(mb, Enumerable.Range(0, 8).Select(i => (Sprite)Art(typeof(Sprite), f.Name + i)).ToArray());
+                    Array art = Array.CreateInstance(type.GetElementType(), 8);
+                    for (int i = 0; i < art.Length; i++)
+                    {
+                        art.SetValue(Art(type.GetElementType(), f.Name + i), i);
+                    }
+                    f.SetValue(mb, art);
                 }
             }
         }

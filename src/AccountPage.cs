@@ -612,12 +612,12 @@ public class AccountPage : MonoBehaviour
         // normally.
         if (FieldsInvalid)
         {
-            LoginUsernameField.GetComponentInChildren<TextMeshProUGUI>().color = StandardInputColor;
-            LoginPasswordField.GetComponentInChildren<TextMeshProUGUI>().color = StandardInputColor;
-            SignupEmailField.GetComponentInChildren<TextMeshProUGUI>().color = StandardInputColor;
-            SignupUsernameField.GetComponentInChildren<TextMeshProUGUI>().color = StandardInputColor;
-            SignupPasswordField.GetComponentInChildren<TextMeshProUGUI>().color = StandardInputColor;
-            SignupConfirmPasswordField.GetComponentInChildren<TextMeshProUGUI>().color = StandardInputColor;
+            LoginUsernameField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
+            LoginPasswordField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
+            SignupEmailField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
+            SignupUsernameField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
+            SignupPasswordField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
+            SignupConfirmPasswordField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
 
             AccountNotFoundText.SetActive(false);
 
@@ -639,8 +639,8 @@ public class AccountPage : MonoBehaviour
         // error tint until a non-password field is edited.
         if (FieldsInvalid)
         {
-            LoginUsernameField.GetComponentInChildren<TextMeshProUGUI>().color = StandardInputColor;
-            LoginPasswordField.GetComponentInChildren<TextMeshProUGUI>().color = StandardInputColor;
+            LoginUsernameField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
+            LoginPasswordField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
 
             AccountNotFoundText.SetActive(false);
 
