@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 5: the menu's account forms, loadout and server address, through AccountPage, AccountHandler, ControlCenter
-// and UIHandler as the menu scene joins them, over the PlayFab stand-in.
+// Issue 5: the account forms through AccountPage, AccountHandler and ControlCenter as the menu scene joins them, over
+// the PlayFab stand-in (PlayerTests covers sign-up and log-in results and the loadout; MatchTests the server address).
 public class MenuTests : SceneTest
 {
     readonly AccountPage page;
@@ -36,12 +36,6 @@ public class MenuTests : SceneTest
         RunUntil(() => ControlCenter.instance.GetLoginResult() != null);
         EngineHost.Step(1f / 60f);
         return ControlCenter.instance.GetLoginResult();
-    }
-
-    // Login is done when the menu shows the signed-in home page.
-    void SignedIn()
-    {
-        RunUntil(() => NavbarHandler.instance.HomePage == NavbarHandler.instance.SignedInHomePage);
     }
 
     [Fact]
@@ -89,51 +83,11 @@ public class MenuTests : SceneTest
     }
 
     [Fact]
-    public void Signup_ThenLoginByUsernameAndByEmail()
+    public void EmailLogin_PutsTheAccountsUsernameOnThePage()
     {
         Assert.Equal("", Signup("pilotone", "pilot@example.com", "secret-1"));
-        Assert.Contains("Signup Successful", page.SignupErrorMessageField.text);
-
-        Assert.Equal("", Login("pilotone", "secret-1"));
-        Assert.Equal("pilotone", page.PlayerUsername);
-        SignedIn();
-
-        ControlCenter.instance.Logout();
         Assert.Equal("", Login("pilot@example.com", "secret-1"));
         Assert.Equal("pilotone", page.PlayerUsername);
         Assert.Equal("pilotone", page.LoginUsernameField.text);
-    }
-
-    [Fact]
-    public void SignupAndLogin_ReportTheBackendsErrors()
-    {
-        Assert.Equal("", Signup("pilotone", "pilot@example.com", "secret-1"));
-        Assert.NotEqual("", Signup("pilotone", "other@example.com", "secret-1"));
-        Assert.StartsWith("Sign Up Error", page.SignupErrorMessageField.text);
-
-        Assert.NotEqual("", Login("pilotone", "wrong-pass"));
-        Assert.StartsWith("Login Error", page.LoginErrorMessageField.text);
-        Assert.NotEqual("", Login("nobody@example.com", "secret-1"));
-        Assert.StartsWith("Login Error", page.LoginErrorMessageField.text);
-    }
-
-    [Fact]
-    public void Loadout_SavedToProfile_ReadBackAtNextLogin()
-    {
-        Signup("pilotone", "pilot@example.com", "secret-1");
-        Login("pilotone", "secret-1");
-        SignedIn();
-        UIHandler.instance.SelectShip("ShipStarter");
-        UIHandler.instance.SelectSkin("Red");
-        UIHandler.instance.SelectIon("IonColorYellow");
-        EngineHost.Run(2);
-
-        ControlCenter.instance.Logout();
-        Assert.NotEqual("IonColorYellow", PersistentData.PlayerTemplate.ShipIonTrailKey);
-        Login("pilotone", "secret-1");
-        SignedIn();
-        Assert.Equal("ShipStarter", PersistentData.PlayerTemplate.ShipTypeKey);
-        Assert.Equal("Red", PersistentData.PlayerTemplate.ShipSkinKey);
-        Assert.Equal("IonColorYellow", PersistentData.PlayerTemplate.ShipIonTrailKey);
     }
 }

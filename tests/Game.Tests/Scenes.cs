@@ -6,8 +6,6 @@ using PlayFab;
 using UnityEngine;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 // The program as Player starts it (boot, menu, game scenes), on simulated frames, with the stand-ins in a fresh folder.
 public abstract class SceneTest : IDisposable
 {
@@ -21,11 +19,8 @@ public abstract class SceneTest : IDisposable
         PlayFabStandIn.DataFolder = folder;
         PlayFabStandIn.Reset();
         EngineHost.LogWriter = new StringWriter(Log);
-        ControlCenter.ControlCenterAwoke = false; // a fresh program each test
-        PersistentData.HasMenuRunAtLeastOnce = false;
-        Matchmaker.ForceServerSelectedTrue = false;
-        UIHandler.InGame = false;
-        Program.Start(folder, "127.0.0.1", 8888);
+        Fresh();
+        Program.Start(folder, null, "127.0.0.1", 8888);
         RunUntil(() => AccountPage.instance != null && GameObject.Find("CanvaStartupErrors") == null); // the menu, ready
     }
 
@@ -33,7 +28,18 @@ public abstract class SceneTest : IDisposable
     {
         EngineHost.Reset();
         EngineHost.LogWriter = null;
+        Fresh();
         try { Directory.Delete(folder, true); } catch (IOException) { }
+    }
+
+    // The statics a new program run starts with, so the next start boots into the menu again.
+    static void Fresh()
+    {
+        ControlCenter.ControlCenterAwoke = false;
+        PersistentData.HasMenuRunAtLeastOnce = false;
+        Matchmaker.ForceServerSelectedTrue = false;
+        UIHandler.InGame = false;
+        typeof(ControlCenter).GetField("OnTitleDataSuccessCalled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
     // Typing into a field, as a person at the screen does.
