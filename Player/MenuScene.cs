@@ -141,7 +141,7 @@ public static partial class Scenes
 
     static Toggle Leaderboard(GameObject page, string title, string content)
     {
-        GameObject tab = Obj(page, title, typeof(Toggle), typeof(TabHandler));
+        GameObject tab = Obj(page, title, typeof(RectTransform), typeof(Toggle), typeof(TabHandler));
         Texts(tab, "Label");
         TabHandler handler = tab.GetComponent<TabHandler>();
         handler.TitleOfTab = title;

@@ -152,8 +152,8 @@ public static partial class Scenes
         {
             if (field.GetComponentInChildren<TextMeshProUGUI>(true) == null)
             {
-                new GameObject("Text", typeof(TextMeshProUGUI)).transform.SetParent(field.transform, false);
-                new GameObject("Placeholder", typeof(TextMeshProUGUI), typeof(PlaceholderTextHandler)).transform.SetParent(field.transform, false);
+                Obj(field.gameObject, "Text", typeof(TextMeshProUGUI));
+                Obj(field.gameObject, "Placeholder", typeof(TextMeshProUGUI), typeof(PlaceholderTextHandler));
             }
         }
         GameObject[] order = roots.ToArray();
