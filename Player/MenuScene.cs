@@ -16,6 +16,7 @@ public static partial class Scenes
         canvas.GetComponent<UIHandler>().ShipSelectionColors = FreeSkins;
         NavbarHandler nav = canvas.GetComponent<NavbarHandler>();
         canvas.GetComponent<AnimatedCursor>().FPS = 10;
+        canvas.GetComponent<AnimatedCursor>().CursorIcon = new[] { new Texture2D(1, 1) };
         Obj(canvas, "InputValidator", typeof(InputValidator));
         Texts(canvas, "VersionDisplay");
         Obj(Obj(canvas, "MenuOverlay"), "Rejoining", typeof(TextMeshProUGUI)).SetActive(false);
