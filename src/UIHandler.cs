@@ -59,6 +59,10 @@ public class UIHandler : MonoBehaviour
 
     void Start()
     {
+        if (!InGame && string.IsNullOrEmpty(PersistentData.PlayerTemplate.ShipTypeKey))
+        {
+            SelectRandomGuestShip();
+        }
         if (InGame)
         {
             // Pregame UI stays hidden until GameController.EnableUI shows it when the match begins.
