@@ -93,7 +93,10 @@ public static partial class Scenes
         Texts(stats, "DeathMessageText", "GameTimeText");
         Obj(stats, "CauseOfDeathAnimator", typeof(Image), typeof(Animator));
         Buttons(stats, "StatsCloseButton");
+        Get<Button>("StatsCloseButton").gameObject.AddComponent<CloseButton>();
+        Get<Button>("StatsCloseButton").onClick.AddListener(() => GameController.instance.HandleDisconnect(true));
         Buttons(canvas, "SpectateButton");
+        Get<Button>("SpectateButton").onClick.AddListener(() => CameraFollow.instance.SpectateNewPlayer(true));
         Texts(Get<Button>("SpectateButton").gameObject, "SpectatingButtonText");
     }
 
@@ -105,6 +108,7 @@ public static partial class Scenes
 
         GameObject bullet = Obj(prefabs, "bulletPrefab", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource), typeof(Animator), typeof(Bullet));
         Obj(bullet, "IonTrail", typeof(TrailRenderer));
+        bullet.layer = (int)GameController.Layers.Bullets;
         foreach (string tag in new[] { "NametagPrefab", "HealthTagPrefab" })
         {
             GameObject nametag = Obj(prefabs, tag, typeof(Nametag));
@@ -116,6 +120,7 @@ public static partial class Scenes
 
         GameObject ship = Obj(prefabs, "ShipObjectPrefab", typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource), typeof(Ship));
         ship.layer = (int)GameController.Layers.Players;
+        ship.GetComponent<CircleCollider2D>().radius = 3;
         Obj(ship, "MainShip", typeof(SpriteRenderer));
         Obj(ship, "thrustObj", typeof(AudioSource));
         Objs(ship, "NametagPosition", "HealthTagPosition", "shipTip", "BountyMarker", "LeftWing", "RightWing");
@@ -149,7 +154,11 @@ public static partial class Scenes
         gc.AsteroidPrefabs = asteroids;
         GameObject buff = Obj(prefabs, "BuffPrefab", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource), typeof(Buff));
         Obj(buff, "radarMarker", typeof(SpriteRenderer));
-        Obj(prefabs, "HealthCrystalPrefab", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource), typeof(HealthCrystal));
+        GameObject crystal = Obj(prefabs, "HealthCrystalPrefab", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource), typeof(HealthCrystal));
+        foreach (GameObject trigger in new[] { bullet, buff, crystal })
+        {
+            trigger.GetComponent<Collider2D>().isTrigger = true;
+        }
         GameObject freighter = Obj(prefabs, "FreighterPrefab", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(AudioSource), typeof(Freighter));
         freighter.GetComponent<Freighter>().ThrustAnims = new[] { Obj(freighter, "Thrust0", typeof(Animator)), Obj(freighter, "Thrust1", typeof(Animator)) };
         foreach (string death in new[] { "BulletHitPrefab", "ShipDeathPrefab", "SpawnPrefab", "AsteroidExplosionPrefab", "DeathSoundPrefab" })

@@ -42,6 +42,7 @@ namespace PlayFab.Internal
         public List<Record> Mails = new List<Record>();
         public List<Record> Events = new List<Record>();
         public List<Record> PaymentOrders = new List<Record>();
+        public List<Server> Servers = new List<Server>();
     }
 
     internal sealed class Seed
@@ -70,7 +71,6 @@ namespace PlayFab.Internal
         private static Seed seed;
         private static readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
         private static readonly Dictionary<string, (string Id, string Type)> entityTokens = new Dictionary<string, (string, string)>();
-        internal static readonly List<Server> Servers = new List<Server>();
 
         internal static Seed Seed
         {
@@ -133,7 +133,6 @@ namespace PlayFab.Internal
             state = null;
             sessions.Clear();
             entityTokens.Clear();
-            Servers.Clear();
         }
 
         internal static string NewId(int bytes = 8)

@@ -128,7 +128,7 @@ namespace PlayFab
                 CheckBuild(request.BuildId);
                 return new ListMultiplayerServersResponse
                 {
-                    MultiplayerServerSummaries = Backend.Servers.Where(s => s.BuildId == request.BuildId && s.Region == request.Region)
+                    MultiplayerServerSummaries = Backend.State.Servers.Where(s => s.BuildId == request.BuildId && s.Region == request.Region)
                         .Take(request.PageSize ?? 10).Select(s => new MultiplayerServerSummary
                         {
                             ServerId = s.ServerId, SessionId = s.SessionId, Region = s.Region, State = "Active",
@@ -143,7 +143,7 @@ namespace PlayFab
             EntityCall.Run("/MultiplayerServer/GetMultiplayerServerDetails", request, authenticationContext, caller =>
             {
                 CheckBuild(request.BuildId);
-                var server = Backend.Servers.FirstOrDefault(s => s.BuildId == request.BuildId && s.Region == request.Region
+                var server = Backend.State.Servers.FirstOrDefault(s => s.BuildId == request.BuildId && s.Region == request.Region
                     && (s.SessionId == request.SessionId || s.ServerId == request.ServerId))
                     ?? throw new BackendError(PlayFabErrorCode.GameNotFound, "Multiplayer server not found");
                 return new GetMultiplayerServerDetailsResponse
@@ -160,7 +160,7 @@ namespace PlayFab
             {
                 CheckBuild(request.BuildId);
                 EntityCall.Require(request.SessionId, "SessionId");
-                var server = Backend.Servers.FirstOrDefault(s => s.SessionId == request.SessionId);
+                var server = Backend.State.Servers.FirstOrDefault(s => s.SessionId == request.SessionId);
                 if (server == null)
                 {
                     var region = (request.PreferredRegions ?? new List<string>()).FirstOrDefault(Backend.Seed.Regions.Contains)
@@ -170,7 +170,8 @@ namespace PlayFab
                         BuildId = request.BuildId, SessionId = request.SessionId, ServerId = Backend.NewId(16).ToLowerInvariant(), Region = region,
                         Address = PlayFabStandIn.GameServerAddress, Port = PlayFabStandIn.GameServerPort, Started = DateTime.UtcNow
                     };
-                    Backend.Servers.Add(server);
+                    Backend.State.Servers.Add(server);
+                    Backend.Save();
                 }
                 return new RequestMultiplayerServerResponse
                 {
