@@ -136,13 +136,21 @@ public static class Commands
         return types[name] = found ?? throw new ArgumentException("no type " + name);
     }
 
-    // "Path/To/Object" (active objects, path from a root or any ending of one).
+    // "Path/To/Object" (active objects, path from a root or any ending of one); "Path[text]" the one showing that text below it.
     public static GameObject FindObject(string path)
     {
+        string shown = null;
+        int bracket = path.IndexOf('[');
+        if (bracket > 0 && path.EndsWith("]"))
+        {
+            shown = path.Substring(bracket + 1, path.Length - bracket - 2);
+            path = path.Substring(0, bracket);
+        }
         foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
         {
             string full = PathOf(t);
-            if (full == path || full.EndsWith("/" + path))
+            if ((full == path || full.EndsWith("/" + path))
+                && (shown == null || t.GetComponentsInChildren<TMP_Text>().Any(x => x.text == shown) || t.GetComponentsInChildren<Text>().Any(x => x.text == shown)))
             {
                 return t.gameObject;
             }

@@ -64,6 +64,11 @@ public static partial class Scenes
         Fields(dialog, "FriendsInputField");
 
         Store(Page(canvas, "StorePage", typeof(StoreHandler), typeof(AudioSource)));
+        Get<Button>("StoreTab").onClick.AddListener(() => StoreHandler.instance.ResetStore());
+        GameObject klinks = Obj(bar, "BuyKlinksButton", typeof(Image), typeof(Button), typeof(BuyKlinksButton));
+        Texts(klinks, "KlinksText", "KlinksToolTip");
+        klinks.GetComponent<Button>().onClick.AddListener(() => ControlCenter.instance.BuyKlinks());
+        Get<Button>("NotEnoughKlinksBuyMoreButton").onClick.AddListener(() => ControlCenter.instance.BuyKlinks());
         page = Page(canvas, "LeaderboardPage", typeof(LeaderboardHandler));
         Texts(page, "StatText", "SignupText");
         Objs(page, "kLayoutGroupParent", "wLayoutGroupParent");
@@ -130,13 +135,19 @@ public static partial class Scenes
         Obj(ship, "ExplosionDisplay", typeof(Animator));
         Obj(ship, "BulletDisplay", typeof(Animator));
         GameObject popup = Panel(page, "PurchasePopup", false);
-        Texts(popup, "PurchasePopupItem", "PurchasePopupPrice", "PurchaseResultText", "NotEnoughKlinksText", "ItemOwnedText");
-        Buttons(popup, "PurchaseButtonObject", "ConfirmPurchaseButton", "NotEnoughKlinksBuyMoreButton");
+        Texts(popup, "PurchasePopupItem", "PurchasePopupPrice");
+        Obj(popup, "NotEnoughKlinksText", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "Not enough Klinks";
+        Obj(page, "ItemOwnedText", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "Owned";
+        Texts(page, "PurchaseResultText");
+        Buttons(popup, "ConfirmPurchaseButton", "NotEnoughKlinksBuyMoreButton");
+        Buttons(page, "PurchaseButtonObject");
         Get<Button>("ConfirmPurchaseButton").gameObject.AddComponent<Animator>();
         Obj(popup, "PurchasePopupImage", typeof(Image));
         Obj(popup, "PurchasePopupBackgroundFront", typeof(Image));
         Obj(popup, "PurchasePopupBackgroundBack", typeof(Image));
         page.GetComponent<StoreHandler>().DisplayShip = ship;
+        page.GetComponent<StoreHandler>().PurchasePopupBackgroundPurple = new[] { new Color(0.3f, 0.1f, 0.4f), new Color(0.5f, 0.2f, 0.7f) };
+        page.GetComponent<StoreHandler>().PurchasePopupBackgroundGrey = new[] { new Color(0.3f, 0.3f, 0.3f), new Color(0.5f, 0.5f, 0.5f) };
     }
 
     static Toggle Leaderboard(GameObject page, string title, string content)
