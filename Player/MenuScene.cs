@@ -57,6 +57,7 @@ public static partial class Scenes
         GameObject friends = Obj(page, "FriendsList", typeof(FriendsSetsHandler));
         friends.GetComponent<FriendsSetsHandler>().OnLineHandler = true;
         Objs(friends, "FriendsListParentGameObject");
+        Objs(Obj(page, "OfflineFriendsList", typeof(FriendsSetsHandler)), "FriendsListParentGameObject");
         Page(canvas, "ShipDisplay");
         GameObject dialog = Panel(canvas, "AddFriendsDialogPanel", false, typeof(AddFriendDialog));
         Texts(dialog, "MessageArea");
@@ -94,7 +95,13 @@ public static partial class Scenes
             Objs(item, "ButtonHighlight");
         }
         Obj(prefabs, "LeaderboardObjectPrefab", typeof(RawImage), typeof(LeaderboardItem));
-        Obj(prefabs, "FriendsItemObjectPrefab", typeof(FriendsListItem));
+        GameObject friend = Obj(prefabs, "FriendsItemObjectPrefab", typeof(FriendsListItem));
+        Texts(friend, "NameText", "StatusText", "StatisticsText");
+        Buttons(friend, "JoinButton", "RemoveButton");
+        Obj(friend, "myIcon", typeof(RawImage));
+        Obj(friend, "mySteamIcon", typeof(RawImage));
+        Obj(friend, "myIconMask", typeof(Image));
+        Obj(friend, "mySteamIconMask", typeof(Image));
         Load();
     }
 
