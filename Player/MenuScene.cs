@@ -73,7 +73,7 @@ public static partial class Scenes
         page = Page(canvas, "LeaderboardPage", typeof(LeaderboardHandler));
         Texts(page, "StatText", "SignupText");
         Objs(page, "kLayoutGroupParent", "wLayoutGroupParent");
-        Obj(page, "PlayerLeaderboardEntry", typeof(RawImage), typeof(LeaderboardItem));
+        LeaderboardRow(Obj(page, "PlayerLeaderboardEntry", typeof(RawImage), typeof(LeaderboardItem)));
         Obj(page, "PlayerRanking", typeof(RawImage));
         Toggle kills = Leaderboard(page, "Lifetime Kills", "kLayoutGroupParent");
         kills.isOn = true;
@@ -94,7 +94,7 @@ public static partial class Scenes
             Obj(item, "ItemImage", typeof(Image));
             Objs(item, "ButtonHighlight");
         }
-        Obj(prefabs, "LeaderboardObjectPrefab", typeof(RawImage), typeof(LeaderboardItem));
+        LeaderboardRow(Obj(prefabs, "LeaderboardObjectPrefab", typeof(RawImage), typeof(LeaderboardItem)));
         GameObject friend = Obj(prefabs, "FriendsItemObjectPrefab", typeof(FriendsListItem));
         Texts(friend, "NameText", "StatusText", "StatisticsText");
         Buttons(friend, "JoinButton", "RemoveButton");
@@ -167,6 +167,14 @@ public static partial class Scenes
         Toggle toggle = tab.GetComponent<Toggle>();
         toggle.onValueChanged.AddListener(handler.OnToggleState);
         return toggle;
+    }
+
+    static void LeaderboardRow(GameObject row)
+    {
+        Texts(row, "RankText", "NameText", "DataText");
+        Obj(row, "myIcon", typeof(RawImage));
+        Obj(row, "myIconMask", typeof(Image));
+        Obj(row, "myIconShield", typeof(Image));
     }
 
     static void Settings(GameObject page)
