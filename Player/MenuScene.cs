@@ -202,6 +202,10 @@ public static partial class Scenes
         Get<Dropdown>("ControlSchemeDropdown").onValueChanged.AddListener(v => menu.ControlSchemeChanged());
         Get<Dropdown>("ScreenSizeDropdown").onValueChanged.AddListener(v => menu.ScreenSizeDropdownChanged());
         Get<Toggle>("FullScreeenToggle").onValueChanged.AddListener(v => menu.FullScreenToggleChanged());
+        Get<Toggle>("GlowToggle").onValueChanged.AddListener(v => menu.GlowToggleChanged());
+        Get<Toggle>("VsyncToggle").onValueChanged.AddListener(v => menu.VsyncToggleChanged());
+        Get<Slider>("MasterVolumeSlider").onValueChanged.AddListener(v => menu.MasterVolumeChanged());
+        Get<Slider>("ShipSensitivitySlider").onValueChanged.AddListener(v => menu.ShipSensitivityChanged());
     }
 
     static void Tab(GameObject bar, string name, UnityEngine.Events.UnityAction open)

@@ -192,6 +192,8 @@ public partial class ControlCenter : MonoBehaviour
 
             PersistentData.ShipShieldGlow = PlayerPrefs.GetInt("ShipShieldGlow") != 0;
             LogHandler.Log($"PlayerPrefs ShipShieldGlow {"ShipShieldGlow"} {PersistentData.ShipShieldGlow} ");
+            PersistentData.GraphicsQuality = PlayerPrefs.GetInt("GraphicsQuality", PersistentData.GraphicsQuality);
+            UpdateQualitySettings();
 
             if (string.IsNullOrEmpty(PlayFabSettings.TitleId))
                 PlayFabSettings.TitleId = "YOUR_PLAYFAB_TITLE_ID";

@@ -129,7 +129,9 @@ public class SettingsMenu : MonoBehaviour
         ShipSensitivitySlider.value = PersistentData.ShipSensitivity;
 
         LogHandler.Log($"SettingsMenu PersistentData.ShipShieldGlow is {PersistentData.ShipShieldGlow}");
-        SetAA(PersistentData.AntiAliasingSetting);
+        SetAA(PlayerPrefs.GetInt("AntiAliasingSetting", PersistentData.AntiAliasingSetting));
+        SetQuality(PersistentData.GraphicsQuality);
+        GlowToggle.isOn = PersistentData.ShipShieldGlow;
     }
 
     void Update()

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Screen, Cursor, QualitySettings, SystemInfo and Resources: settings held as data
-// (a 1920x1080 screen by default); the system's real OS name; Resources finds no assets.
+// (a 1920x1080 screen by default, its size and mode kept in the player prefs); the system's real OS name; Resources finds no assets.
 using System;
 using System.Runtime.InteropServices;
 
@@ -13,9 +13,24 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        // Kept in the player prefs, as a standalone player keeps them for the next start.
+        public static int width
+        {
+            get => PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
+            private set => PlayerPrefs.SetInt("Screenmanager Resolution Width", value);
+        }
+
+        public static int height
+        {
+            get => PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
+            private set => PlayerPrefs.SetInt("Screenmanager Resolution Height", value);
+        }
+
+        public static FullScreenMode fullScreenMode
+        {
+            get => (FullScreenMode)PlayerPrefs.GetInt("Screenmanager Fullscreen mode", (int)FullScreenMode.FullScreenWindow);
+            set => PlayerPrefs.SetInt("Screenmanager Fullscreen mode", (int)value);
+        }
 
         public static bool fullScreen
         {
