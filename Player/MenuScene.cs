@@ -58,6 +58,7 @@ public static partial class Scenes
         GameObject friends = Obj(page, "FriendsList", typeof(FriendsSetsHandler));
         friends.GetComponent<FriendsSetsHandler>().OnLineHandler = true;
         Objs(friends, "FriendsListParentGameObject");
+        Objs(Obj(page, "OfflineFriendsList", typeof(FriendsSetsHandler)), "FriendsListParentGameObject");
         Page(canvas, "ShipDisplay");
         GameObject dialog = Panel(canvas, "AddFriendsDialogPanel", false, typeof(AddFriendDialog));
         Texts(dialog, "MessageArea");
@@ -65,10 +66,15 @@ public static partial class Scenes
         Fields(dialog, "FriendsInputField");
 
         Store(Page(canvas, "StorePage", typeof(StoreHandler), typeof(AudioSource)));
+        Get<Button>("StoreTab").onClick.AddListener(() => StoreHandler.instance.ResetStore());
+        GameObject klinks = Obj(bar, "BuyKlinksButton", typeof(Image), typeof(Button), typeof(BuyKlinksButton));
+        Texts(klinks, "KlinksText", "KlinksToolTip");
+        klinks.GetComponent<Button>().onClick.AddListener(() => ControlCenter.instance.BuyKlinks());
+        Get<Button>("NotEnoughKlinksBuyMoreButton").onClick.AddListener(() => ControlCenter.instance.BuyKlinks());
         page = Page(canvas, "LeaderboardPage", typeof(LeaderboardHandler));
         Texts(page, "StatText", "SignupText");
         Objs(page, "kLayoutGroupParent", "wLayoutGroupParent");
-        Obj(page, "PlayerLeaderboardEntry", typeof(RawImage), typeof(LeaderboardItem));
+        LeaderboardRow(Obj(page, "PlayerLeaderboardEntry", typeof(RawImage), typeof(LeaderboardItem)));
         Obj(page, "PlayerRanking", typeof(RawImage));
         Toggle kills = Leaderboard(page, "Lifetime Kills", "kLayoutGroupParent");
         kills.isOn = true;
@@ -89,8 +95,14 @@ public static partial class Scenes
             Obj(item, "ItemImage", typeof(Image));
             Objs(item, "ButtonHighlight");
         }
-        Obj(prefabs, "LeaderboardObjectPrefab", typeof(RawImage), typeof(LeaderboardItem));
-        Obj(prefabs, "FriendsItemObjectPrefab", typeof(FriendsListItem));
+        LeaderboardRow(Obj(prefabs, "LeaderboardObjectPrefab", typeof(RawImage), typeof(LeaderboardItem)));
+        GameObject friend = Obj(prefabs, "FriendsItemObjectPrefab", typeof(FriendsListItem));
+        Texts(friend, "NameText", "StatusText", "StatisticsText");
+        Buttons(friend, "JoinButton", "RemoveButton");
+        Obj(friend, "myIcon", typeof(RawImage));
+        Obj(friend, "mySteamIcon", typeof(RawImage));
+        Obj(friend, "myIconMask", typeof(Image));
+        Obj(friend, "mySteamIconMask", typeof(Image));
         Load();
     }
 
@@ -131,13 +143,19 @@ public static partial class Scenes
         Obj(ship, "ExplosionDisplay", typeof(Animator));
         Obj(ship, "BulletDisplay", typeof(Animator));
         GameObject popup = Panel(page, "PurchasePopup", false);
-        Texts(popup, "PurchasePopupItem", "PurchasePopupPrice", "PurchaseResultText", "NotEnoughKlinksText", "ItemOwnedText");
-        Buttons(popup, "PurchaseButtonObject", "ConfirmPurchaseButton", "NotEnoughKlinksBuyMoreButton");
+        Texts(popup, "PurchasePopupItem", "PurchasePopupPrice");
+        Obj(popup, "NotEnoughKlinksText", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "Not enough Klinks";
+        Obj(page, "ItemOwnedText", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "Owned";
+        Texts(page, "PurchaseResultText");
+        Buttons(popup, "ConfirmPurchaseButton", "NotEnoughKlinksBuyMoreButton");
+        Buttons(page, "PurchaseButtonObject");
         Get<Button>("ConfirmPurchaseButton").gameObject.AddComponent<Animator>();
         Obj(popup, "PurchasePopupImage", typeof(Image));
         Obj(popup, "PurchasePopupBackgroundFront", typeof(Image));
         Obj(popup, "PurchasePopupBackgroundBack", typeof(Image));
         page.GetComponent<StoreHandler>().DisplayShip = ship;
+        page.GetComponent<StoreHandler>().PurchasePopupBackgroundPurple = new[] { new Color(0.3f, 0.1f, 0.4f), new Color(0.5f, 0.2f, 0.7f) };
+        page.GetComponent<StoreHandler>().PurchasePopupBackgroundGrey = new[] { new Color(0.3f, 0.3f, 0.3f), new Color(0.5f, 0.5f, 0.5f) };
     }
 
     static Toggle Leaderboard(GameObject page, string title, string content)
@@ -150,6 +168,14 @@ public static partial class Scenes
         Toggle toggle = tab.GetComponent<Toggle>();
         toggle.onValueChanged.AddListener(handler.OnToggleState);
         return toggle;
+    }
+
+    static void LeaderboardRow(GameObject row)
+    {
+        Texts(row, "RankText", "NameText", "DataText");
+        Obj(row, "myIcon", typeof(RawImage));
+        Obj(row, "myIconMask", typeof(Image));
+        Obj(row, "myIconShield", typeof(Image));
     }
 
     static void Settings(GameObject page)
@@ -177,6 +203,10 @@ public static partial class Scenes
         Get<Dropdown>("ControlSchemeDropdown").onValueChanged.AddListener(v => menu.ControlSchemeChanged());
         Get<Dropdown>("ScreenSizeDropdown").onValueChanged.AddListener(v => menu.ScreenSizeDropdownChanged());
         Get<Toggle>("FullScreeenToggle").onValueChanged.AddListener(v => menu.FullScreenToggleChanged());
+        Get<Toggle>("GlowToggle").onValueChanged.AddListener(v => menu.GlowToggleChanged());
+        Get<Toggle>("VsyncToggle").onValueChanged.AddListener(v => menu.VsyncToggleChanged());
+        Get<Slider>("MasterVolumeSlider").onValueChanged.AddListener(v => menu.MasterVolumeChanged());
+        Get<Slider>("ShipSensitivitySlider").onValueChanged.AddListener(v => menu.ShipSensitivityChanged());
     }
 
     static void Tab(GameObject bar, string name, UnityEngine.Events.UnityAction open)
