@@ -741,7 +741,7 @@ public partial class SpaceObject
 
     /// <summary>
     /// True when ActiveShips holds anything but the alive mark for the ship: a killer id, or a death
-    /// the client assumed. Before any sync only a ship that is not alive counts.
+    /// the client assumed, or when the slot holds no ship. Before any sync only a ship that is not alive counts.
     /// </summary>
     public static bool HasShipBeenKilled(int SpaceObjectId)
     {
@@ -750,7 +750,7 @@ public partial class SpaceObject
         {
             return !Ship.IsShipAlive(SpaceObjectId);
         }
-        return activeShips[SpaceObjectId] != (int)ObjectStates.OnServerAndAlive;
+        return activeShips[SpaceObjectId] != (int)ObjectStates.OnServerAndAlive || gameController.AllSpaceGameObjects[SpaceObjectId] == null;
     }
     #endregion
 }

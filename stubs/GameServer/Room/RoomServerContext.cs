@@ -475,6 +475,7 @@ namespace Assets.Scripts
                 p.RespawnAt = Now + RespawnSeconds;
                 return;
             }
+            SendSnapshot(); // the last kills reach everyone before the ends
             SendEnd(slot, -1);
             CheckWinner();
         }

@@ -1,0 +1,159 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Assets.Scripts;
+using PlayFab;
+using UnityEngine;
+using Xunit;
+using static Assets.Scripts.ObjectControlCommand;
+
+// The Play job as the Player program runs it (its scenes and commands, in this process) against the stand-in
+// game server in a process of its own, with a second player scripted over the transport.
+[Collection("GameServer")]
+public class PlayTests : SceneTest
+{
+    readonly Process server;
+    readonly int port = GameServerTests.FreePort();
+
+    public PlayTests()
+    {
+        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), port.ToString(), "--countdown", "1", "--doom", "6", "--data", PlayFabStandIn.DataFolder })
+        {
+            start.ArgumentList.Add(arg);
+        }
+        server = Process.Start(start);
+        using ManualResetEventSlim up = new ManualResetEventSlim();
+        server.OutputDataReceived += (s, e) =>
+        {
+            if (e.Data?.Contains("Game server on") == true)
+            {
+                up.Set();
+            }
+        };
+        server.BeginOutputReadLine();
+        Assert.True(up.Wait(20000));
+        PlayFabStandIn.GameServerPort = port;
+    }
+
+    public override void Dispose()
+    {
+        server.Kill();
+        server.WaitForExit();
+        base.Dispose();
+    }
+
+    // Frames about six times faster than real time: the server's clock is real.
+    void Until(Func<bool> done, float seconds = 30)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds)
+        {
+            EngineHost.Step(1f / 60f);
+            Thread.Sleep(2);
+        }
+        Assert.True(done(), "timed out; log:\n" + Log.ToString(Math.Max(0, Log.Length - 6000), Math.Min(6000, Log.Length)));
+    }
+
+    static string Run(string line)
+    {
+        string output = Commands.Execute(line);
+        EngineHost.Step(1f / 60f);
+        return output;
+    }
+
+    static AllShipsPositionsClass Ship(Vector2 position, float angle, float health)
+    {
+        return new AllShipsPositionsClass(position, health, 20, 0, 0, angle, Vector2.zero, ThrusterStateEnum.OFF, null, -1, WeaponSelectedEnum.SingleShot, 0, false, false, null);
+    }
+
+    static GameController Gc => GameController.instance;
+
+    static Ship Ours => (Ship)Gc.AllSpaceGameObjects[Gc.PlayerShipID];
+
+    // Play pressed: the game scene, a server found (or forced to the typed address), READY, countdown, BEGIN.
+    void Play()
+    {
+        Run("call UIHandler.JoinGameNow");
+        Until(() => Gc != null && Gc.GameStarted && !Gc.InPregame && Gc.PlayerShipID >= 0 && Ours != null);
+    }
+
+    // Bob joins the match as slot 1 and reports his ship; it appears in our view where he says.
+    GameServerTests.Client Bob(Vector2 at, float angle)
+    {
+        GameServerTests.Client bob = new GameServerTests.Client(port, "Bob");
+        Assert.Equal(1, bob.Slot);
+        bob.Report(Ship(at, angle, 100));
+        Until(() => Gc.AllSpaceGameObjects[1] != null && Gc.AllSpaceGameObjects[1].GetPosition() == at);
+        return bob;
+    }
+
+    [Fact]
+    public void PlayFlyFireAndWin_BobMovesAndIsKilled_VictoryThenMenu()
+    {
+        Play();
+        Vector2 start = Ours.GetPosition();
+        int energy = Ours.GetEnergy();
+        Run("key W down");
+        Run("key Space down");
+        Until(() => Ours.GetEnergy() < energy && (Ours.GetPosition() - start).magnitude > 1);
+        Run("key W up");
+        Run("key Space up");
+
+        GameServerTests.Client bob = Bob(new Vector2(-100, 40), 90);
+        bob.Report(Ship(new Vector2(-90, 45), 90, 60));
+        Until(() => Gc.AllSpaceGameObjects[1].GetPosition() == new Vector2(-90, 45));
+        Assert.Equal(60, Gc.AllSpaceGameObjects[1].GetHealth());
+        Assert.Equal(90, Gc.AllSpaceGameObjects[1].GetRotation(), 3);
+        Assert.Contains("Ping:", Run("show PingDisplay"));
+
+        Until(() => Gc.DoomMode);
+        bob.Send("OCCINPUT:" + new ObjectControlCommand(bob.Slot, eCommand.Destroy, Gc.PlayerShipID).Serialize());
+        Until(() => Gc.WinnerId == Gc.PlayerShipID);
+        Assert.Equal(1, Gc.PlayerStats.PlayerKillsById[Gc.PlayerShipID]);
+        Assert.Contains(Gc.KillHistory, k => k.VictimId == 1 && k.KillerId == Gc.PlayerShipID);
+        Assert.True(UIHandler.instance.IWon);
+        Assert.Contains("MatchStats/DeathMessageText: You won!", Run("show UIHandler"));
+
+        Run("call StatsCloseButton:Button.onClick.Invoke");
+        Until(() => !UIHandler.InGame && NavbarHandler.instance != null && Gc == null);
+    }
+
+    [Fact]
+    public void TypedServer_BobsShotsCostHealthAndKillUs_NoWinnerStatsAndSpectate()
+    {
+        UIHandler.instance.SubmitServerIP("127.0.0.1");
+        UIHandler.instance.SubmitServerPort(port.ToString());
+        Matchmaker.ForceServerSelectedTrue = true;
+        Play();
+        Vector2 us = Ours.GetPosition();
+        GameServerTests.Client bob = Bob(us + new Vector2(0, -20), 0);
+        Until(() => Gc.DoomMode);
+
+        float health = Ours.GetHealth() + Ours.shield;
+        for (int shot = 0; shot < 40 && Ours.gameObject.activeSelf; shot++)
+        {
+            bob.Send("OCCINPUT:" + new ObjectControlCommand(bob.Slot, eCommand.FireOnly).Serialize());
+            for (int i = 0; i < 10; i++)
+            {
+                EngineHost.Step(1f / 60f);
+                Thread.Sleep(2);
+            }
+        }
+        Until(() => !Ours.gameObject.activeSelf && UIHandler.instance.MatchStats.gameObject.activeSelf);
+        Assert.True(Ours.GetHealth() + Ours.shield < health);
+        KillInfo death = Gc.KillHistory.Last();
+        Assert.Equal((1, Gc.PlayerShipID), (death.KillerId, death.VictimId));
+        Assert.Equal(-1, Gc.WinnerId);
+        string screen = Run("show UIHandler");
+        Assert.Contains("MatchStats/DeathMessageText: Killed by Bob", screen);
+        Until(() => Gc.CameraFollowID == 1);
+        Run("call SpectateButton:Button.onClick.Invoke");
+        Assert.Contains("Bob", UIHandler.instance.SpectatingButtonText.text);
+
+        Run("call StatsCloseButton:Button.onClick.Invoke");
+        Until(() => !UIHandler.InGame && NavbarHandler.instance != null);
+    }
+}
