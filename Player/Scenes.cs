@@ -52,6 +52,10 @@ public static partial class Scenes
         {
             Root("SteamScript", typeof(SteamScript));
         }
+        if (IngameDebugConsole.DebugLogManager.Instance == null)
+        {
+            Root("IngameDebugConsole", typeof(IngameDebugConsole.DebugLogManager));
+        }
         Root("SoundsLibrary", typeof(SoundsLibrary));
         Root("EventSystem", typeof(EventSystem));
     }
