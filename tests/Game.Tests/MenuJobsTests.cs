@@ -153,8 +153,10 @@ public class MenuJobsTests : SceneTest
         Assert.DoesNotContain("/NameText: ann", Run("call \"FriendsItemObjectPrefab(Clone)[ann]:FriendsListItem.OnRemoveFriend\"\nwait 6\nshow NavbarHandler.SignedInHomePage"));
 
         Assert.Equal("True", Run("get \"FriendsItemObjectPrefab(Clone)[buddy]:FriendsListItem.JoinButton.activeSelf\"").Trim());
-        Run("call \"FriendsItemObjectPrefab(Clone)[buddy]:FriendsListItem.OnJoinButton\"\nwait 0.1");
-        Assert.Equal("127.0.0.1 8899 True", string.Join(" ", Run("get PersistentData.ServerIP\nget PersistentData.ServerPort\nget UIHandler.InGame").Split('\n', StringSplitOptions.RemoveEmptyEntries)));
+        Assert.Equal("True\n", Run("call \"FriendsItemObjectPrefab(Clone)[buddy]:FriendsListItem.OnJoinButton\"\nget UIHandler.InGame"));
+        Run("wait 0.1");
+        Assert.Contains("current Ip:Port is 127.0.0.1:8899", Log.ToString());
+        Assert.Contains("Matchmaker forced to say server picked", Log.ToString());
     }
 
     [Fact]
