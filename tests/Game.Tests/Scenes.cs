@@ -38,6 +38,7 @@ public abstract class SceneTest : IDisposable
         ControlCenter.ControlCenterAwoke = false;
         PersistentData.HasMenuRunAtLeastOnce = false;
         Matchmaker.ForceServerSelectedTrue = false;
+        PersistentData.LoginName = PersistentData.LoginPassword = string.Empty;
         UIHandler.InGame = false;
         typeof(ControlCenter).GetField("OnTitleDataSuccessCalled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
