@@ -224,6 +224,32 @@ public class MenuJobsTests : SceneTest
         Assert.Contains("X debug pressed", Log.ToString());
         Assert.Contains("Application.persistentDataPath: " + PlayFabStandIn.DataFolder, Log.ToString());
     }
+
+    [Fact]
+    public void LogUploadChordInAMatchWorksOnlyForAnAdmin()
+    {
+        Pilot("player");
+        Pilot("boss");
+        PlayFabStandIn.AddToGroup("boss", "ACD4708CFD8D6A38");
+        System.Net.Sockets.TcpListener server = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        server.Start();
+        int port = ((System.Net.IPEndPoint)server.LocalEndpoint).Port;
+        void upload(string name)
+        {
+            Run("call ControlCenter.Logout\nwait 1");
+            LogIn(name);
+            Run($"call UIHandler.SubmitServerIP 127.0.0.1\ncall UIHandler.SubmitServerPort {port}\nset Matchmaker.ForceServerSelectedTrue true\ncall UIHandler.JoinGameNow\nwait 1");
+            Assert.NotEqual("null", Run("get GameController.instance").Trim());
+            Run("key LeftCtrl down\nkey LeftAlt down\nwait 0.1\nkey L down\nwait 0.1\nkey L up\nkey LeftCtrl up\nkey LeftAlt up\nwait 0.1\ncall UIHandler.LoadMenu\nwait 1");
+        }
+        upload("player");
+        Assert.DoesNotContain("Send log requested", Log.ToString());
+        upload("boss");
+        server.Stop();
+        Assert.Contains("Logs being sent to server", Log.ToString());
+        Assert.Contains("Setting up log email", Log.ToString());
+        Assert.Contains("Logs sent to server", Log.ToString());
+    }
 }
 
 // Settings saved by one run of the Player program are back at its next start (two processes, one data folder).
