@@ -459,7 +459,7 @@ public class AccountPage : MonoBehaviour
         if (!IsEmail(Email))
         {
             SignupErrorMessageField.text = SignupErrorHeader + "Invalid Email";
-            SignupEmailField.GetComponentInChildren<TextMeshProUGUI>().color = InvalidInputColor;
+            SignupEmailField.GetComponentInChildren<TextMeshProUGUI>(true).color = InvalidInputColor;
             FieldsInvalid = true;
             EmailValidated = false;
             return;
