@@ -1,37 +1,44 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using Assets.Scripts;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Networking;
 using Xunit;
 using static Assets.Scripts.ObjectControlCommand;
 
 // Issue 4: the match's rules through the game's own classes as GameController joins them.
 public class MatchTests : SceneTest
 {
-    const string GameScene = "needs Player's game scene (GameController, HUD, ship prefab)";
-    readonly TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-    Task<TcpClient> accepted;
+    readonly int port = GameServerTests.FreePort();
+    int server = -1;
+    readonly List<string> heard = new List<string>();
 
-    // Into the game scene as the menu goes there: the server address typed in, then Play. The "server" here only
-    // accepts the connection; the tests hand GameController the commands a server sends.
+    // Into the game scene as the menu goes there: the server address typed in, then Play. The "server" is a
+    // transport host on that port that only listens; the tests hand GameController what a server sends.
     GameController JoinGame()
     {
-        server.Start();
-        accepted = server.AcceptTcpClientAsync();
+        ConnectionConfig config = new ConnectionConfig();
+        config.AddChannel(QosType.ReliableSequenced);
+        config.AddChannel(QosType.Reliable);
+        server = NetworkTransport.AddWebsocketHost(new HostTopology(config, 2), port);
         UIHandler.instance.SubmitServerIP("127.0.0.1");
-        UIHandler.instance.SubmitServerPort(((IPEndPoint)server.LocalEndpoint).Port.ToString());
+        UIHandler.instance.SubmitServerPort(port.ToString());
         Matchmaker.ForceServerSelectedTrue = true;
         UIHandler.instance.JoinGameNow();
-        for (int i = 0; i < 300 && !accepted.IsCompleted; i++)
+        byte[] buf = new byte[GameParameters.MaxPacketSize];
+        for (int i = 0; i < 600 && heard.Count < 2; i++) // the transport connect, then CONNECT
         {
             EngineHost.Step(1f / 60f);
             Thread.Sleep(5);
+            NetworkEventType t = NetworkTransport.ReceiveFromHost(server, out int c, out int ch, buf, buf.Length, out int size, out byte e);
+            if (t != NetworkEventType.Nothing)
+            {
+                heard.Add(t == NetworkEventType.DataEvent ? Compression.DecompressToString(buf, 0, size) : t.ToString());
+            }
         }
+        Assert.True(GameController.instance.status.Connected);
         return GameController.instance;
     }
 
@@ -59,19 +66,20 @@ public class MatchTests : SceneTest
 
     public override void Dispose()
     {
-        server.Stop();
+        NetworkTransport.RemoveHost(server);
         base.Dispose();
     }
 
-    [Fact(Skip = GameScene)]
+    [Fact]
     public void SubmitServerIP_IsTheAddressNetworkClientConnectsTo()
     {
         JoinGame();
-        Assert.True(accepted.IsCompletedSuccessfully);
-        Assert.Equal("127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port, GameController.ServerIP + ":" + GameController.ServerPort);
+        Assert.Equal("ConnectEvent", heard[0]); // on the typed port
+        Assert.StartsWith("CONNECT:" + PersistentData.ClientGUID, heard[1]);
+        Assert.Equal("127.0.0.1:" + port, GameController.ServerIP + ":" + GameController.ServerPort);
     }
 
-    [Fact(Skip = GameScene)]
+    [Fact]
     public void SyncClients_EntrySetsAnotherShipButNotOurs()
     {
         GameController gc = JoinGame();
@@ -91,9 +99,10 @@ public class MatchTests : SceneTest
 
         gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [1] = Entry(new Vector2(-1, -1), 1, 0, 0, Vector2.zero) }));
         Assert.Equal(new Vector2(30, 40), ships[1].GetPosition()); // a stale snapshot changes nothing
+        Assert.True(gc.status.Connected && GameController.instance == gc);
     }
 
-    [Fact(Skip = GameScene)]
+    [Fact]
     public void TakeDamage_ShieldThenHealthThenDeathCreditedToTheAttacker()
     {
         GameController gc = JoinGame();
@@ -122,6 +131,7 @@ public class MatchTests : SceneTest
         ships[0].TakeDamage(1000, 0, redZone: true);
         Assert.Equal(1, gc.PlayerStats.PlayerKillsById[0]); // no credit for one's own death
         Assert.True(gc.KillHistory[1].KillerId < 0);
+        Assert.True(gc.status.Connected && GameController.instance == gc);
     }
     [Fact]
     public void InputMap_TurnsKeysIntoShipActions()

@@ -40,6 +40,7 @@ public abstract class SceneTest : IDisposable
         Matchmaker.ForceServerSelectedTrue = false;
         PersistentData.LoginName = PersistentData.LoginPassword = string.Empty;
         UIHandler.InGame = false;
+        SceneRejoiner.SceneRejoinerActive = false; // quitting in a match starts a rejoin
         typeof(ControlCenter).GetField("OnTitleDataSuccessCalled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
