@@ -125,7 +125,7 @@ public static class Commands
         {
             return found;
         }
-        foreach (Assembly a in new[] { typeof(ControlCenter).Assembly, typeof(GameObject).Assembly, typeof(PlayFab.PlayFabStandIn).Assembly, typeof(IngameDebugConsole.DebugLogManager).Assembly })
+        foreach (Assembly a in new[] { typeof(ControlCenter).Assembly, typeof(GameObject).Assembly, typeof(IngameDebugConsole.DebugLogManager).Assembly })
         {
             found = a.GetTypes().FirstOrDefault(t => t.Name == name || t.FullName == name);
             if (found != null)
