@@ -191,11 +191,6 @@ namespace PlayFab.Internal
             return State.Accounts.FirstOrDefault(a => a.CustomIds.Contains(customId));
         }
 
-        internal static Account ByTitlePlayerId(string id)
-        {
-            return State.Accounts.FirstOrDefault(a => a.TitlePlayerId == id);
-        }
-
         // ---- accounts and sessions ----
 
         internal static Account Register(string username, string email, string password, string displayName)

@@ -112,11 +112,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            EngineHost.StopCoroutines(this, null);
-        }
-
         public static void print(object message)
         {
             Debug.Log(message);

@@ -124,7 +124,6 @@ namespace UnityEngine
         public int value;
 
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
 
         public static int GetMask(params string[] layerNames)
         {

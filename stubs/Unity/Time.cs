@@ -19,7 +19,6 @@ namespace UnityEngine
         public static float unscaledTime => (float)(inFixed ? fixedUnscaledTimeDouble : unscaledTimeDouble);
         public static float unscaledDeltaTime => unscaledDelta;
         public static float fixedUnscaledTime => (float)fixedUnscaledTimeDouble;
-        public static float realtimeSinceStartup => (float)unscaledTimeDouble;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 

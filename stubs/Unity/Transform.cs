@@ -185,8 +185,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-
         public Transform GetChild(int index)
         {
             return children[index];
@@ -215,11 +213,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentValue == null ? 0 : parentValue.children.IndexOf(this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (parentValue != null)
@@ -244,12 +237,6 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-
-        public Vector2 anchoredPosition
-        {
-            get { return localPosition; }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        }
 
         internal override void CopyTo(Transform t)
         {

@@ -239,7 +239,6 @@ namespace UnityEngine.InputSystem
         readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
 
         public string name { get; set; }
-        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_Maps.ToArray());
         public InputBinding? bindingMask { get; set; }
         public ReadOnlyArray<InputDevice>? devices { get; set; }
 

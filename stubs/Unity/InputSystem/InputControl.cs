@@ -100,7 +100,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public bool isPressed => current >= pressPoint;
         public bool wasPressedThisFrame => current >= pressPoint && previous < pressPoint;
-        public bool wasReleasedThisFrame => current < pressPoint && previous >= pressPoint;
     }
 
     public class KeyControl : ButtonControl

@@ -22,8 +22,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject => _selected;
-
         public void SetSelectedGameObject(GameObject selected)
         {
             if (_selected == selected)

@@ -186,26 +186,6 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged { get; } = new SliderEvent();
 
-        public float minValue
-        {
-            get => _min;
-            set
-            {
-                _min = value;
-                this.value = _value;
-            }
-        }
-
-        public float maxValue
-        {
-            get => _max;
-            set
-            {
-                _max = value;
-                this.value = _value;
-            }
-        }
-
         public float value
         {
             get => _value;
