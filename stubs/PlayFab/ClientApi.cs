@@ -450,7 +450,6 @@ namespace PlayFab.ClientModels
 
     public class TagModel
     {
-        public string TagValue;
     }
 
     public class LinkedPlatformAccountModel
@@ -607,7 +606,6 @@ namespace PlayFab.ClientModels
 
     public class CatalogItemBundleInfo
     {
-        public List<string> BundledItems;
     }
 
     public class CatalogItem
