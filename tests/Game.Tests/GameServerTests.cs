@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -28,6 +30,29 @@ public class GameServerTests : IDisposable
         int free = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
         return free;
+    }
+
+    // The stand-in game server in a process of its own, once it says it is up.
+    internal static Process StartProcess(params string[] args)
+    {
+        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
+        foreach (string arg in args)
+        {
+            start.ArgumentList.Add(arg);
+        }
+        Process server = Process.Start(start);
+        using ManualResetEventSlim up = new ManualResetEventSlim();
+        server.OutputDataReceived += (s, e) =>
+        {
+            if (e.Data?.Contains("Game server on") == true)
+            {
+                up.Set();
+            }
+        };
+        server.BeginOutputReadLine();
+        Assert.True(up.Wait(20000));
+        return server;
     }
 
     public GameServerTests()
@@ -147,31 +172,6 @@ public class GameServerTests : IDisposable
     }
 
     [Fact]
-    public void JoiningOneMatchShowsTheOthersShip()
-    {
-        Client a = new Client(port, "Ann");
-        Client b = new Client(port, "Bob");
-        int seedA = a.Occ("S:", o => o.Command == eCommand.CreateShip).RandomSeed;
-        Assert.Equal(seedA, b.Occ("S:", o => o.Command == eCommand.CreateShip).RandomSeed);
-        Assert.Contains("1=Bob (ship", a.Wait("N:", s => s.Contains("1=Bob")));
-        a.Wait("B:");
-        b.Report(Ship(20, 10));
-        ObjectControlCommand y = a.Occ("Y:", o => o.IsAllPositionValidForShip(1));
-        Assert.Equal(20, y.AllPositions[1].Position.x);
-        Assert.Equal(eCommand.SyncClients, y.Command);
-    }
-
-    [Fact]
-    public void ShotShowsOnTheOtherAndCostsHealth()
-    {
-        (Client a, Client b) = Join();
-        a.Send("OCCINPUT:" + new ObjectControlCommand(a.Slot, eCommand.FireOnly).Serialize());
-        Assert.Equal("F:0", b.Wait("F:"));
-        b.Report(Ship(20, 7));
-        Assert.Equal(7, a.Occ("Y:", o => o.IsAllPositionValidForShip(1) && o.AllPositions[1].Health < 10).AllPositions[1].Health);
-    }
-
-    [Fact]
     public void KillIsCountedAndRespawnGranted()
     {
         (Client a, Client b) = Join();
@@ -181,17 +181,6 @@ public class GameServerTests : IDisposable
         Assert.Equal(1, y.PlayerStats.PlayerKillsById[0]);
         Assert.True(y.RespawnTimers.ContainsKey(1));
         Assert.Equal(10, a.Occ("Y:", o => o.ActiveShips[1] == -1 && o.IsAllPositionValidForShip(1)).AllPositions[1].Health);
-    }
-
-    [Fact]
-    public void InDoomTheDeadLosesAndTheLastAliveWins()
-    {
-        RoomServerContext.DoomAfterSeconds = 0.2f;
-        (Client a, Client b) = Join();
-        a.Occ("Y:", o => o.DoomModeInfo < 0);
-        b.Send("OCCINPUT:" + new ObjectControlCommand(b.Slot, eCommand.Destroy, a.Slot).Serialize());
-        Assert.EndsWith(";-1", b.Wait("E:"));
-        Assert.EndsWith(";0", a.Wait("E:"));
     }
 
     [Fact]

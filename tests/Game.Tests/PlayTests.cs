@@ -19,22 +19,7 @@ public class PlayTests : SceneTest
 
     public PlayTests()
     {
-        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), port.ToString(), "--countdown", "1", "--doom", "6", "--data", PlayFabStandIn.DataFolder })
-        {
-            start.ArgumentList.Add(arg);
-        }
-        server = Process.Start(start);
-        using ManualResetEventSlim up = new ManualResetEventSlim();
-        server.OutputDataReceived += (s, e) =>
-        {
-            if (e.Data?.Contains("Game server on") == true)
-            {
-                up.Set();
-            }
-        };
-        server.BeginOutputReadLine();
-        Assert.True(up.Wait(20000));
+        server = GameServerTests.StartProcess(port.ToString(), "--countdown", "1", "--doom", "6", "--data", PlayFabStandIn.DataFolder);
         PlayFabStandIn.GameServerPort = port;
     }
 

@@ -55,22 +55,7 @@ public class StatisticsTests : IDisposable
             new LoginWithCustomIDRequest { CustomId = "ann", CreateAccount = true }, ok, fail)).PlayFabId;
 
         int port = GameServerTests.FreePort();
-        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), port.ToString(), "--data", folder })
-        {
-            start.ArgumentList.Add(arg);
-        }
-        server = Process.Start(start);
-        using ManualResetEventSlim up = new ManualResetEventSlim();
-        server.OutputDataReceived += (s, e) =>
-        {
-            if (e.Data?.Contains("Game server on") == true)
-            {
-                up.Set();
-            }
-        };
-        server.BeginOutputReadLine();
-        Assert.True(up.Wait(20000));
+        server = GameServerTests.StartProcess(port.ToString(), "--data", folder);
 
         GameServerTests.Client ann = new GameServerTests.Client(port, "Ann", id);
         ann.Send($"T:{(int)StatisticEnums.LifeTimeWins},1 ");
