@@ -16,6 +16,8 @@ using UnityEngine.UI;
 public static class Commands
 {
     const BindingFlags Members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
+    // What a person at the screen reaches with set and call: the public members of the scene's components.
+    const BindingFlags OnScreen = BindingFlags.Public | BindingFlags.Instance;
     static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
     // Real time for the program, simulated frames of 1/60 s for tests.
@@ -64,7 +66,7 @@ public static class Commands
                     Set(arg, words.Count > 2 ? words[2] : "");
                     return "";
                 case "get":
-                    return Show(Walk(arg, 0, out _)) + "\n";
+                    return Show(Walk(arg, 0, Members, out _)) + "\n";
                 case "key":
                     Keyboard.current.SetKey((Key)Enum.Parse(typeof(Key), arg, true), words.Count < 3 || words[2] != "up");
                     return "";
@@ -164,7 +166,7 @@ public static class Commands
     }
 
     // "Component.member.member", "Path:Component.member" or a static "Class.member"; stops `drop` parts before the end.
-    static object Walk(string target, int drop, out Type staticType)
+    static object Walk(string target, int drop, BindingFlags flags, out Type staticType)
     {
         string path = null;
         int colon = target.IndexOf(':');
@@ -185,63 +187,67 @@ public static class Commands
             obj = UnityEngine.Object.FindObjectOfType(type) ?? type.GetField("instance", Members)?.GetValue(null) ?? type.GetProperty("Instance", Members)?.GetValue(null);
         }
         staticType = obj == null ? type : null;
+        if (staticType != null && flags == OnScreen)
+        {
+            throw new ArgumentException("no " + parts[0] + " on screen");
+        }
         for (int i = 1; i < parts.Length - drop; i++)
         {
-            obj = Member(obj, staticType, parts[i]);
+            obj = Member(obj, staticType, parts[i], flags);
             staticType = null;
         }
         return obj;
     }
 
-    static object Member(object obj, Type staticType, string name)
+    static object Member(object obj, Type staticType, string name, BindingFlags flags)
     {
         Type type = staticType ?? obj?.GetType() ?? throw new ArgumentException("null before " + name);
         if (obj is IList list && int.TryParse(name, out int index))
         {
             return list[index];
         }
-        if (obj is IDictionary dict && !HasMember(type, name))
+        if (obj is IDictionary dict && !HasMember(type, name, flags))
         {
             return dict[name];
         }
-        FieldInfo f = type.GetField(name, Members);
+        FieldInfo f = type.GetField(name, flags);
         if (f != null)
         {
             return f.GetValue(obj);
         }
-        PropertyInfo p = type.GetProperty(name, Members) ?? throw new ArgumentException(type.Name + " has no " + name);
+        PropertyInfo p = type.GetProperty(name, flags) ?? throw new ArgumentException(type.Name + " has no " + name);
         return p.GetValue(obj);
     }
 
-    static bool HasMember(Type type, string name)
+    static bool HasMember(Type type, string name, BindingFlags flags)
     {
-        return type.GetField(name, Members) != null || type.GetProperty(name, Members) != null;
+        return type.GetField(name, flags) != null || type.GetProperty(name, flags) != null;
     }
 
     static void Set(string target, string value)
     {
-        object owner = Walk(target, 1, out Type staticType);
-        Type type = staticType ?? owner.GetType();
+        object owner = Walk(target, 1, OnScreen, out _) ?? throw new ArgumentException("null before " + target);
+        Type type = owner.GetType();
         string name = target.Substring(target.LastIndexOf('.') + 1);
-        FieldInfo f = type.GetField(name, Members);
+        FieldInfo f = type.GetField(name, OnScreen);
         if (f != null)
         {
             f.SetValue(owner, Convert(value, f.FieldType));
             return;
         }
-        PropertyInfo p = type.GetProperty(name, Members) ?? throw new ArgumentException(type.Name + " has no " + name);
+        PropertyInfo p = type.GetProperty(name, OnScreen) ?? throw new ArgumentException(type.Name + " has no " + name);
         p.SetValue(owner, Convert(value, p.PropertyType));
     }
 
     static string Call(string target, string[] args)
     {
-        object owner = Walk(target, 1, out Type staticType);
-        Type type = staticType ?? owner.GetType();
+        object owner = Walk(target, 1, OnScreen, out _) ?? throw new ArgumentException("null before " + target);
+        Type type = owner.GetType();
         string name = target.Substring(target.LastIndexOf('.') + 1);
-        foreach (MethodInfo m in type.GetMethods(Members).Where(m => m.Name == name))
+        foreach (MethodInfo m in type.GetMethods(OnScreen).Where(m => m.Name == name))
         {
             ParameterInfo[] ps = m.GetParameters();
-            if (args.Length > ps.Length || args.Length < ps.Count(p => !p.IsOptional) || staticType != null && !m.IsStatic)
+            if (args.Length > ps.Length || args.Length < ps.Count(p => !p.IsOptional))
             {
                 continue;
             }
@@ -250,7 +256,7 @@ public static class Commands
             {
                 values[i] = i < args.Length ? Convert(args[i], ps[i].ParameterType) : ps[i].DefaultValue;
             }
-            object result = m.Invoke(m.IsStatic ? null : owner, values);
+            object result = m.Invoke(owner, values);
             if (result is IEnumerator routine && owner is MonoBehaviour mb)
             {
                 mb.StartCoroutine(routine);
@@ -310,7 +316,7 @@ public static class Commands
         StringBuilder sb = new StringBuilder();
         IEnumerable<Transform> roots = target == null
             ? UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
-            : new[] { Walk(target, 0, out _) is GameObject go ? go.transform : ((Component)Walk(target, 0, out _)).transform };
+            : new[] { Walk(target, 0, Members, out _) is GameObject go ? go.transform : ((Component)Walk(target, 0, Members, out _)).transform };
         foreach (Transform root in roots)
         {
             Texts(root, sb);

@@ -210,7 +210,10 @@ public partial class ControlCenter : MonoBehaviour
 
     }
 
-    public static string GetBuildVersion() => GameParameters.PlayFabBuildName;
+    public static string GetBuildVersion()
+    {
+        return GameParameters.PlayFabBuildName;
+    }
 
     public static void ExcuteCloudScriptHelloWorld()
     {

@@ -24,9 +24,9 @@ public class RewardsHandler : MonoBehaviour
     public Sprite[] RewardWinsSkins;
     public Sprite[] RewardWinsShips;
 
-    [field: HideInInspector]
+    [HideInInspector]
     public static bool GetStatsInProgress { get; private set; }
-    [field: HideInInspector]
+    [HideInInspector]
     public static bool LifetimeStatsValid { get; private set; }
 
     /// <summary>

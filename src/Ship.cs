@@ -2022,7 +2022,7 @@ public class Ship : SpaceObject
             {
                 shoot = TargetInSight();
             }
-            AIocc = new ObjectControlCommand(SpaceObjectId, null, thruster, false, rotateRight, false, shoot, boostShip);
+            AIocc = new ObjectControlCommand(SpaceObjectId, null, thruster, false, boostShip, rotateRight, shoot);
         }
     }
 

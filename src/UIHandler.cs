@@ -17,7 +17,13 @@ public class UIHandler : MonoBehaviour
     public const int GameSceneIndex = 2;
 
     public static UIHandler instance;
-    public static UIHandler uIHandler => instance;
+    public static UIHandler uIHandler
+    {
+        get
+        {
+            return instance;
+        }
+    }
 
     public static bool InGame = false;
     public static bool UiActive = true;
@@ -203,12 +209,35 @@ public class UIHandler : MonoBehaviour
         LogHandler.Log("SelectRandomGuestShip " + template);
     }
 
-    public void SelectShip(string id) { SelectItem(id, t => t.ShipTypeKey = id); }
-    public void SelectThrust(string id) { SelectItem(id, t => t.ShipThrusterKey = id); }
-    public void SelectSkin(string id) { SelectItem(id, t => t.ShipSkinKey = id); }
-    public void SelectIon(string id) { SelectItem(id, t => t.ShipIonTrailKey = id); }
-    public void SelectExplosion(string id) { SelectItem(id, t => t.ShipExplosionKey = id); }
-    public void SelectBullet(string id) { SelectItem(id, t => t.ShipBulletKey = id); }
+    public void SelectShip(string id)
+    {
+        SelectItem(id, t => t.ShipTypeKey = id);
+    }
+
+    public void SelectThrust(string id)
+    {
+        SelectItem(id, t => t.ShipThrusterKey = id);
+    }
+
+    public void SelectSkin(string id)
+    {
+        SelectItem(id, t => t.ShipSkinKey = id);
+    }
+
+    public void SelectIon(string id)
+    {
+        SelectItem(id, t => t.ShipIonTrailKey = id);
+    }
+
+    public void SelectExplosion(string id)
+    {
+        SelectItem(id, t => t.ShipExplosionKey = id);
+    }
+
+    public void SelectBullet(string id)
+    {
+        SelectItem(id, t => t.ShipBulletKey = id);
+    }
 
     private void SelectItem(string id, Action<ShipTemplate> setKey)
     {
@@ -217,12 +246,35 @@ public class UIHandler : MonoBehaviour
         ControlCenter.instance.SaveCustomizationForClientOnlyIfLoggedIn();
     }
 
-    public void MoveSpriteSelectionSquare(GameObject item) { MoveSquare(SpriteSelectionSquare, item); }
-    public void MoveThrustSelectionSquare(GameObject item) { MoveSquare(ThrustSelectionSquare, item); }
-    public void MoveColorSelectionSquare(GameObject item) { MoveSquare(ColorSelectionSquare, item); }
-    public void MoveIonSelectionSquare(GameObject item) { MoveSquare(IonSelectionSquare, item); }
-    public void MoveExplosionSelectionSquare(GameObject item) { MoveSquare(ExplosionSelectionSquare, item); }
-    public void MoveBulletSelectionSquare(GameObject item) { MoveSquare(BulletSelectionSquare, item); }
+    public void MoveSpriteSelectionSquare(GameObject item)
+    {
+        MoveSquare(SpriteSelectionSquare, item);
+    }
+
+    public void MoveThrustSelectionSquare(GameObject item)
+    {
+        MoveSquare(ThrustSelectionSquare, item);
+    }
+
+    public void MoveColorSelectionSquare(GameObject item)
+    {
+        MoveSquare(ColorSelectionSquare, item);
+    }
+
+    public void MoveIonSelectionSquare(GameObject item)
+    {
+        MoveSquare(IonSelectionSquare, item);
+    }
+
+    public void MoveExplosionSelectionSquare(GameObject item)
+    {
+        MoveSquare(ExplosionSelectionSquare, item);
+    }
+
+    public void MoveBulletSelectionSquare(GameObject item)
+    {
+        MoveSquare(BulletSelectionSquare, item);
+    }
 
     private static void MoveSquare(GameObject square, GameObject item)
     {

@@ -24,7 +24,7 @@ public class WeaponUIManager : MonoBehaviour, IPointerClickHandler
             return;
         }
         Ship myShip = (Ship)GameController.instance.AllSpaceGameObjects[MyId];
-        if (Weapon == ObjectControlCommand.WeaponSelectedEnum.Triblaster && myShip.Buffs[3] != Buff.BuffType.BuffTriBlaster)
+        if (Weapon == ObjectControlCommand.WeaponSelectedEnum.Triblaster && myShip.Buffs[GameParameters.ExtraBuffSlot] != Buff.BuffType.BuffTriBlaster)
         {
             LogHandler.Log("Weapon slot " + Weapon + " clicked without the weapon");
             return;

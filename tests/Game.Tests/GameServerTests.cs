@@ -8,21 +8,14 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Assets.Scripts;
-using Byn.Awrtc;
-using Byn.Awrtc.Unity;
-using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 using static Assets.Scripts.ObjectControlCommand;
 
-// The stand-in game server on a free port, played by clients that speak NetworkClient's side of the
+// The stand-in game server's process on a free port, and a scripted player that speaks NetworkClient's side of the
 // protocol through the transport with the game's own ObjectControlCommand and Compression.
-[Collection("GameServer")]
-public class GameServerTests : IDisposable
+public static class GameServerTests
 {
-    readonly CancellationTokenSource stop = new CancellationTokenSource();
-    readonly int port;
-
     internal static int FreePort()
     {
         TcpListener l = new TcpListener(IPAddress.Loopback, 0);
@@ -55,32 +48,13 @@ public class GameServerTests : IDisposable
         return server;
     }
 
-    public GameServerTests()
-    {
-        port = FreePort();
-        RoomServerContext.CountdownSeconds = 0.3f;
-        RoomServerContext.DoomAfterSeconds = 1000;
-        RoomServerContext.RespawnSeconds = 0.5f;
-        RoomServerContext.LogWriter = null;
-        new Thread(() => GameServer.GameServerProgram.Run(port, stop.Token)) { IsBackground = true }.Start();
-        Thread.Sleep(300);
-    }
-
-    public void Dispose()
-    {
-        stop.Cancel();
-        Thread.Sleep(100);
-    }
-
     internal class Client
     {
         readonly int host;
         readonly int conn;
         readonly byte[] buf = new byte[GameParameters.MaxPacketSize];
         readonly List<string> got = new List<string>();
-        public IBasicNetwork WebRtc;
         public int Slot;
-        public string Room;
 
         public Client(int port, string name, string playfabId = null)
         {
@@ -91,7 +65,6 @@ public class GameServerTests : IDisposable
             Wait("CONNECTED");
             Send($"CONNECT:{Guid.NewGuid()};X;False;False");
             Slot = Occ("S:", o => o.Command == eCommand.SetPlayerShipNumber).SpaceObjectId;
-            Room = Wait("W:").Substring(2);
             Send($"READY:{name} (ship,skin,thr,ion,ex,bul,boo,0,0);{playfabId ?? "pf" + name}");
         }
 
@@ -121,15 +94,6 @@ public class GameServerTests : IDisposable
                     got.Add(Compression.DecompressToString(buf, i + 1, size - i - 1));
                 }
             }
-            WebRtc?.Update();
-            while (WebRtc != null && WebRtc.Dequeue(out NetworkEvent evt))
-            {
-                if (evt.MessageData != null)
-                {
-                    int i = Array.IndexOf(evt.MessageData.Buffer, (byte)':');
-                    got.Add("webrtc " + Compression.DecompressToString(evt.MessageData.Buffer, i + 1, evt.MessageData.ContentLength - i - 1));
-                }
-            }
         }
 
         public string Wait(string prefix, Func<string, bool> match = null)
@@ -153,48 +117,5 @@ public class GameServerTests : IDisposable
             string m = Wait(prefix, s => match(CreateFromSerial(s.Substring(prefix.Length))));
             return CreateFromSerial(m.Substring(prefix.Length));
         }
-    }
-
-    static AllShipsPositionsClass Ship(float x, float health)
-    {
-        return new AllShipsPositionsClass(new Vector2(x, 5), health, 0, 0, 3, 90, Vector2.zero, ThrusterStateEnum.STRAIGHT, null, -1, WeaponSelectedEnum.SingleShot, 0, false, false, null);
-    }
-
-    (Client, Client) Join()
-    {
-        Client a = new Client(port, "Ann");
-        Client b = new Client(port, "Bob");
-        a.Wait("B:", s => s.Contains("0=Ann") && s.Contains("1=Bob"));
-        b.Wait("B:");
-        a.Report(Ship(10, 10));
-        b.Report(Ship(20, 10));
-        return (a, b);
-    }
-
-    [Fact]
-    public void KillIsCountedAndRespawnGranted()
-    {
-        (Client a, Client b) = Join();
-        b.Send("OCCINPUT:" + new ObjectControlCommand(b.Slot, eCommand.Destroy, a.Slot).Serialize());
-        Assert.Equal(0, a.Occ("S:", o => o.Command == eCommand.Destroy).KillersId);
-        ObjectControlCommand y = a.Occ("Y:", o => o.ActiveShips[1] == 0);
-        Assert.Equal(1, y.PlayerStats.PlayerKillsById[0]);
-        Assert.True(y.RespawnTimers.ContainsKey(1));
-        Assert.Equal(10, a.Occ("Y:", o => o.ActiveShips[1] == -1 && o.IsAllPositionValidForShip(1)).AllPositions[1].Health);
-    }
-
-    [Fact]
-    public void WebRtcCarriesSnapshotsAndFallsBackToWebsocket()
-    {
-        (Client a, Client b) = Join();
-        UnityCallFactory.EnsureInit(() => { }, e => { });
-        a.WebRtc = UnityCallFactory.Instance.CreateBasicNetwork(string.Empty, new IceServer[0]);
-        a.WebRtc.Connect(a.Room);
-        a.Send(a.Wait("webrtc I:").Substring(7));
-        a.Wait("webrtc Y:");
-        a.WebRtc.Dispose();
-        a.WebRtc = null;
-        Thread.Sleep(200);
-        a.Wait("Y:");
     }
 }

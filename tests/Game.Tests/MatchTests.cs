@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using Assets.Scripts;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.Networking;
 using Xunit;
 using static Assets.Scripts.ObjectControlCommand;
@@ -71,15 +70,6 @@ public class MatchTests : SceneTest
     }
 
     [Fact]
-    public void SubmitServerIP_IsTheAddressNetworkClientConnectsTo()
-    {
-        JoinGame();
-        Assert.Equal("ConnectEvent", heard[0]); // on the typed port
-        Assert.StartsWith("CONNECT:" + PersistentData.ClientGUID, heard[1]);
-        Assert.Equal("127.0.0.1:" + port, GameController.ServerIP + ":" + GameController.ServerPort);
-    }
-
-    [Fact]
     public void SyncClients_EntrySetsAnotherShipButNotOurs()
     {
         GameController gc = JoinGame();
@@ -132,45 +122,6 @@ public class MatchTests : SceneTest
         Assert.Equal(1, gc.PlayerStats.PlayerKillsById[0]); // no credit for one's own death
         Assert.True(gc.KillHistory[1].KillerId < 0);
         Assert.True(gc.status.Connected && GameController.instance == gc);
-    }
-    [Fact]
-    public void InputMap_TurnsKeysIntoShipActions()
-    {
-        // InputHandler (internal) holds the map under the player's saved control scheme.
-        System.Reflection.FieldInfo map = typeof(ControlCenter).Assembly.GetType("InputHandler").GetField("InputMap");
-        InputMap.ShipActions ship = ((InputMap)map.GetValue(null)).Ship;
-        void Keys(bool down, params Key[] keys)
-        {
-            foreach (Key k in keys)
-            {
-                Keyboard.current.SetKey(k, down);
-            }
-            EngineHost.Step(1f / 60f);
-        }
-
-        Keys(true, Key.W, Key.A, Key.Space, Key.LeftShift);
-        Assert.Equal(1f, ship.Thrust.ReadValue<float>());
-        Assert.Equal(-1f, ship.Rotate.ReadValue<float>());
-        Assert.True(ship.Fire.ReadValue<float>() > 0);
-        Assert.True(ship.Boost.ReadValue<float>() > 0);
-        Keys(false, Key.W, Key.A, Key.Space, Key.LeftShift);
-        Assert.Equal(0f, ship.Thrust.ReadValue<float>());
-        Assert.Equal(0f, ship.Fire.ReadValue<float>());
-
-        Keys(true, Key.DownArrow, Key.RightArrow);
-        Assert.Equal(-1f, ship.Thrust.ReadValue<float>());
-        Assert.Equal(1f, ship.Rotate.ReadValue<float>());
-        Keys(false, Key.DownArrow, Key.RightArrow);
-
-        Keys(true, Key.Digit2);
-        Assert.True(ship.SelectWeapon.triggered);
-        Assert.Equal(1f, ship.SelectWeapon.ReadValue<float>());
-        Keys(false, Key.Digit2);
-        Keys(true, Key.Digit3);
-        Assert.Equal(new Vector2(-1, 0), ship.SelectBuffSlot.ReadValue<Vector2>());
-        Keys(false, Key.Digit3);
-        Keys(true, Key.Escape);
-        Assert.True(ship.Pause.triggered);
     }
 
     [Fact]

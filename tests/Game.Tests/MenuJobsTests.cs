@@ -120,15 +120,14 @@ public class MenuJobsTests : SceneTest
     {
         string buddy = Pilot("buddy");
         // Standing for buddy's client in a match: its server and status go into its profile.
-        Run(@"call UIHandler.SubmitServerIP 127.0.0.1
-            call UIHandler.SubmitServerPort 8899
-            set PersistentData.ThePlayerStatus RespawnMode
-            call ControlCenter.SaveCustomizationForClient
-            wait 2");
+        Run("call UIHandler.SubmitServerIP 127.0.0.1\ncall UIHandler.SubmitServerPort 8899");
+        PersistentData.ThePlayerStatus = PersistentData.PlayerStatus.RespawnMode;
+        Run("call ControlCenter.SaveCustomizationForClient\nwait 2");
         Pilot("ann");
         Pilot("cyd");
         Pilot("pilot");
-        Run("set PersistentData.ServerIP null\nset PersistentData.ServerPort 0");
+        PersistentData.ServerIP = null;
+        PersistentData.ServerPort = 0;
         foreach (string friend in new[] { "ann", "cyd@example.com", buddy })
         {
             Assert.Contains("MessageArea: Friend Added", Run($@"call UIHandler.ToggleAddFriendsDialogPanel true
@@ -216,6 +215,7 @@ public class MenuJobsTests : SceneTest
         }
         Pilot("player");
         Pilot("boss");
+        Assert.StartsWith("error", Run("set PersistentData.IsPlayerAdmin true")); // on no screen
         Assert.Equal("False", chord("player"));
         Assert.DoesNotContain("X debug pressed", Log.ToString());
         PlayFabStandIn.AddToGroup("boss", "ACD4708CFD8D6A38");
@@ -238,9 +238,12 @@ public class MenuJobsTests : SceneTest
         {
             Run("call ControlCenter.Logout\nwait 1");
             LogIn(name);
-            Run($"call UIHandler.SubmitServerIP 127.0.0.1\ncall UIHandler.SubmitServerPort {port}\nset Matchmaker.ForceServerSelectedTrue true\ncall UIHandler.JoinGameNow\nwait 1");
+            Matchmaker.ForceServerSelectedTrue = true;
+            Run($"call UIHandler.SubmitServerIP 127.0.0.1\ncall UIHandler.SubmitServerPort {port}\ncall UIHandler.JoinGameNow\nwait 1");
             Assert.NotEqual("null", Run("get GameController.instance").Trim());
-            Run("key LeftCtrl down\nkey LeftAlt down\nwait 0.1\nkey L down\nwait 0.1\nkey L up\nkey LeftCtrl up\nkey LeftAlt up\nwait 0.1\ncall UIHandler.LoadMenu\nwait 1");
+            Run("key LeftCtrl down\nkey LeftAlt down\nwait 0.1\nkey L down\nwait 0.1\nkey L up\nkey LeftCtrl up\nkey LeftAlt up\nwait 0.1");
+            UIHandler.ReturnToMenu();
+            Run("wait 1");
         }
         upload("player");
         Assert.DoesNotContain("Send log requested", Log.ToString());
@@ -289,9 +292,9 @@ public class SettingsNextStartTests : IDisposable
             set SettingsMenu.ControlSchemeDropdown.value 0
             set SettingsMenu.FullScreeenToggle.isOn false");
         Assert.Contains("FullScreeenToggle: [ ]", first);
-        string next = Player("call QualitySettings.GetQualityLevel\nget Screen.fullScreen");
+        string next = Player("get QualitySettings.level\nget Screen.fullScreen");
         foreach (string shown in new[] { "QualityDropdown: <Medium>", "AADropdown: <8x>", "GlowToggle: [x]", "MasterVolumeSlider: <0.25>",
-            "ShipSensitivitySlider: <0.75>", "ControlSchemeDropdown: <Default>", "FullScreeenToggle: [ ]", "GetQualityLevel\n2\n> get Screen.fullScreen\nFalse\n" })
+            "ShipSensitivitySlider: <0.75>", "ControlSchemeDropdown: <Default>", "FullScreeenToggle: [ ]", "QualitySettings.level\n2\n> get Screen.fullScreen\nFalse\n" })
         {
             Assert.Contains(shown, next);
         }

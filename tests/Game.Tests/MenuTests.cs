@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 5: the account forms through AccountPage, AccountHandler and ControlCenter as the menu scene joins them, over
-// the PlayFab stand-in (PlayerTests covers sign-up and log-in results and the loadout; MatchTests the server address).
+// Issue 5: the sign-up form's rules through AccountPage and InputValidator as the menu scene joins them (PlayerTests
+// covers sign-up and log-in results and the loadout).
 public class MenuTests : SceneTest
 {
     readonly AccountPage page;
@@ -12,30 +12,6 @@ public class MenuTests : SceneTest
     public MenuTests()
     {
         page = AccountPage.instance;
-    }
-
-    string Signup(string name, string email, string password)
-    {
-        NavbarHandler.instance.OpenSignupPage();
-        Type(page.SignupUsernameField, name);
-        Type(page.SignupEmailField, email);
-        Type(page.SignupPasswordField, password);
-        Type(page.SignupConfirmPasswordField, password);
-        page.Signup();
-        RunUntil(() => ControlCenter.instance.GetSignUpResult() != null);
-        EngineHost.Step(1f / 60f);
-        return ControlCenter.instance.GetSignUpResult();
-    }
-
-    string Login(string nameOrEmail, string password)
-    {
-        NavbarHandler.instance.OpenLoginPage();
-        Type(page.LoginUsernameField, nameOrEmail);
-        Type(page.LoginPasswordField, password);
-        page.Login();
-        RunUntil(() => ControlCenter.instance.GetLoginResult() != null);
-        EngineHost.Step(1f / 60f);
-        return ControlCenter.instance.GetLoginResult();
     }
 
     [Fact]
@@ -80,14 +56,5 @@ public class MenuTests : SceneTest
         page.ValidatePasswords();
         Assert.Equal("", page.SignupErrorMessageField.text);
         Assert.True(signupEnabled());
-    }
-
-    [Fact]
-    public void EmailLogin_PutsTheAccountsUsernameOnThePage()
-    {
-        Assert.Equal("", Signup("pilotone", "pilot@example.com", "secret-1"));
-        Assert.Equal("", Login("pilot@example.com", "secret-1"));
-        Assert.Equal("pilotone", page.PlayerUsername);
-        Assert.Equal("pilotone", page.LoginUsernameField.text);
     }
 }

@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Assets.Scripts;
+using Byn.Awrtc;
 using PlayFab;
 using UnityEngine;
 using Xunit;
@@ -139,5 +142,33 @@ public class PlayTests : SceneTest
 
         Run("call StatsCloseButton:Button.onClick.Invoke");
         Until(() => !UIHandler.InGame && NavbarHandler.instance != null);
+    }
+
+    [Fact]
+    public void WebRtcCarriesTheSnapshots_WhenItDiesTheWebsocketGoesOn()
+    {
+        Play();
+        GameServerTests.Client bob = Bob(new Vector2(-100, 40), 90);
+        FieldInfo channel = typeof(NetworkClient).GetField("WebRTC", BindingFlags.NonPublic | BindingFlags.Instance);
+        WebRTCclass webRtc = (WebRTCclass)channel.GetValue(NetworkClient.networkClient);
+        Until(() => NetworkClient.MyIdWebRtc >= 0 && webRtc.LastSeqRx > 0);
+        int carried = webRtc.LastSeqRx;
+        bob.Report(Ship(new Vector2(-80, 40), 90, 100));
+        Until(() => Gc.AllSpaceGameObjects[1].GetPosition() == new Vector2(-80, 40) && webRtc.LastSeqRx > carried);
+
+        string rooms = AwrtcStandIn.RendezvousFolder;
+        AwrtcStandIn.RendezvousFolder = Path.Combine(PlayFabStandIn.DataFolder, "no-rooms"); // no WebRTC comes back
+        try
+        {
+            WebRTCclass.RequestDisconnect = true;
+            Until(() => webRtc.IsShutdown);
+            bob.Report(Ship(new Vector2(-70, 40), 90, 100));
+            Until(() => Gc.AllSpaceGameObjects[1].GetPosition() == new Vector2(-70, 40));
+            Assert.False(NetworkClient.networkClient.IsWebRtcActive && NetworkClient.MyIdWebRtc >= 0);
+        }
+        finally
+        {
+            AwrtcStandIn.RendezvousFolder = rooms;
+        }
     }
 }

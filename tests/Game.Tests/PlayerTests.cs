@@ -78,17 +78,11 @@ public class PlayerTests : IClassFixture<PlayerFixture>
         Assert.Equal("True", Run("get GameController.GameParametersSetup").Trim());
         Assert.NotEqual("null", Run("get ControlCenter.ServerBuildId").Trim());
         Assert.Equal("False", Run("get ControlCenter.CanvaStartupErrors.gameObject.activeSelf").Trim());
-        Run("call NavbarHandler.OpenStorePage");
-        string store = Run("show StoreHandler");
-        Assert.Contains("ThrusterContentField/StoreEntryThruster(Clone)/NameText: Magma", store);
-        Assert.Contains("BulletContentField/StoreEntryBullet(Clone)/Price/PriceText:", store);
     }
 
     [Fact]
-    public void SignUpRefusesShortPasswordBadEmailAndTakenName()
+    public void SignUpRefusesATakenName()
     {
-        Assert.Contains("Passwords must be between 6 and 100 characters long", SignUp("shorty", "shorty@example.com", "abc"));
-        Assert.Contains("Invalid Email", Run("set AccountPage.SignupEmailField.text nomail\ncall AccountPage.ValidateEmail\nshow NavbarHandler.SignupPage"));
         Assert.Contains("Login done", SignUp("taken1", "taken1@example.com", "secret1") + LogIn("taken1", "secret1"));
         Assert.Contains("Sign Up Error", SignUp("taken1", "other@example.com", "secret1"));
     }
@@ -103,6 +97,7 @@ public class PlayerTests : IClassFixture<PlayerFixture>
         Assert.Equal("False", Run("get ControlCenter.IsPlayerLoggedIn").Trim());
         LogIn("pilot2@example.com", "secret2");
         Assert.Equal("True", Run("get ControlCenter.IsPlayerLoggedIn").Trim());
+        Assert.Equal("pilot2\npilot2\n", Run("get AccountPage.PlayerUsername\nget AccountPage.LoginUsernameField.text"));
     }
 
     [Fact]

@@ -1292,7 +1292,7 @@ namespace Assets.Scripts
                     {
                         if (rayCastHit.GetComponentInParent<Asteroid>() != null)
                         {
-                            rayCastHit = rayCastHit.GetComponentInParent<Asteroid>().gameObject;
+                            rayCastHit = rayCastHit.GetComponentInParent<GameObject>();
                         }
                     }
 

@@ -46,8 +46,20 @@ namespace Assets.Scripts
         // ***CRITICAL***  This string has to match the ClientVersion on PlayFab. It should match the
         // version above.
         public const string ClientVersion = "126.1g";
-        public static string VersionString => ClientVersion;
-        public static bool IsSteamBuild => SteamManager.Initialized;
+        public static string VersionString
+        {
+            get
+            {
+                return ClientVersion;
+            }
+        }
+        public static bool IsSteamBuild
+        {
+            get
+            {
+                return SteamManager.Initialized;
+            }
+        }
 
         /// <summary>
         /// Suffix of the server build name for this platform; the desktop build has none, so the
