@@ -383,10 +383,6 @@ namespace PlayFab.Internal
                 throw new BackendError(PlayFabErrorCode.UsersAlreadyFriends, "Users are already friends");
             }
             me.Friends.Add(friend.PlayFabId);
-            if (!friend.Friends.Contains(me.PlayFabId))
-            {
-                friend.Friends.Add(me.PlayFabId);
-            }
             Save();
         }
 

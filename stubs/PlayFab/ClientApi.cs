@@ -244,7 +244,6 @@ namespace PlayFab
                 {
                     throw new BackendError(PlayFabErrorCode.AccountNotFound, "User not found");
                 }
-                Backend.ByPlayFabId(request.FriendPlayFabId)?.Friends.Remove(me.PlayFabId);
                 Backend.Save();
                 return new RemoveFriendResult();
             }, resultCallback, errorCallback);
