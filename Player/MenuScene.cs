@@ -31,7 +31,7 @@ public static partial class Scenes
         Objs(bar, "PowerButton", "UpperLoginButton", "LowerLoginButton");
         GameObject login = Obj(canvas, "NavbarLogin", typeof(NavbarLoginButton));
         Buttons(login, "LoginButton", "SignOutButton", "ReturnButton", "AccountButton");
-        Texts(login, "UsernameText");
+        Texts(Get<Button>("AccountButton").gameObject, "UsernameText");
 
         GameObject account = Obj(canvas, "AccountPage", typeof(AccountPage), typeof(AudioSource));
         Obj(account, "TitleBarText", typeof(Text));

@@ -183,6 +183,9 @@ public class AccountPage : MonoBehaviour
         {
             TitleBarText.text = "My Account: " + PlayerPrefs.GetString("UserName");
         }
+        CurrentUsernameText.text = PlayerPrefs.GetString("UserName");
+        CurrentEmailText.text = PlayerPrefs.GetString("Email");
+        CurrentPasswordText.text = new string('*', passwordLength);
 
         //check if account handler has completed any callbacks
         CheckSignup();

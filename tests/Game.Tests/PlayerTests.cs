@@ -98,7 +98,11 @@ public class PlayerTests : IClassFixture<PlayerFixture>
     {
         SignUp("pilot2", "pilot2@example.com", "secret2");
         Assert.Contains("Login Error", LogIn("pilot2", "wrongpass"));
-        Assert.Contains("NavbarLogin/UsernameText: pilot2", LogIn("pilot2", "secret2"));
+        Assert.Contains("NavbarLogin/AccountButton/UsernameText: pilot2", LogIn("pilot2", "secret2"));
+        string account = Run("call NavbarHandler.OpenAccountPage\nshow NavbarHandler.AccountPageCanvas");
+        Assert.Contains("CurrentUsernameText: pilot2\n", account);
+        Assert.Contains("CurrentEmailText: pilot2@example.com\n", account);
+        Assert.Contains("CurrentPasswordText: *******\n", account);
         Run("call ControlCenter.Logout\nwait 1");
         Assert.Equal("False", Run("get ControlCenter.IsPlayerLoggedIn").Trim());
         LogIn("pilot2@example.com", "secret2");
