@@ -164,7 +164,7 @@ public static partial class Scenes
         Texts(tab, "Label");
         TabHandler handler = tab.GetComponent<TabHandler>();
         handler.TitleOfTab = title;
-        handler.ContentObject = page.transform.Find(content).gameObject;
+        handler.ContentObject = Get<Transform>(content).gameObject;
         Toggle toggle = tab.GetComponent<Toggle>();
         toggle.onValueChanged.AddListener(handler.OnToggleState);
         return toggle;

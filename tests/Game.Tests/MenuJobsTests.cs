@@ -179,10 +179,13 @@ public class MenuJobsTests : SceneTest
         Pilot("rook");
         string board = Run("call NavbarHandler.OpenLeaderboardPage\nwait 2\nshow LeaderboardHandler");
         Assert.Contains("kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/RankText: 1\nUICanvas/LeaderboardPage/kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: ace\nUICanvas/LeaderboardPage/kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 120", board);
-        Assert.Contains("wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: rook\nUICanvas/LeaderboardPage/wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 1", board);
+        Assert.DoesNotContain("wLayoutGroupParent", board);
         Assert.Contains("PlayerLeaderboardEntry/RankText: 2\nUICanvas/LeaderboardPage/PlayerLeaderboardEntry/NameText: rook", board);
         Assert.Contains("StatText: Eliminations", board);
-        Assert.Contains("StatText: Wins", Run("set \"Lifetime Kills:Toggle.isOn\" false\nset \"Lifetime Wins:Toggle.isOn\" true\ncall LeaderboardHandler.UpdateStatText\nshow LeaderboardHandler"));
+        board = Run("set \"Lifetime Kills:Toggle.isOn\" false\nset \"Lifetime Wins:Toggle.isOn\" true\ncall LeaderboardHandler.UpdateStatText\nshow LeaderboardHandler");
+        Assert.Contains("wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: rook\nUICanvas/LeaderboardPage/wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 1", board);
+        Assert.DoesNotContain("kLayoutGroupParent", board);
+        Assert.Contains("StatText: Wins", board);
 
         string rewards = Run("call NavbarHandler.OpenRewardPage\nwait 2\nshow RewardsHandler");
         Assert.Contains("Reward0/TriggerAmount: 200\nUICanvas/RewardPageCanvas/Reward0/myLifetimeDisplay: 7", rewards);
