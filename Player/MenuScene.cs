@@ -103,23 +103,25 @@ public static partial class Scenes
         Obj(friend, "mySteamIcon", typeof(RawImage));
         Obj(friend, "myIconMask", typeof(Image));
         Obj(friend, "mySteamIconMask", typeof(Image));
+        Obj(Obj(prefabs, "InventoryItemPrefab", typeof(Image), typeof(Button), typeof(InventoryItem)), "ItemImage", typeof(Image));
         Load();
     }
 
-    // The loadout: one item button per owned-or-free cosmetic key, with the selection squares.
+    // The loadout: one list per item class holding the free choices' item buttons (InventoryHandler adds the owned
+    // items), with the selection squares.
     static void Loadout(GameObject panel)
     {
         Objs(panel, "SpriteSelectionSquare", "ThrustSelectionSquare", "ColorSelectionSquare", "IonSelectionSquare", "ExplosionSelectionSquare", "BulletSelectionSquare");
         Objs(panel, "ThrustDisplayShipSelect");
-        string[] catalog(string itemClass) => Catalog().Where(i => i.Value == itemClass).Select(i => i.Key).ToArray();
+        ShipTemplate free = Assets.Scripts.PersistentData.GuestTemplate;
         (string group, string[] keys)[] groups =
         {
-            ("Ships", FreeShips.Concat(catalog("ShipShape")).ToArray()),
-            ("Skins", FreeSkins.Concat(catalog("Skin")).ToArray()),
-            ("Thrusters", Enum.GetNames(typeof(Ship.ThrustTypes))),
-            ("IonTrails", Enum.GetNames(typeof(Ship.IonTextures))),
-            ("Explosions", Enum.GetNames(typeof(Ship.ExplosionTypes))),
-            ("Bullets", Enum.GetNames(typeof(Ship.BulletTypes)))
+            ("ShipShape", FreeShips),
+            ("Skin", FreeSkins),
+            ("Thruster", new[] { free.ShipThrusterKey }),
+            ("IonTrail", new[] { free.ShipIonTrailKey }),
+            ("Explosion", new[] { free.ShipExplosionKey }),
+            ("Bullet", new[] { free.ShipBulletKey })
         };
         foreach (var (group, keys) in groups)
         {

@@ -33,6 +33,7 @@ public class UIHandler : MonoBehaviour
     public string[] ShipSelectionBody;
     public string[] ShipSelectionColors;
     public GameObject SpriteSelectionSquare, ThrustSelectionSquare, ColorSelectionSquare, IonSelectionSquare, ExplosionSelectionSquare, BulletSelectionSquare;
+    public GameObject InventoryItemPrefab;
 
     [Header("Game")]
     public GameObject LoadingPanel;

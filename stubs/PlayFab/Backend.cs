@@ -438,6 +438,14 @@ namespace PlayFab.Internal
             Save();
         }
 
+        internal static void GrantItem(string username, string itemId)
+        {
+            var account = ByUsername(username) ?? throw new ArgumentException("No account with username " + username);
+            var item = CatalogItem(itemId) ?? throw new ArgumentException("No catalog item " + itemId);
+            account.Inventory.Add(new ItemInstance { ItemId = item.ItemId, ItemInstanceId = NewId(), ItemClass = item.ItemClass, DisplayName = item.DisplayName, CatalogVersion = item.CatalogVersion, PurchaseDate = DateTime.UtcNow });
+            Save();
+        }
+
         // ---- entity objects and groups ----
 
         internal static Dictionary<string, JToken> Objects(string id, string type)

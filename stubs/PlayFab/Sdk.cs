@@ -126,6 +126,11 @@ namespace PlayFab
             Backend.GrantVirtualCurrency(username, amount);
         }
 
+        public static void GrantItem(string username, string itemId)
+        {
+            Backend.GrantItem(username, itemId);
+        }
+
         public static void AddToGroup(string username, string groupId)
         {
             Backend.AddToGroup(username, groupId);

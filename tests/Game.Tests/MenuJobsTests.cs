@@ -116,6 +116,23 @@ public class MenuJobsTests : SceneTest
     }
 
     [Fact]
+    public void LoadoutOffersTheFreeChoicesAndTheOwnedItems()
+    {
+        string offered()
+        {
+            return string.Join(" ", UnityEngine.Object.FindObjectsOfType<InventoryItem>().Select(i => i.transform.parent.name + ":" + i.ItemID).OrderBy(i => i));
+        }
+        const string free = "Bullet:Bullet Explosion:ExplosionBoom IonTrail:IonColorWhite ShipShape:ShipStarter Skin:Blue Skin:Green Skin:Red Skin:White Thruster:ThrusterPulseBlue";
+        Pilot("owner");
+        Assert.Equal(free, offered());
+        PlayFabStandIn.GrantItem("owner", "ThrusterMagma");
+        Run("call NavbarHandler.OpenStorePage\ncall NavbarHandler.OpenHomePage\nwait 1");
+        Assert.Equal(free.Replace("Thruster:", "Thruster:ThrusterMagma Thruster:"), offered());
+        Run("call \"Thruster/InventoryItemPrefab(Clone):InventoryItem.ButtonPressThrust\"");
+        Assert.Equal("ThrusterMagma", PersistentData.PlayerTemplate.ShipThrusterKey);
+    }
+
+    [Fact]
     public void FriendsAreAddedByNameEmailOrIdListedRemovedAndJoined()
     {
         string buddy = Pilot("buddy");
