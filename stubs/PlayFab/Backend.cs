@@ -383,10 +383,6 @@ namespace PlayFab.Internal
                 throw new BackendError(PlayFabErrorCode.UsersAlreadyFriends, "Users are already friends");
             }
             me.Friends.Add(friend.PlayFabId);
-            if (!friend.Friends.Contains(me.PlayFabId))
-            {
-                friend.Friends.Add(me.PlayFabId);
-            }
             Save();
         }
 
@@ -439,6 +435,14 @@ namespace PlayFab.Internal
             var account = ByUsername(username) ?? throw new ArgumentException("No account with username " + username);
             account.VirtualCurrency.TryGetValue("KL", out var balance);
             account.VirtualCurrency["KL"] = balance + amount;
+            Save();
+        }
+
+        internal static void GrantItem(string username, string itemId)
+        {
+            var account = ByUsername(username) ?? throw new ArgumentException("No account with username " + username);
+            var item = CatalogItem(itemId) ?? throw new ArgumentException("No catalog item " + itemId);
+            account.Inventory.Add(new ItemInstance { ItemId = item.ItemId, ItemInstanceId = NewId(), ItemClass = item.ItemClass, DisplayName = item.DisplayName, CatalogVersion = item.CatalogVersion, PurchaseDate = DateTime.UtcNow });
             Save();
         }
 

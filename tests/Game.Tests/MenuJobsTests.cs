@@ -116,6 +116,23 @@ public class MenuJobsTests : SceneTest
     }
 
     [Fact]
+    public void LoadoutOffersTheFreeChoicesAndTheOwnedItems()
+    {
+        string offered()
+        {
+            return string.Join(" ", UnityEngine.Object.FindObjectsOfType<InventoryItem>().Select(i => i.transform.parent.name + ":" + i.ItemID).OrderBy(i => i));
+        }
+        const string free = "Bullet:Bullet Explosion:ExplosionBoom IonTrail:IonColorWhite ShipShape:ShipStarter Skin:Blue Skin:Green Skin:Red Skin:White Thruster:ThrusterPulseBlue";
+        Pilot("owner");
+        Assert.Equal(free, offered());
+        PlayFabStandIn.GrantItem("owner", "ThrusterMagma");
+        Run("call NavbarHandler.OpenStorePage\ncall NavbarHandler.OpenHomePage\nwait 1");
+        Assert.Equal(free.Replace("Thruster:", "Thruster:ThrusterMagma Thruster:"), offered());
+        Run("call \"Thruster/InventoryItemPrefab(Clone):InventoryItem.ButtonPressThrust\"");
+        Assert.Equal("ThrusterMagma", PersistentData.PlayerTemplate.ShipThrusterKey);
+    }
+
+    [Fact]
     public void FriendsAreAddedByNameEmailOrIdListedRemovedAndJoined()
     {
         string buddy = Pilot("buddy");
@@ -178,10 +195,13 @@ public class MenuJobsTests : SceneTest
         Pilot("rook");
         string board = Run("call NavbarHandler.OpenLeaderboardPage\nwait 2\nshow LeaderboardHandler");
         Assert.Contains("kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/RankText: 1\nUICanvas/LeaderboardPage/kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: ace\nUICanvas/LeaderboardPage/kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 120", board);
-        Assert.Contains("wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: rook\nUICanvas/LeaderboardPage/wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 1", board);
+        Assert.DoesNotContain("wLayoutGroupParent", board);
         Assert.Contains("PlayerLeaderboardEntry/RankText: 2\nUICanvas/LeaderboardPage/PlayerLeaderboardEntry/NameText: rook", board);
         Assert.Contains("StatText: Eliminations", board);
-        Assert.Contains("StatText: Wins", Run("set \"Lifetime Kills:Toggle.isOn\" false\nset \"Lifetime Wins:Toggle.isOn\" true\ncall LeaderboardHandler.UpdateStatText\nshow LeaderboardHandler"));
+        board = Run("set \"Lifetime Kills:Toggle.isOn\" false\nset \"Lifetime Wins:Toggle.isOn\" true\ncall LeaderboardHandler.UpdateStatText\nshow LeaderboardHandler");
+        Assert.Contains("wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: rook\nUICanvas/LeaderboardPage/wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 1", board);
+        Assert.DoesNotContain("kLayoutGroupParent", board);
+        Assert.Contains("StatText: Wins", board);
 
         string rewards = Run("call NavbarHandler.OpenRewardPage\nwait 2\nshow RewardsHandler");
         Assert.Contains("Reward0/TriggerAmount: 200\nUICanvas/RewardPageCanvas/Reward0/myLifetimeDisplay: 7", rewards);
