@@ -114,6 +114,7 @@ public static partial class Scenes
             GameObject nametag = Obj(prefabs, tag, typeof(Nametag));
             Obj(nametag, "myText", typeof(TextMeshPro));
             Obj(Obj(nametag, "myBackground"), "Plate", typeof(SpriteRenderer));
+            Obj(nametag, "myOutline", typeof(SpriteRenderer));
             Obj(nametag, "myBadgeRewardKillsGameObject", typeof(SpriteRenderer));
             Obj(nametag, "myBadgeRewardWinsGameObject", typeof(SpriteRenderer));
         }

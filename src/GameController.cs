@@ -1762,6 +1762,7 @@ public class GameController : MonoBehaviour
 			if (occ.PlayerStats != null)
 			{
 				PlayerStats = occ.PlayerStats;
+				TopThreeUIManager.instance.UpdateTopLeaders();
 			}
 			ShipsAlive = occ.ShipsAlive;
 			if (occ.RespawnTimers != null && occ.RespawnTimers.TryGetValue(PlayerShipID, out int respawnSeconds))

@@ -48,10 +48,10 @@ public class MatchTests : SceneTest
     }
 
     // A SyncClients snapshot as the server sends it, every ship alive.
-    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions)
+    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null)
     {
         int[] alive = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
-        return new ObjectControlCommand(100, positions, alive, null, null, seq, null, null, null, null, null, positions.Count, null);
+        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, null, null, null, positions.Count, null);
     }
 
     // Our ship 0 and another player's ship 1, as the server's ship slot, CreateShip and first sync make them.
@@ -85,11 +85,14 @@ public class MatchTests : SceneTest
         GameController gc = JoinGame();
         Ship[] ships = Ships(gc);
         Vector2 ours = ships[0].GetPosition();
+        PlayerStatsClass stats = new PlayerStatsClass();
+        stats.PlayerKillsById[1] = 2;
         gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass>
         {
             [0] = Entry(new Vector2(-300, -300), 5, 5, 45, Vector2.one),
             [1] = Entry(new Vector2(30, 40), 70, 20, 90, new Vector2(1, 2)),
-        }));
+        }, stats));
+        Assert.Contains("TopThree/Kills0: 2", Commands.Execute("show TopThreeUIManager"));
         Assert.Equal(new Vector2(30, 40), ships[1].GetPosition());
         Assert.Equal(90, ships[1].GetRotation(), 3);
         Assert.Equal(new Vector2(1, 2), ships[1].GetVelocity());
@@ -99,6 +102,10 @@ public class MatchTests : SceneTest
 
         gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [1] = Entry(new Vector2(-1, -1), 1, 0, 0, Vector2.zero) }));
         Assert.Equal(new Vector2(30, 40), ships[1].GetPosition()); // a stale snapshot changes nothing
+        EngineHost.Step(1f / 60f);
+        Nametag leader = Object.FindObjectsOfType<Nametag>().Single(n => n.myOutline.activeSelf);
+        Assert.Equal(1, leader.mySpaceObjectId);
+        Assert.Equal(leader.myText.color, leader.myOutline.GetComponent<SpriteRenderer>().color); // in the leader's colour
         Assert.True(gc.status.Connected && GameController.instance == gc);
     }
 
