@@ -540,6 +540,7 @@ public partial class SpaceObject
             ResetHealth();
             ResetShield();
             ResetEnergy();
+            gameController.ChangeCamera(SpaceObjectId);
         }
         gameController.UpdatePlayersAlive();
     }

@@ -48,10 +48,10 @@ public class MatchTests : SceneTest
     }
 
     // A SyncClients snapshot as the server sends it, every ship alive.
-    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null)
+    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, int> respawns = null)
     {
         int[] alive = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
-        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, null, null, null, positions.Count, null);
+        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, null, null, respawns, positions.Count, null);
     }
 
     // Our ship 0 and another player's ship 1, as the server's ship slot, CreateShip and first sync make them.
@@ -139,6 +139,20 @@ public class MatchTests : SceneTest
         Assert.Equal(1, gc.PlayerStats.PlayerKillsById[0]); // no credit for one's own death
         Assert.True(gc.KillHistory[1].KillerId < 0);
         Assert.True(gc.status.Connected && GameController.instance == gc);
+    }
+
+    [Fact]
+    public void Respawn_AfterSpectatingTheCameraIsBackOnOurShip()
+    {
+        GameController gc = JoinGame();
+        Ship[] ships = Ships(gc);
+        ships[0].TakeDamage(1000, 1);
+        Commands.Execute("call SpectateButton:Button.onClick.Invoke");
+        Assert.Equal(1, gc.CameraFollowID);
+
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [0] = Entry(new Vector2(5, 5), 100, 0, 0, Vector2.zero) }, respawns: new Dictionary<int, int> { [0] = 0 }));
+        Assert.True(ships[0].gameObject.activeSelf);
+        Assert.Equal(0, gc.CameraFollowID);
     }
     [Fact]
     public void InputMap_TurnsKeysIntoShipActions()
