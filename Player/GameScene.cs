@@ -75,7 +75,10 @@ public static partial class Scenes
             BuffUIManager slot = Obj(Obj(inventory, "Box", typeof(Image)), "BuffSlot" + i, typeof(Image)).AddComponent<BuffUIManager>();
             slot.MySlot = i;
             Field(slot, "buffInventoryHandler", handler);
+            // Enum.GetNames orders by value as unsigned: BuffThrustSpeed (0) first, none (-1) last, as the slot indexes them.
             slot.BuffSprites = Enum.GetNames(typeof(Buff.BuffType)).Select(n => (Sprite)Art(typeof(Sprite), n)).ToArray();
+            slot.BuffNames = Enum.GetNames(typeof(Buff.BuffType));
+            slot.BuffDescriptions = slot.BuffNames.Select(n => "").ToArray();
         }
         foreach (WeaponSelectedEnum weapon in new[] { WeaponSelectedEnum.SingleShot, WeaponSelectedEnum.Triblaster })
         {

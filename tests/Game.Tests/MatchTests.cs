@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Assets.Scripts;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Networking;
+using UnityEngine.UI;
 using Xunit;
 using static Assets.Scripts.ObjectControlCommand;
 
@@ -13,6 +15,7 @@ public class MatchTests : SceneTest
 {
     readonly int port = GameServerTests.FreePort();
     int server = -1;
+    int connection;
     readonly List<string> heard = new List<string>();
 
     // Into the game scene as the menu goes there: the server address typed in, then Play. The "server" is a
@@ -36,10 +39,18 @@ public class MatchTests : SceneTest
             if (t != NetworkEventType.Nothing)
             {
                 heard.Add(t == NetworkEventType.DataEvent ? Compression.DecompressToString(buf, 0, size) : t.ToString());
+                connection = c;
             }
         }
         Assert.True(GameController.instance.status.Connected);
         return GameController.instance;
+    }
+
+    // A message as the server sends it: a sequence number, then the compressed text.
+    void Send(string msg)
+    {
+        byte[] packet = Encoding.UTF8.GetBytes("0:").Concat(Compression.CompressToByte(Encoding.UTF8.GetBytes(msg))).ToArray();
+        NetworkTransport.Send(server, connection, 0, packet, packet.Length, out byte error);
     }
 
     static AllShipsPositionsClass Entry(Vector2 position, float health, float shields, float angle, Vector2 velocity)
@@ -48,10 +59,10 @@ public class MatchTests : SceneTest
     }
 
     // A SyncClients snapshot as the server sends it, every ship alive.
-    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, int> respawns = null)
+    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, BuffStatusClass> buffs = null, Dictionary<int, int> respawns = null)
     {
         int[] alive = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
-        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, null, null, respawns, positions.Count, null);
+        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, buffs, null, respawns, positions.Count, null);
     }
 
     // Our ship 0 and another player's ship 1, as the server's ship slot, CreateShip and first sync make them.
@@ -139,6 +150,23 @@ public class MatchTests : SceneTest
         Assert.Equal(1, gc.PlayerStats.PlayerKillsById[0]); // no credit for one's own death
         Assert.True(gc.KillHistory[1].KillerId < 0);
         Assert.True(gc.status.Connected && GameController.instance == gc);
+    }
+
+    [Fact]
+    public void Buff_DroppedOnOurShipIsPickedUpAndShownInItsSlot()
+    {
+        GameController gc = JoinGame();
+        Ship[] ships = Ships(gc);
+        Send("B:0=Ann(,,,,,,)"); // BEGIN, with our name and no ship template
+        RunUntil(() => !gc.InPregame);
+        Vector2 at = ships[0].GetPosition();
+        BuffStatusClass buff = Newtonsoft.Json.JsonConvert.DeserializeObject<BuffStatusClass>($"{{\"ibuffType\":{(int)Buff.BuffType.BuffFireRate},\"xx\":{at.x},\"yy\":{at.y}}}");
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass>(), null, new Dictionary<int, BuffStatusClass> { [GameParameters.BuffStartIndex] = buff }));
+        EngineHost.Step(1f / 60f);
+
+        Assert.Equal(Buff.BuffType.BuffFireRate, ships[0].Buffs[0]);
+        Assert.Equal("BuffFireRate", BuffUIManager.instances[0].BuffNameText.text);
+        Assert.Equal("BuffFireRate", BuffUIManager.instances[0].GetComponent<Image>().overrideSprite.name);
     }
 
     [Fact]
