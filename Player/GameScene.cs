@@ -25,6 +25,13 @@ public static partial class Scenes
         Root("MidgroundSpawner", typeof(MidgroundSpawner));
         GameObject edges = Root("Edges");
         GameObject[] edgeObjects = new[] { "EdgeN", "EdgeS", "EdgeE", "EdgeW" }.Select(e => Obj(edges, e, typeof(BoxCollider2D))).ToArray();
+        float x = GameParameters.MapSizeX, y = GameParameters.MapSizeY;
+        Vector2[] sides = { new Vector2(0, y), new Vector2(0, -y), new Vector2(x, 0), new Vector2(-x, 0) };
+        for (int i = 0; i < sides.Length; i++)
+        {
+            edgeObjects[i].transform.position = sides[i];
+            edgeObjects[i].GetComponent<BoxCollider2D>().size = sides[i].x == 0 ? new Vector2(2 * x, 1) : new Vector2(1, 2 * y);
+        }
         Hud(Root("UICanvas", typeof(Canvas), typeof(UIHandler)));
         GameObject gc = Root("GameController", typeof(GameController));
         Field(gc.GetComponent<GameController>(), "EdgeObjects", edgeObjects);
