@@ -25,6 +25,13 @@ public static partial class Scenes
         Root("MidgroundSpawner", typeof(MidgroundSpawner));
         GameObject edges = Root("Edges");
         GameObject[] edgeObjects = new[] { "EdgeN", "EdgeS", "EdgeE", "EdgeW" }.Select(e => Obj(edges, e, typeof(BoxCollider2D))).ToArray();
+        float x = GameParameters.MapSizeX, y = GameParameters.MapSizeY;
+        Vector2[] sides = { new Vector2(0, y), new Vector2(0, -y), new Vector2(x, 0), new Vector2(-x, 0) };
+        for (int i = 0; i < sides.Length; i++)
+        {
+            edgeObjects[i].transform.position = sides[i];
+            edgeObjects[i].GetComponent<BoxCollider2D>().size = sides[i].x == 0 ? new Vector2(2 * x, 1) : new Vector2(1, 2 * y);
+        }
         Hud(Root("UICanvas", typeof(Canvas), typeof(UIHandler)));
         GameObject gc = Root("GameController", typeof(GameController));
         Field(gc.GetComponent<GameController>(), "EdgeObjects", edgeObjects);
@@ -75,7 +82,10 @@ public static partial class Scenes
             BuffUIManager slot = Obj(Obj(inventory, "Box", typeof(Image)), "BuffSlot" + i, typeof(Image)).AddComponent<BuffUIManager>();
             slot.MySlot = i;
             Field(slot, "buffInventoryHandler", handler);
+            // Enum.GetNames orders by value as unsigned: BuffThrustSpeed (0) first, none (-1) last, as the slot indexes them.
             slot.BuffSprites = Enum.GetNames(typeof(Buff.BuffType)).Select(n => (Sprite)Art(typeof(Sprite), n)).ToArray();
+            slot.BuffNames = Enum.GetNames(typeof(Buff.BuffType));
+            slot.BuffDescriptions = slot.BuffNames.Select(n => "").ToArray();
         }
         foreach (WeaponSelectedEnum weapon in new[] { WeaponSelectedEnum.SingleShot, WeaponSelectedEnum.Triblaster })
         {
@@ -114,6 +124,7 @@ public static partial class Scenes
             GameObject nametag = Obj(prefabs, tag, typeof(Nametag));
             Obj(nametag, "myText", typeof(TextMeshPro));
             Obj(Obj(nametag, "myBackground"), "Plate", typeof(SpriteRenderer));
+            Obj(nametag, "myOutline", typeof(SpriteRenderer));
             Obj(nametag, "myBadgeRewardKillsGameObject", typeof(SpriteRenderer));
             Obj(nametag, "myBadgeRewardWinsGameObject", typeof(SpriteRenderer));
         }

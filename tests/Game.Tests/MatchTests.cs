@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Assets.Scripts;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.UI;
 using Xunit;
 using static Assets.Scripts.ObjectControlCommand;
 
@@ -12,6 +15,7 @@ public class MatchTests : SceneTest
 {
     readonly int port = GameServerTests.FreePort();
     int server = -1;
+    int connection;
     readonly List<string> heard = new List<string>();
 
     // Into the game scene as the menu goes there: the server address typed in, then Play. The "server" is a
@@ -35,10 +39,18 @@ public class MatchTests : SceneTest
             if (t != NetworkEventType.Nothing)
             {
                 heard.Add(t == NetworkEventType.DataEvent ? Compression.DecompressToString(buf, 0, size) : t.ToString());
+                connection = c;
             }
         }
         Assert.True(GameController.instance.status.Connected);
         return GameController.instance;
+    }
+
+    // A message as the server sends it: a sequence number, then the compressed text.
+    void Send(string msg)
+    {
+        byte[] packet = Encoding.UTF8.GetBytes("0:").Concat(Compression.CompressToByte(Encoding.UTF8.GetBytes(msg))).ToArray();
+        NetworkTransport.Send(server, connection, 0, packet, packet.Length, out byte error);
     }
 
     static AllShipsPositionsClass Entry(Vector2 position, float health, float shields, float angle, Vector2 velocity)
@@ -47,10 +59,10 @@ public class MatchTests : SceneTest
     }
 
     // A SyncClients snapshot as the server sends it, every ship alive.
-    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions)
+    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, BuffStatusClass> buffs = null, Dictionary<int, int> respawns = null)
     {
         int[] alive = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
-        return new ObjectControlCommand(100, positions, alive, null, null, seq, null, null, null, null, null, positions.Count, null);
+        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, buffs, null, respawns, positions.Count, null);
     }
 
     // Our ship 0 and another player's ship 1, as the server's ship slot, CreateShip and first sync make them.
@@ -75,11 +87,14 @@ public class MatchTests : SceneTest
         GameController gc = JoinGame();
         Ship[] ships = Ships(gc);
         Vector2 ours = ships[0].GetPosition();
+        PlayerStatsClass stats = new PlayerStatsClass();
+        stats.PlayerKillsById[1] = 2;
         gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass>
         {
             [0] = Entry(new Vector2(-300, -300), 5, 5, 45, Vector2.one),
             [1] = Entry(new Vector2(30, 40), 70, 20, 90, new Vector2(1, 2)),
-        }));
+        }, stats));
+        Assert.Contains("TopThree/Kills0: 2", Commands.Execute("show TopThreeUIManager"));
         Assert.Equal(new Vector2(30, 40), ships[1].GetPosition());
         Assert.Equal(90, ships[1].GetRotation(), 3);
         Assert.Equal(new Vector2(1, 2), ships[1].GetVelocity());
@@ -89,6 +104,10 @@ public class MatchTests : SceneTest
 
         gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [1] = Entry(new Vector2(-1, -1), 1, 0, 0, Vector2.zero) }));
         Assert.Equal(new Vector2(30, 40), ships[1].GetPosition()); // a stale snapshot changes nothing
+        EngineHost.Step(1f / 60f);
+        Nametag leader = Object.FindObjectsOfType<Nametag>().Single(n => n.myOutline.activeSelf);
+        Assert.Equal(1, leader.mySpaceObjectId);
+        Assert.Equal(leader.myText.color, leader.myOutline.GetComponent<SpriteRenderer>().color); // in the leader's colour
         Assert.True(gc.status.Connected && GameController.instance == gc);
     }
 
@@ -123,6 +142,38 @@ public class MatchTests : SceneTest
         Assert.True(gc.KillHistory[1].KillerId < 0);
         Assert.True(gc.status.Connected && GameController.instance == gc);
     }
+
+    [Fact]
+    public void Buff_DroppedOnOurShipIsPickedUpAndShownInItsSlot()
+    {
+        GameController gc = JoinGame();
+        Ship[] ships = Ships(gc);
+        Send("B:0=Ann(,,,,,,)"); // BEGIN, with our name and no ship template
+        RunUntil(() => !gc.InPregame);
+        Vector2 at = ships[0].GetPosition();
+        BuffStatusClass buff = Newtonsoft.Json.JsonConvert.DeserializeObject<BuffStatusClass>(FormattableString.Invariant($"{{\"ibuffType\":{(int)Buff.BuffType.BuffFireRate},\"xx\":{at.x},\"yy\":{at.y}}}"));
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass>(), null, new Dictionary<int, BuffStatusClass> { [GameParameters.BuffStartIndex] = buff }));
+        EngineHost.Step(1f / 60f);
+
+        Assert.Equal(Buff.BuffType.BuffFireRate, ships[0].Buffs[0]);
+        Assert.Equal("BuffFireRate", BuffUIManager.instances[0].BuffNameText.text);
+        Assert.Equal("BuffFireRate", BuffUIManager.instances[0].GetComponent<Image>().overrideSprite.name);
+    }
+
+    [Fact]
+    public void Respawn_AfterSpectatingTheCameraIsBackOnOurShip()
+    {
+        GameController gc = JoinGame();
+        Ship[] ships = Ships(gc);
+        ships[0].TakeDamage(1000, 1);
+        Commands.Execute("call SpectateButton:Button.onClick.Invoke");
+        Assert.Equal(1, gc.CameraFollowID);
+
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [0] = Entry(new Vector2(5, 5), 100, 0, 0, Vector2.zero) }, respawns: new Dictionary<int, int> { [0] = 0 }));
+        Assert.True(ships[0].gameObject.activeSelf);
+        Assert.Equal(0, gc.CameraFollowID);
+    }
+
 
     [Fact]
     public void IsInsideRedZone_FollowsTheZonePlaceZonesHolds()
