@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -151,7 +150,7 @@ public class MatchTests : SceneTest
         Send("B:0=Ann(,,,,,,)"); // BEGIN, with our name and no ship template
         RunUntil(() => !gc.InPregame);
         Vector2 at = ships[0].GetPosition();
-        BuffStatusClass buff = Newtonsoft.Json.JsonConvert.DeserializeObject<BuffStatusClass>(FormattableString.Invariant($"{{\"ibuffType\":{(int)Buff.BuffType.BuffFireRate},\"xx\":{at.x},\"yy\":{at.y}}}"));
+        BuffStatusClass buff = Newtonsoft.Json.JsonConvert.DeserializeObject<BuffStatusClass>(System.FormattableString.Invariant($"{{\"ibuffType\":{(int)Buff.BuffType.BuffFireRate},\"xx\":{at.x},\"yy\":{at.y}}}"));
         gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass>(), null, new Dictionary<int, BuffStatusClass> { [GameParameters.BuffStartIndex] = buff }));
         EngineHost.Step(1f / 60f);
 
