@@ -48,6 +48,8 @@ namespace GameServer
         // Serves until the token is cancelled; tests run this on a thread of their own.
         public static void Run(int port, CancellationToken stop)
         {
+            // Twice, as a client reaches its ranges: after the title data and again when the game scene wakes.
+            GameParameters.UpdateConstants();
             GameParameters.UpdateConstants();
             RoomServerContext.Port = port;
             NetworkServer server = new NetworkServer(null);

@@ -24,7 +24,7 @@ public class MenuJobsTests : SceneTest
     }
 
     // Signs up and logs in; returns the account's PlayFab id.
-    static string Pilot(string name)
+    internal static string Pilot(string name)
     {
         Run($@"call ControlCenter.Logout
             wait 1
@@ -52,7 +52,7 @@ public class MenuJobsTests : SceneTest
         return Run("get PersistentData.MyPlayerPlayfabID").Trim();
     }
 
-    static JObject State()
+    internal static JObject State()
     {
         return JObject.Parse(File.ReadAllText(Path.Combine(PlayFabStandIn.DataFolder, "state.json")));
     }

@@ -74,9 +74,17 @@ public class PlayTests : SceneTest
         return bob;
     }
 
-    [Fact]
-    public void PlayFlyFireAndWin_BobMovesAndIsKilled_VictoryThenMenu()
+    // A statistic of the account in the backend's state file, which the server process writes.
+    static int Statistic(string playFabId, string name)
     {
+        return (int?)MenuJobsTests.State()["Accounts"].First(a => (string)a["PlayFabId"] == playFabId)["Statistics"][name] ?? 0;
+    }
+
+    [Fact]
+    public void PlayFlyFireAndWin_BobMovesAndIsKilled_VictoryThenMenuAndOurKillAndWinInTheBackend()
+    {
+        Commands.RealTime = false;
+        string id = MenuJobsTests.Pilot("ann");
         Play();
         Vector2 start = Ours.GetPosition();
         int energy = Ours.GetEnergy();
@@ -100,6 +108,7 @@ public class PlayTests : SceneTest
         Assert.Contains(Gc.KillHistory, k => k.VictimId == 1 && k.KillerId == Gc.PlayerShipID);
         Assert.True(UIHandler.instance.IWon);
         Assert.Contains("MatchStats/DeathMessageText: You won!", Run("show UIHandler"));
+        Until(() => Statistic(id, LeaderboardHandler.KillStatisticName) == 1 && Statistic(id, LeaderboardHandler.WinStatisticName) == 1);
 
         Run("call StatsCloseButton:Button.onClick.Invoke");
         Until(() => !UIHandler.InGame && NavbarHandler.instance != null && Gc == null);

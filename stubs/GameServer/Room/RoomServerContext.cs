@@ -3,8 +3,9 @@
 // transport on 127.0.0.1:Port and over the awrtc stand-in's room: ship slots, CreateShip with the
 // match seed, names, countdown, begin, SyncClients snapshots of every player's reported ship, fire
 // relays, ping echoes, kills counted, respawns granted, zones and doom on a timer, END; the statistics
-// a player reports (T:) are added to its PlayFab account through the server API. No AI, no physics:
-// what it sends is what clients reported, relayed and counted.
+// a player reports (T:), and at a win the players' kills and the winner's win, are added to their PlayFab
+// accounts through the server API. No AI, no physics: what it sends is what clients reported, relayed
+// and counted.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -404,7 +405,7 @@ namespace Assets.Scripts
             int slot = Enumerable.Range(GameParameters.BuffStartIndex, GameParameters.MaxBuffsInSpace).FirstOrDefault(i => !buffs.ContainsKey(i));
             if (f.Length == 3 && slot > 0 && int.TryParse(f[0], out int type) && float.TryParse(f[1], out float x) && float.TryParse(f[2], out float y))
             {
-                buffs[slot] = JsonConvert.DeserializeObject<BuffStatusClass>(JsonConvert.SerializeObject(new { buffType = type, x, y }));
+                buffs[slot] = JsonConvert.DeserializeObject<BuffStatusClass>(JsonConvert.SerializeObject(new { ibuffType = type, xx = x, yy = y }));
             }
         }
 
@@ -491,6 +492,14 @@ namespace Assets.Scripts
                 {
                     // The others already had END with no winner when they died; VictoryWeWon is the winner's screen.
                     SendEnd(winner, winner);
+                    for (int i = 0; i < players.Length; i++)
+                    {
+                        if (players[i] != null && players[i].InMatch && kills[i] > 0)
+                        {
+                            WriteStatistic(i, StatisticHandler.GetStatName(StatisticHandler.StatisticEnums.LifetTimeKills), kills[i]);
+                        }
+                    }
+                    WriteStatistic(winner, StatisticHandler.GetStatName(StatisticHandler.StatisticEnums.LifeTimeWins), 1);
                 }
                 phase = Phase.Ended;
                 endTime = Now;
