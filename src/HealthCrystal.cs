@@ -35,7 +35,7 @@ public class HealthCrystal : SpaceObject
             ship.SetHealth(Mathf.Min(ship.MaxHealth, ship.GetHealth() + GameParameters.HealthCrystalValue));
         }
         LogHandler.Log($"Crystal {SpaceObjectId} picked up by ship {ship.SpaceObjectId} deadly {Deadly}");
-        DestroyCrystal();
+        ActivateSpaceObject(false); // gone here, and not made again by snapshots sent before the server heard of it
     }
 
     public static void CreateCrystal(CrystalStatusClass status, int SpaceObjectId)

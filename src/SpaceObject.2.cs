@@ -552,7 +552,7 @@ public partial class SpaceObject
     /// </summary>
     public void TakeDamage(float damage, int attackerId, bool healthOnly = false, bool collision = false, bool bounce = false, bool redZone = false, bool triblaster = false)
     {
-        if (!destructible || GodMode || !gameObject.activeSelf || health <= 0)
+        if (!destructible || GodMode || !gameObject.activeSelf)
         {
             return;
         }

@@ -13,19 +13,18 @@ using static Assets.Scripts.ObjectControlCommand;
 [Collection("GameServer")]
 public class PlayTests : SceneTest
 {
-    readonly Process server;
+    Process server;
     readonly int port = GameServerTests.FreePort();
 
     public PlayTests()
     {
-        server = GameServerTests.StartProcess(port.ToString(), "--countdown", "1", "--doom", "6", "--data", PlayFabStandIn.DataFolder);
         PlayFabStandIn.GameServerPort = port;
     }
 
     public override void Dispose()
     {
-        server.Kill();
-        server.WaitForExit();
+        server?.Kill();
+        server?.WaitForExit();
         base.Dispose();
     }
 
@@ -57,9 +56,11 @@ public class PlayTests : SceneTest
 
     static Ship Ours => (Ship)Gc.AllSpaceGameObjects[Gc.PlayerShipID];
 
-    // Play pressed: the game scene, a server found (or forced to the typed address), READY, countdown, BEGIN.
-    void Play()
+    // Play pressed, the server up with that doom time: the game scene, a server found (or forced to the typed address),
+    // READY, countdown, BEGIN.
+    void Play(string doom = "6")
     {
+        server = GameServerTests.StartProcess(port.ToString(), "--countdown", "1", "--doom", doom, "--data", PlayFabStandIn.DataFolder);
         Run("call UIHandler.JoinGameNow");
         Until(() => Gc != null && Gc.GameStarted && !Gc.InPregame && Gc.PlayerShipID >= 0 && Ours != null);
     }
@@ -78,6 +79,11 @@ public class PlayTests : SceneTest
     static int Statistic(string playFabId, string name)
     {
         return (int?)MenuJobsTests.State()["Accounts"].First(a => (string)a["PlayFabId"] == playFabId)["Statistics"][name] ?? 0;
+    }
+
+    static HealthCrystal[] Crystals()
+    {
+        return Gc.AllSpaceGameObjects.Skip(GameParameters.HealthCrystalStartIndex).Take(GameParameters.MaxCrystals).OfType<HealthCrystal>().ToArray();
     }
 
     [Fact]
@@ -148,5 +154,33 @@ public class PlayTests : SceneTest
 
         Run("call StatsCloseButton:Button.onClick.Invoke");
         Until(() => !UIHandler.InGame && NavbarHandler.instance != null);
+    }
+
+    [Fact]
+    public void AsteroidsFromTheSnapshotsTakeBullets_ACrystalDroppedAtBobsDeathHealsUsOnce()
+    {
+        Play("600");
+        Until(() => Gc.AllSpaceGameObjects[GameParameters.AsteroidStartIndex] is Asteroid && Gc.AllSpaceGameObjects[GameParameters.AsteroidStartIndex + GameParameters.AsteroidsInitialNumberOf - 1] is Asteroid);
+        Asteroid asteroid = Gc.AllSpaceGameObjects.OfType<Asteroid>().First(a => !SpaceObject.IsOutOfMap(a.GetPosition() * 1.1f));
+        Assert.Equal(SpaceObject.AsteroidType.AsteroidXL, asteroid.asteroidType);
+        Ours.SetPosition(asteroid.GetPosition() - new Vector2(0, 30));
+        Ours.SetAngle(0);
+        Run("key Space down");
+        Until(() => !asteroid.gameObject.activeSelf);
+        Run("key Space up");
+
+        GameServerTests.Client bob = Bob(new Vector2(-100, 40), 90);
+        bob.Send("OCCINPUT:" + new ObjectControlCommand(bob.Slot, eCommand.Destroy, Gc.PlayerShipID).Serialize());
+        Until(() => Crystals().Length == GameParameters.HealthCrystalsSpawnedPerDrop);
+        HealthCrystal[] dropped = Crystals();
+        Assert.All(dropped, c => Assert.InRange(Vector2.Distance(c.GetPosition(), new Vector2(-100, 40)), 0, GameParameters.HealthCrystalsSpawnMaxRange));
+        int picked = dropped[0].SpaceObjectId;
+        Ours.SetHealth(50);
+        Ours.SetPosition(dropped[0].GetPosition());
+        Until(() => Gc.AllSpaceGameObjects[picked] == null);
+        Stopwatch settle = Stopwatch.StartNew();
+        Until(() => settle.ElapsedMilliseconds > 500); // later snapshots do not bring it back
+        Assert.Null(Gc.AllSpaceGameObjects[picked]);
+        Assert.Equal(50 + dropped.Count(c => c == null || !c.gameObject.activeSelf) * GameParameters.HealthCrystalValue, Ours.GetHealth());
     }
 }

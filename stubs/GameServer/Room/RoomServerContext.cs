@@ -2,10 +2,10 @@
 // source does not hold. It plays the server's side of what NetworkClient speaks over the websocket
 // transport on 127.0.0.1:Port and over the awrtc stand-in's room: ship slots, CreateShip with the
 // match seed, names, countdown, begin, SyncClients snapshots of every player's reported ship, fire
-// relays, ping echoes, kills counted, respawns granted, zones and doom on a timer, END; the statistics
-// a player reports (T:), and at a win the players' kills and the winner's win, are added to their PlayFab
-// accounts through the server API. No AI, no physics: what it sends is what clients reported, relayed
-// and counted.
+// relays, ping echoes, kills counted, respawns granted, zones and doom on a timer, the seeded asteroid
+// field and the health crystals dropped at deaths, END; the statistics a player reports (T:), and at a win
+// the players' kills and the winner's win, are added to their PlayFab accounts through the server API.
+// No AI, no physics: what it sends is what clients reported, relayed and counted.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -49,6 +49,8 @@ namespace Assets.Scripts
             public float SpawnHealth;
             public float SpawnShields;
             public int WebRtcSeq = 1;
+            public int AsteroidsSent;
+            public double FieldSentAt;
         }
 
         enum Phase { Waiting, Countdown, Running, Ended }
@@ -59,6 +61,8 @@ namespace Assets.Scripts
         readonly byte[] rxBuffer = new byte[GameParameters.MaxPacketSize];
         readonly List<int> fires = new List<int>();
         readonly Dictionary<int, BuffStatusClass> buffs = new Dictionary<int, BuffStatusClass>();
+        readonly Dictionary<int, (CrystalStatusClass Status, double Ends)> crystals = new Dictionary<int, (CrystalStatusClass, double)>();
+        readonly List<SpaceObjedctStatusClass> asteroids = new List<SpaceObjedctStatusClass>();
         readonly Dictionary<short, double> webRtcPending = new Dictionary<short, double>();
         readonly int hostId;
         readonly int channelId;
@@ -114,6 +118,7 @@ namespace Assets.Scripts
             phase = Phase.Waiting;
             kills = new int[GameParameters.MaxShips];
             buffs.Clear();
+            crystals.Clear();
             participants = 0;
             for (int i = 0; i < players.Length; i++)
             {
@@ -361,6 +366,7 @@ namespace Assets.Scripts
             p.Killer = GameParameters.PlayerNotSeenYetFromServer;
             p.Position = null;
             p.RespawnAt = -1;
+            p.AsteroidsSent = 0;
             float angle = slot * 2.4f;
             float radius = 60 + 25 * slot;
             TransmitCmdToOneClient(slot, new ObjectControlCommand(slot, radius * Mathf.Cos(angle), radius * Mathf.Sin(angle), null, seed));
@@ -422,6 +428,11 @@ namespace Assets.Scripts
                             p.SpawnHealth = occ.CurrentPostion.Health;
                             p.SpawnShields = occ.CurrentPostion.Shields;
                         }
+                        // A crystal within a ship's collider and its own, as the game scene sizes them, is picked up.
+                        foreach (int id in crystals.Keys.Where(k => Vector2.Distance(new Vector2(crystals[k].Status.x, crystals[k].Status.y), occ.CurrentPostion.Position) <= 3.5f).ToList())
+                        {
+                            crystals.Remove(id);
+                        }
                         p.Position = occ.CurrentPostion;
                     }
                     break;
@@ -470,6 +481,15 @@ namespace Assets.Scripts
             if (phase != Phase.Running)
             {
                 return;
+            }
+            for (int n = 0; p.Position != null && n < GameParameters.HealthCrystalsSpawnedPerDrop; n++)
+            {
+                int id = Enumerable.Range(GameParameters.HealthCrystalStartIndex, GameParameters.MaxCrystals).FirstOrDefault(i => !crystals.ContainsKey(i));
+                if (id > 0)
+                {
+                    Vector2 at = p.Position.Position + UnityEngine.Random.insideUnitCircle * GameParameters.HealthCrystalsSpawnMaxRange;
+                    crystals[id] = (new CrystalStatusClass(at, false, -1, p.Killer), Now + GameParameters.HealthCrystalsLifeSpan);
+                }
             }
             if (!IsDoom())
             {
@@ -551,9 +571,34 @@ namespace Assets.Scripts
             float doomInfo = phase != Phase.Running ? DoomAfterSeconds : IsDoom() ? -1 : (float)(beginTime + DoomAfterSeconds - now);
             PlayerStatsClass stats = new PlayerStatsClass();
             Array.Copy(kills, stats.PlayerKillsById, kills.Length);
-            ObjectControlCommand occ = new ObjectControlCommand(doomInfo, positions, active, null, null, ++syncSeq, stats, null,
-                new Dictionary<int, BuffStatusClass>(buffs), phase == Phase.Running ? Zones(now - beginTime) : null, respawns, shipsAlive, null);
-            TransmitCmdToAllClients(occ, true, false);
+            foreach (int id in crystals.Keys.Where(k => now >= crystals[k].Ends).ToList())
+            {
+                crystals.Remove(id);
+            }
+            int seq = ++syncSeq;
+            Func<Dictionary<int, SpaceObjedctStatusClass>, ObjectControlCommand> snapshot = asteroidsChanges => new ObjectControlCommand(doomInfo, positions, active, null, asteroidsChanges, seq, stats,
+                crystals.ToDictionary(c => c.Key, c => c.Value.Status), new Dictionary<int, BuffStatusClass>(buffs), phase == Phase.Running ? Zones(now - beginTime) : null, respawns, shipsAlive, null);
+            string common = "Y:" + snapshot(null).Serialize();
+            for (int i = 0; i < players.Length; i++)
+            {
+                Player p = players[i];
+                if (p != null && p.Ready && phase == Phase.Running && p.AsteroidsSent < asteroids.Count)
+                {
+                    // The asteroid field reaches each player once, a batch a snapshot over the websocket (WebRTC
+                    // keeps only a pass's newest), where it has drifted to.
+                    float t = (float)(now - beginTime);
+                    Dictionary<int, SpaceObjedctStatusClass> batch = asteroids.Skip(p.AsteroidsSent).Take(GameParameters.MaxAsteroidsPerSync).ToDictionary(a => a.SpaceObjectId,
+                        a => new SpaceObjedctStatusClass(a.SpaceObjectId, a.Position + a.Velocity * t, a.Scale, a.Spin, a.Velocity, a.Health, a.State, a.asteroidType, a.AncestorSpaceObjectId));
+                    p.AsteroidsSent += batch.Count;
+                    p.FieldSentAt = now;
+                    TransmitCmdToOneClient(i, snapshot(batch));
+                }
+                else if (p != null && p.Ready)
+                {
+                    // A second more over the websocket, so that no newer snapshot overtakes the field's last batch.
+                    Send(i, common, now > p.FieldSentAt + 1);
+                }
+            }
         }
 
         RedZoneInfoClass Zones(double t)
@@ -653,6 +698,19 @@ namespace Assets.Scripts
             beginTime = Now;
             participants = players.Count(p => p != null && p.InMatch);
             Log($"BEGIN with {participants} players");
+            // The asteroid field as GameController.PlaceAsteroids lays it out from the match seed.
+            UnityEngine.Random.InitState(seed);
+            asteroids.Clear();
+            for (int i = 0; i < GameParameters.AsteroidsInitialNumberOf; i++)
+            {
+                Vector2 at = UnityEngine.Random.insideUnitCircle * (GameParameters.MapSizeX - 30);
+                float scale = UnityEngine.Random.Range(15, 20);
+                float spin = UnityEngine.Random.Range(-100f, 100f);
+                Vector2 velocity = new Vector2(UnityEngine.Random.Range(-GameParameters.AsteroidMaxVelocityPerAxis, GameParameters.AsteroidMaxVelocityPerAxis),
+                    UnityEngine.Random.Range(-GameParameters.AsteroidMaxVelocityPerAxis, GameParameters.AsteroidMaxVelocityPerAxis));
+                asteroids.Add(new SpaceObjedctStatusClass(GameParameters.AsteroidStartIndex + i, at, new Vector2(scale, scale), spin, velocity,
+                    GameParameters.AsteroidHealthBySize[(int)SpaceObject.AsteroidType.AsteroidXL], SpaceObjedctStatusClass.AsteroidState.Active, SpaceObject.AsteroidType.AsteroidXL));
+            }
             for (int i = 0; i < players.Length; i++)
             {
                 if (players[i] != null && players[i].Ready)
