@@ -23,6 +23,9 @@ public static class Commands
     // Real time for the program, simulated frames of 1/60 s for tests.
     public static bool RealTime = true;
     public static bool Quit;
+    // The frames' clock runs on between commands, so that time passes while a person types.
+    static readonly Stopwatch clock = Stopwatch.StartNew();
+    static double last;
 
     public static void Run(float seconds)
     {
@@ -31,8 +34,7 @@ public static class Commands
             EngineHost.Run(seconds);
             return;
         }
-        Stopwatch clock = Stopwatch.StartNew();
-        double last = 0;
+        double end = clock.Elapsed.TotalSeconds + seconds;
         do
         {
             double now = clock.Elapsed.TotalSeconds;
@@ -44,7 +46,7 @@ public static class Commands
                 Thread.Sleep(TimeSpan.FromSeconds(rest));
             }
         }
-        while (clock.Elapsed.TotalSeconds < seconds && !EngineHost.QuitRequested);
+        while (clock.Elapsed.TotalSeconds < end && !EngineHost.QuitRequested);
     }
 
     // Runs one command line and returns what it prints.
