@@ -169,6 +169,7 @@ public static partial class Scenes
         handler.ContentObject = Get<Transform>(content).gameObject;
         Toggle toggle = tab.GetComponent<Toggle>();
         toggle.onValueChanged.AddListener(handler.OnToggleState);
+        toggle.onValueChanged.AddListener(on => page.GetComponent<LeaderboardHandler>().UpdateStatText());
         return toggle;
     }
 

@@ -198,7 +198,7 @@ public class MenuJobsTests : SceneTest
         Assert.DoesNotContain("wLayoutGroupParent", board);
         Assert.Contains("PlayerLeaderboardEntry/RankText: 2\nUICanvas/LeaderboardPage/PlayerLeaderboardEntry/NameText: rook", board);
         Assert.Contains("StatText: Eliminations", board);
-        board = Run("set \"Lifetime Kills:Toggle.isOn\" false\nset \"Lifetime Wins:Toggle.isOn\" true\ncall LeaderboardHandler.UpdateStatText\nshow LeaderboardHandler");
+        board = Run("set \"Lifetime Kills:Toggle.isOn\" false\nset \"Lifetime Wins:Toggle.isOn\" true\nshow LeaderboardHandler");
         Assert.Contains("wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: rook\nUICanvas/LeaderboardPage/wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 1", board);
         Assert.DoesNotContain("kLayoutGroupParent", board);
         Assert.Contains("StatText: Wins", board);
