@@ -12,7 +12,7 @@ using static Assets.Scripts.ObjectControlCommand;
 // Issue 4: the match's rules through the game's own classes as GameController joins them.
 public class MatchTests : SceneTest
 {
-    readonly int port = GameServerTests.FreePort();
+    readonly int port = GameServerProcess.FreePort();
     int server = -1;
     int connection;
     readonly List<string> heard = new List<string>();

@@ -17,7 +17,7 @@ using static Assets.Scripts.ObjectControlCommand;
 public class PlayTests : SceneTest
 {
     Process server;
-    readonly int port = GameServerTests.FreePort();
+    readonly int port = GameServerProcess.FreePort();
 
     public PlayTests()
     {
@@ -63,15 +63,15 @@ public class PlayTests : SceneTest
     // READY, countdown, BEGIN.
     void Play(string doom = "6")
     {
-        server = GameServerTests.StartProcess(port.ToString(), "--countdown", "1", "--doom", doom, "--data", PlayFabStandIn.DataFolder);
+        server = GameServerProcess.StartProcess(port.ToString(), "--countdown", "1", "--doom", doom, "--data", PlayFabStandIn.DataFolder);
         Run("call UIHandler.JoinGameNow");
         Until(() => Gc != null && Gc.GameStarted && !Gc.InPregame && Gc.PlayerShipID >= 0 && Ours != null);
     }
 
     // Bob joins the match as slot 1 and reports his ship; it appears in our view where he says.
-    GameServerTests.Client Bob(Vector2 at, float angle)
+    GameServerProcess.Client Bob(Vector2 at, float angle)
     {
-        GameServerTests.Client bob = new GameServerTests.Client(port, "Bob");
+        GameServerProcess.Client bob = new GameServerProcess.Client(port, "Bob");
         Assert.Equal(1, bob.Slot);
         bob.Report(Ship(at, angle, 100));
         Until(() => Gc.AllSpaceGameObjects[1] != null && Gc.AllSpaceGameObjects[1].GetPosition() == at);
@@ -103,7 +103,7 @@ public class PlayTests : SceneTest
         Run("key W up");
         Run("key Space up");
 
-        GameServerTests.Client bob = Bob(new Vector2(-100, 40), 90);
+        GameServerProcess.Client bob = Bob(new Vector2(-100, 40), 90);
         bob.Report(Ship(new Vector2(-90, 45), 90, 60));
         Until(() => Gc.AllSpaceGameObjects[1].GetPosition() == new Vector2(-90, 45));
         Assert.Equal(60, Gc.AllSpaceGameObjects[1].GetHealth());
@@ -131,7 +131,7 @@ public class PlayTests : SceneTest
         Matchmaker.ForceServerSelectedTrue = true;
         Play();
         Vector2 us = Ours.GetPosition();
-        GameServerTests.Client bob = Bob(us + new Vector2(0, -20), 0);
+        GameServerProcess.Client bob = Bob(us + new Vector2(0, -20), 0);
         Until(() => Gc.DoomMode);
 
         float health = Ours.GetHealth() + Ours.shield;
@@ -163,7 +163,7 @@ public class PlayTests : SceneTest
     public void WebRtcCarriesTheSnapshots_WhenItDiesTheWebsocketGoesOn()
     {
         Play();
-        GameServerTests.Client bob = Bob(new Vector2(-100, 40), 90);
+        GameServerProcess.Client bob = Bob(new Vector2(-100, 40), 90);
         FieldInfo channel = typeof(NetworkClient).GetField("WebRTC", BindingFlags.NonPublic | BindingFlags.Instance);
         WebRTCclass webRtc = (WebRTCclass)channel.GetValue(NetworkClient.networkClient);
         Until(() => NetworkClient.MyIdWebRtc >= 0 && webRtc.LastSeqRx > 0);
@@ -200,7 +200,7 @@ public class PlayTests : SceneTest
         Until(() => !asteroid.gameObject.activeSelf);
         Run("key Space up");
 
-        GameServerTests.Client bob = Bob(new Vector2(-100, 40), 90);
+        GameServerProcess.Client bob = Bob(new Vector2(-100, 40), 90);
         bob.Send("OCCINPUT:" + new ObjectControlCommand(bob.Slot, eCommand.Destroy, Gc.PlayerShipID).Serialize());
         Until(() => Crystals().Length == GameParameters.HealthCrystalsSpawnedPerDrop);
         HealthCrystal[] dropped = Crystals();

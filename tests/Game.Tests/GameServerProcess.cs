@@ -14,7 +14,7 @@ using static Assets.Scripts.ObjectControlCommand;
 
 // The stand-in game server's process on a free port, and a scripted player that speaks NetworkClient's side of the
 // protocol through the transport with the game's own ObjectControlCommand and Compression.
-public static class GameServerTests
+public static class GameServerProcess
 {
     internal static int FreePort()
     {
