@@ -138,8 +138,8 @@ public class LeaderboardHandler : MonoBehaviour
         {
             if (entry.PlayFabId == Assets.Scripts.PersistentData.MyPlayerPlayfabID)
             {
-                // Later results only replace the stored entry; the pinned player row is refreshed
-                // only on the first wins result.
+                // Every result replaces the stored entry; the pinned player row shows the selected
+                // tab's statistic.
                 if (PlayerLeaderboardEntries.ContainsKey(statistic))
                 {
                     PlayerLeaderboardEntries[statistic] = entry;
@@ -147,14 +147,11 @@ public class LeaderboardHandler : MonoBehaviour
                 else
                 {
                     PlayerLeaderboardEntries.Add(statistic, entry);
-                    if (statistic == WinStatisticName)
-                    {
-                        // wins events seem to happen before the same user's kills are reported
-                        // leads to stale kill totals - so poke the data here
-
-                        LogHandler.Log("Setting up player leaderboard statistics for " + statistic + " first time");
-                        UpdatePlayerEntry(statistic);
-                    }
+                }
+                if (statistic == GetSelectedStatistic())
+                {
+                    LogHandler.Log("Setting up player leaderboard statistics for " + statistic);
+                    UpdatePlayerEntry(statistic);
                 }
             }
 
@@ -184,6 +181,10 @@ public class LeaderboardHandler : MonoBehaviour
         {
             // Tab titles ending in "Wins" show "Wins"; every other tab shows "Eliminations".
             StatText.text = selectedTab.GetComponent<TabHandler>().TitleOfTab.EndsWith("Wins") ? "Wins" : "Eliminations";
+        }
+        if (PlayerLeaderboardEntries.ContainsKey(GetSelectedStatistic()))
+        {
+            UpdatePlayerEntry(GetSelectedStatistic());
         }
     }
 
