@@ -221,6 +221,10 @@ public class NavbarHandler : MonoBehaviour
         {
             AccountGlow.SetActive(false);
         }
+        if (RewardGlow != null)
+        {
+            RewardGlow.SetActive(false);
+        }
         if (ShipDisplay != null)
         {
             ShipDisplay.SetActive(false);
@@ -253,6 +257,10 @@ public class NavbarHandler : MonoBehaviour
         if (AccountText != null)
         {
             AccountText.color = NotSelectedColor;
+        }
+        if (RewardText != null)
+        {
+            RewardText.color = NotSelectedColor;
         }
 
         // Tab flags are cleared without invoke, so no button clicks fire during the reset.
@@ -506,7 +514,7 @@ public class NavbarHandler : MonoBehaviour
         }
         else if (PreviousPage == RewardPageCanvas)
         {
-            OpenAccountPage();
+            OpenRewardPage();
             NavbarLoginButton.instance.ShowNavbar();
         }
         else if (PreviousPage == LoginPage)
