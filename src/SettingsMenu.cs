@@ -594,7 +594,7 @@ public class SettingsMenu : MonoBehaviour
 
     public void VsyncToggleChanged()
     {
-        QualitySettings.vSyncCount = 0;
+        QualitySettings.vSyncCount = VsyncToggle.isOn ? 1 : 0;
     }
 
     /// <summary>
