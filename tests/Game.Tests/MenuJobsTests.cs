@@ -196,16 +196,25 @@ public class MenuJobsTests : SceneTest
         string board = Run("call NavbarHandler.OpenLeaderboardPage\nwait 2\nshow LeaderboardHandler");
         Assert.Contains("kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/RankText: 1\nUICanvas/LeaderboardPage/kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: ace\nUICanvas/LeaderboardPage/kLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 120", board);
         Assert.DoesNotContain("wLayoutGroupParent", board);
-        Assert.Contains("PlayerLeaderboardEntry/RankText: 2\nUICanvas/LeaderboardPage/PlayerLeaderboardEntry/NameText: rook", board);
+        Assert.Contains("PlayerLeaderboardEntry/RankText: 2\nUICanvas/LeaderboardPage/PlayerLeaderboardEntry/NameText: rook\nUICanvas/LeaderboardPage/PlayerLeaderboardEntry/DataText: 7\n", board);
         Assert.Contains("StatText: Eliminations", board);
         board = Run("set \"Lifetime Kills:Toggle.isOn\" false\nset \"Lifetime Wins:Toggle.isOn\" true\nshow LeaderboardHandler");
         Assert.Contains("wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/NameText: rook\nUICanvas/LeaderboardPage/wLayoutGroupParent/LeaderboardObjectPrefab(Clone)/DataText: 1", board);
         Assert.DoesNotContain("kLayoutGroupParent", board);
         Assert.Contains("StatText: Wins", board);
+        Assert.Contains("PlayerLeaderboardEntry/DataText: 1\n", board);
 
         string rewards = Run("call NavbarHandler.OpenRewardPage\nwait 2\nshow RewardsHandler");
         Assert.Contains("Reward0/TriggerAmount: 200\nUICanvas/RewardPageCanvas/Reward0/myLifetimeDisplay: 7", rewards);
         Assert.Contains("Reward5/TriggerAmount: 10\nUICanvas/RewardPageCanvas/Reward5/myLifetimeDisplay: 1", rewards);
+        // Reopened after more wins, the player's row shows the new total.
+        PlayFabServerAPI.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest
+        {
+            PlayFabId = ids["rook"],
+            Statistics = new List<StatisticUpdate> { new StatisticUpdate { StatisticName = LeaderboardHandler.WinStatisticName, Value = 4 } }
+        }, r => { }, e => Assert.Fail(e.ErrorMessage));
+        board = Run("call NavbarHandler.OpenHomePage\ncall NavbarHandler.OpenLeaderboardPage\nwait 2\nshow LeaderboardHandler.PlayerLeaderboardEntry");
+        Assert.Contains("PlayerLeaderboardEntry/RankText: 1\nUICanvas/LeaderboardPage/PlayerLeaderboardEntry/NameText: rook\nUICanvas/LeaderboardPage/PlayerLeaderboardEntry/DataText: 5\n", board);
     }
 
     [Fact]
@@ -222,6 +231,18 @@ public class MenuJobsTests : SceneTest
         Assert.Equal("True", Run("call NavbarHandler.OpenAccountPage\nget NavbarHandler.AccountPageCanvas.activeSelf").Trim());
         Assert.Equal("True", Run("call NavbarHandler.OpenSettingsPage\nget NavbarHandler.SettingsPage.activeSelf").Trim());
         Assert.Equal("True", Run("call NavbarHandler.OpenHomePage\nget NavbarHandler.SignedInHomePage.activeSelf").Trim());
+        // Leaving the reward page turns its tab off; going back opens it again.
+        Assert.Equal("False\nTrue\n", Run("call NavbarHandler.OpenRewardPage\ncall NavbarHandler.OpenStorePage\nget NavbarHandler.RewardGlow.activeSelf\ncall NavbarHandler.OpenPreviousPage\nget NavbarHandler.RewardPageCanvas.activeSelf"));
+    }
+
+    [Fact]
+    public void VsyncToggleTurnsVsyncOnAndOff()
+    {
+        Assert.Equal("1\n0\n", Run(@"call NavbarHandler.OpenSettingsPage
+            set SettingsMenu.VsyncToggle.isOn true
+            get QualitySettings.vSyncCount
+            set SettingsMenu.VsyncToggle.isOn false
+            get QualitySettings.vSyncCount"));
     }
 
     [Fact]
