@@ -33,15 +33,16 @@ public class SignedInCarousel : MonoBehaviour
 
     public void ShiftRight()
     {
-        // Has no bounds check, so it relies on the right arrow being disabled on the last page.
-        currentLeftBox = currentLeftBox + 3;
+        // The last page ends at the last box, so it may overlap the page before it.
+        currentLeftBox = Mathf.Min(currentLeftBox + 3, SelectionBoxes.Length - 3);
         PositionBoxes();
         EnableArrows();
     }
     public void ShiftLeft()
     {
-        // Has no bounds check, so it relies on the left arrow being disabled on the first page.
-        currentLeftBox = currentLeftBox - 3;
+        // Stops at the first box, since steps back from an overlapping last page are off the
+        // multiples of 3.
+        currentLeftBox = Mathf.Max(currentLeftBox - 3, 0);
         PositionBoxes();
         EnableArrows();
     }
@@ -76,8 +77,8 @@ public class SignedInCarousel : MonoBehaviour
             LeftButton.GetComponent<Button>().interactable = true;
             LeftButtonGlow.SetActive(true);
         }
-        // This equality only triggers when stepping by 3 lands exactly on Length - 3. For example,
-        // 9 boxes give pages 0, 3 and 6, and 6 == 9 - 3.
+        // ShiftRight stops at Length - 3, so this holds on the last page. For example, 8 boxes
+        // give pages 0, 3 and 5.
         if (currentLeftBox == (SelectionBoxes.Length-3))
         {
             RightButton.GetComponent<Button>().interactable = false;
