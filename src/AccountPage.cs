@@ -147,6 +147,7 @@ public class AccountPage : MonoBehaviour
         //auto validate email and username if preset
         if (PlayerPrefs.GetString("Email") != string.Empty)
         {
+            SignupEmailField.text = PlayerPrefs.GetString("Email");
             ValidateEmail();
         }
 
@@ -570,7 +571,7 @@ public class AccountPage : MonoBehaviour
         {
             // Allowed length is 6 to 100 characters. With either field empty the method returns
             // with no message and leaves PasswordsValidated as it was.
-            if (Password.Length < 6 || Password.Length > 100)
+            if (Password.Length < 6 || Password.Length > 100 || ConfirmPassword == "")
             {
                 if (Password != "" && ConfirmPassword != "")
                 {
@@ -580,7 +581,7 @@ public class AccountPage : MonoBehaviour
                     PasswordsValidated = false;
                 }
 
-                // length of password is outside bounds.
+                // length of password is outside bounds, or the confirmation is still empty.
                 return;
             }
 
@@ -638,12 +639,14 @@ public class AccountPage : MonoBehaviour
 
         field.text = InputValidator.GetComponent<InputValidator>().ValidatePasswordCharacters(input);
 
-        // Only the login fields are reset here; signup and change-email password fields keep their
-        // error tint until a non-password field is edited.
+        // The login and signup password fields are reset here; the change-email password field
+        // keeps its error tint.
         if (FieldsInvalid)
         {
             LoginUsernameField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
             LoginPasswordField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
+            SignupPasswordField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
+            SignupConfirmPasswordField.GetComponentInChildren<TextMeshProUGUI>(true).color = StandardInputColor;
 
             AccountNotFoundText.SetActive(false);
 
