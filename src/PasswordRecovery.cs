@@ -23,14 +23,13 @@ public class PasswordRecovery : MonoBehaviour
 
     /// <summary>
     /// Enter submits only if the field was focused on an earlier frame, since pressing Enter can
-    /// unfocus the field in the same frame. This path skips the IsEmail check that DoRecovery
-    /// makes.
+    /// unfocus the field in the same frame. It submits through DoRecovery and its IsEmail check.
     /// </summary>
     void Update()
     {
         if (AllowEnter && EmailInput.text != "" && Keyboard.current?.enterKey.wasPressedThisFrame == true)
         {
-            ControlCenter.instance.RecoverPassword(EmailInput.text);
+            DoRecovery();
             AllowEnter = false;
         } 
         else
