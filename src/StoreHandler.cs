@@ -200,7 +200,7 @@ public class StoreHandler : MonoBehaviour
     /// </summary>
     private IEnumerator DownloadImage(string MediaUrl, string Index) 
     {
-        UnityWebRequest request = UnityWebRequestTexture.GetTexture(MediaUrl); 
+        using UnityWebRequest request = UnityWebRequestTexture.GetTexture(MediaUrl); 
         yield return request.SendWebRequest();
         if (request.result != UnityWebRequest.Result.Success)
             LogHandler.LogWarning("DownloadImage Index: " + Index + " url: " + MediaUrl + "\n" + "error: " + request.error + " Extended error: " + request.downloadHandler.text

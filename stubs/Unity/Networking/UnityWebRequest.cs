@@ -2,7 +2,7 @@
 // network here, so a texture request completes at once with a blank texture.
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : System.IDisposable
     {
         public enum Result
         {
@@ -24,6 +24,10 @@ namespace UnityEngine.Networking
             downloadHandler.Complete();
             result = Result.Success;
             return new UnityWebRequestAsyncOperation { isDone = true };
+        }
+
+        public void Dispose()
+        {
         }
     }
 
