@@ -40,9 +40,8 @@ public class TabHandler : MonoBehaviour
     }
 
 
-    // GetComponentInChildren also searches this object, so this may return the tab's own
-    // RectTransform rather than a child's.
-    gameObject.GetComponentInChildren<RectTransform>().sizeDelta = GetComponent<RectTransform>().sizeDelta;
+    // GetComponentsInChildren lists this object first, so the first child's RectTransform is next.
+    gameObject.GetComponentsInChildren<RectTransform>()[1].sizeDelta = GetComponent<RectTransform>().sizeDelta;
   }
 
   public void OnToggleState(bool on)
