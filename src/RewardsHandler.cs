@@ -73,11 +73,10 @@ public class RewardsHandler : MonoBehaviour
     void Reset()
     {
         LogHandler.LogWarning("Resetting all items in Rewards menu");
-        GetStatsInProgress = false;
         ScreenSetup = false;
 
-        // This request is skipped if one is already in flight, because GetStatsInProgress was just
-        // cleared above.
+        // This request is skipped if one is already in flight; that one's result sets up the
+        // screen.
         RequestCurrentStats();
 
         foreach (RewardsItem item in RewardItems)
