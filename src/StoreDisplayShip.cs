@@ -17,6 +17,10 @@ public class StoreDisplayShip : MonoBehaviour
 
     public string SkinId;
     public string ShipType;
+    /// <summary>
+    /// The material copy that this preview made last, destroyed when the next copy replaces it.
+    /// </summary>
+    private Material SkinMaterial;
     // Start is called before the first frame update
     void Start()
     {
@@ -63,7 +67,8 @@ public class StoreDisplayShip : MonoBehaviour
         Material tempmat = ShipDesign.material;
         tempmat = new Material(tempmat);
         tempmat.SetTexture("Skin",AssetLabeler.instance.ShipTextureLabelsDict[SkinId]);
-        ShipDesign.material = tempmat;
+        Destroy(SkinMaterial);
+        ShipDesign.material = SkinMaterial = tempmat;
         // Ends in plain ship view, with the explosion, bullet and trail previews hidden.
         ToggleShipDisplays(true);
         ExplosionDisplay.gameObject.SetActive(false);
@@ -110,7 +115,8 @@ public class StoreDisplayShip : MonoBehaviour
         tempmat = new Material(tempmat);
         tempmat.SetTexture("Skin", AssetLabeler.instance.ShipTextureLabelsDict[SkinID]);
         this.SkinId = SkinID;
-        ShipDesign.material = tempmat;
+        Destroy(SkinMaterial);
+        ShipDesign.material = SkinMaterial = tempmat;
     }
     /// <summary>
     /// Dual-colour skins are whole sprites keyed by skin id, shown over a "White" texture so the
@@ -121,7 +127,8 @@ public class StoreDisplayShip : MonoBehaviour
         Material tempmat = ShipDesign.material;
         tempmat = new Material(tempmat);
         tempmat.SetTexture("Skin", AssetLabeler.instance.ShipTextureLabelsDict["White"]);
-        ShipDesign.material = tempmat;
+        Destroy(SkinMaterial);
+        ShipDesign.material = SkinMaterial = tempmat;
         ShipDesign.sprite = AssetLabeler.instance.ShipSpriteLabelsDict[SkinID];
     }
     public void ToggleShipDisplays(bool on)
