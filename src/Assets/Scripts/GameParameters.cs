@@ -20,10 +20,7 @@ namespace Assets.Scripts
         *  ________________________________________________________________________________________
         */
         public const double FPS100 = 1.0 / 100;
-        /// <summary>
-        /// This divides by 50, not 60, so it equals FPS50, which is 0.02.
-        /// </summary>
-        public const double FPS60 = 1.0 / 50;
+        public const double FPS60 = 1.0 / 60;
         public const double FPS50 = 1.0 / 50;
         public const double FPS30 = 1.0 / 30;
         public const double FPS25 = 1.0 / 25;
@@ -396,9 +393,12 @@ namespace Assets.Scripts
         public static int AsteroidPotentialAsteroids =
                 AsteroidsNumberSmallChildren * AsteroidsInitialNumberOf;
 
+        [DataMember]
+        public static int ShipBulletDamage = 10;
+
         /// <summary>
-        /// Health per asteroid size, from the bullet damage. ShipBulletDamage is declared later, so
-        /// every entry is 0 when the class initializes.
+        /// Health per asteroid size, from the bullet damage, which is declared just above so that
+        /// it is set before this initializer runs.
         /// </summary>
         [DataMember]
         public static int[] AsteroidHealthBySize = new int[] { ShipBulletDamage, ShipBulletDamage*2, ShipBulletDamage*2,
@@ -1175,9 +1175,6 @@ namespace Assets.Scripts
         [DataMember]
         public static int ShipSpawnRadius = 1500;
 
-        [DataMember]
-        public static int ShipBulletDamage = 10;
-
         /// <summary>
         /// The energy earned and displayed on the server when a ship is destroyed.  If the
         /// energy percent earned for a ship is equal to the value below, then a new power (buff) is given.
@@ -1774,30 +1771,28 @@ namespace Assets.Scripts
             // at index 80.
             ShipsAiStartIndex = MaxPlayerShips + bMaxExtraSpectators;
 
-            // AsteroidStartIndex uses MaxFreighters as it stands before the loop below sums
-            // FreighterCountByZone. On the first call that is 30, and 140 + 30 = 170. If the zone
-            // counts sum to a different total, the indices and MaxFreighters disagree until this
-            // method runs again.
-            AsteroidStartIndex = FreighterStartIndex + MaxFreighters;
-
-            // With the defaults, 170 + 550 = 720.
-            HealthCrystalStartIndex = AsteroidStartIndex + MaxAsteroids;
-
-            // MaxCrystals is not recomputed here, so it keeps MaxAsteroids / 4 from when it was
-            // initialized or deserialized. With the defaults, 550 / 4 = 137 by integer division,
-            // and 720 + 137 = 857.
-            BuffStartIndex = HealthCrystalStartIndex + MaxCrystals;
-
-            // MaxFreighters is rebuilt from the per-zone counts and replaces the value of 30. The
-            // default zone counts 12 + 8 + 5 + 3 also sum to 30.
+            // MaxFreighters is rebuilt from the per-zone counts and replaces the value of 30, before
+            // the indices below are derived from it. The default zone counts 12 + 8 + 5 + 3 sum
+            // to 28.
             MaxFreighters = 0;
 
             // An empty FreighterCountByZone leaves MaxFreighters at 0.
             for (var i = 0; i < FreighterCountByZone.Length; i++)
                 MaxFreighters += FreighterCountByZone[i];
 
+            // With the defaults, 140 + 28 = 168.
+            AsteroidStartIndex = FreighterStartIndex + MaxFreighters;
+
+            // With the defaults, 168 + 550 = 718.
+            HealthCrystalStartIndex = AsteroidStartIndex + MaxAsteroids;
+
+            // MaxCrystals is not recomputed here, so it keeps MaxAsteroids / 4 from when it was
+            // initialized or deserialized. With the defaults, 550 / 4 = 137 by integer division,
+            // and 718 + 137 = 855.
+            BuffStartIndex = HealthCrystalStartIndex + MaxCrystals;
+
             // The total pool size used for all space objects. With the defaults, 140 + 550 + 137 +
-            // 30 + 30 = 887.
+            // 28 + 30 = 885.
             MaxSpaceObjects = MaxShips + MaxAsteroids + MaxCrystals + MaxFreighters + MaxBuffsInSpace;
 
             // Logs the build names and every derived value, so a client and a server can be
