@@ -104,9 +104,9 @@ namespace Assets.Scripts
                 gameController.LastMsgReceived = Time.fixedTime;
 
                 LogHandler.Log("Desktop Client Network starting up");
-                // The local websocket host is opened on the same port number the client then
-                // connects to.
-                hostId = NetworkTransport.AddWebsocketHost(topology, GameController.ServerPort);
+                // The local websocket host takes any free port; the client then connects to the
+                // server's port.
+                hostId = NetworkTransport.AddWebsocketHost(topology, 0);
 
                 byte error;
                 connectionId = NetworkTransport.Connect(hostId, GameController.ServerIP, clientPort, 0, out error);
@@ -278,19 +278,20 @@ namespace Assets.Scripts
                             {
                                 // A parsed sequence number of 0 always passes and never updates
                                 // LastSeqRx; any other number must be newer than the last one
-                                // seen, so older or repeated packets are dropped.
-                                if (seqNumber == 0 || seqNumber > WebRTC.LastSeqRx) // watch out for parse failure which returns 0
+                                // seen, so older or repeated packets are dropped. Without a
+                                // WebRTC object no number is kept and every packet passes.
+                                if (seqNumber == 0 || WebRTC == null || seqNumber > WebRTC.LastSeqRx) // watch out for parse failure which returns 0
                                 {
                                     // Example: LastSeqRx 10 and seqNumber 13 gives a delta of 2,
                                     // meaning packets 11 and 12 were not seen.
-                                    int delta = seqNumber - WebRTC.LastSeqRx - 1;// report on one less than the delta
+                                    int delta = WebRTC == null ? 0 : seqNumber - WebRTC.LastSeqRx - 1;// report on one less than the delta
                                     if (delta > 0)
                                     {
                                         LogHandler.LogWarning(string.Format(
                                     "reliable Missed {0} WebRTC packets from server seqNum {1} LastSeqRx {2} ",
                                     seqNumber - WebRTC.LastSeqRx - 1, seqNumber, WebRTC.LastSeqRx));
                                     }
-                                    if (seqNumber != 0)
+                                    if (seqNumber != 0 && WebRTC != null)
                                     {
                                         WebRTC.LastSeqRx = seqNumber;
                                     }
@@ -300,7 +301,7 @@ namespace Assets.Scripts
                                         // receivedSize 50 and the colon at index 3, 46 bytes
                                         // starting at offset 4 are decompressed.
                                         networkClient.RxDataMsg(RxBuffer, index + 1,
-                                            receivedSize - (index + 1), false, false);
+                                            receivedSize - (index + 1), true, false);
                                     }
                                     else
                                     {
@@ -589,7 +590,7 @@ namespace Assets.Scripts
             lps = Math.Min(lps, GameParameters.NetworkClientThrottleMax);
             // The ping carries the local send time. The server echoes it back and HandlePing turns
             // the difference into the round trip in milliseconds.
-            string str = string.Format("PING:{0}:{1}:{2}", Time.fixedTime, WebRTC.LastSeqRx, lps);
+            string str = string.Format("PING:{0}:{1}:{2}", Time.fixedTime, WebRTC?.LastSeqRx ?? 0, lps);
             try
             {
                 Send(str);
