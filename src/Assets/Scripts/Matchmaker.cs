@@ -404,9 +404,9 @@ namespace Assets.Scripts
                         if (String.IsNullOrEmpty(result))
                         {
                             LogHandler.Log("Key Lock not found");
-                            // The lock vanished between the write and the read, so it is written
-                            // again.
-                            PickServerState = PickServerStates.WriteLockKey;
+                            // The lock vanished between the write and the read, so a fresh one is
+                            // written and again needs both confirming reads.
+                            PickServerState = PickServerStates.GenerateKey;
                         }
                         else if (result != OurLockKey)
                         {
@@ -435,8 +435,9 @@ namespace Assets.Scripts
 
                     }, (string error) =>
                     {
-                        LogHandler.LogError("Unable to confirm lock key will retry write. Read error: " + error);
-                        PickServerState = PickServerStates.WriteLockKey;
+                        LogHandler.LogError("Unable to confirm lock key will retry. Read error: " + error);
+                        ControlCenter.instance.LogOutDummyPlayerLogInCurrentPlayer();
+                        PickServerState = PickServerStates.WaitBeforeDeadman;
                     });
                     break;
                 case PickServerStates.StartNewServer:
