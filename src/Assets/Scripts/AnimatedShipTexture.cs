@@ -26,9 +26,9 @@ namespace Assets.Scripts
 
         public void BuildFrames()
         {
-            // A count above 1 means frames were already built; a single-frame or failed load runs
-            // again on the next call.
-            if (TotalFrameCount > 1)
+            // A count above 0 means frames were already built; a failed load runs again on the
+            // next call.
+            if (TotalFrameCount > 0)
                 return;  //already done
             LogHandler.Log("BuildFrames for " + Name);
             //skins should be in folder Textures\<Name>, names ending with number 0..n
@@ -54,10 +54,11 @@ namespace Assets.Scripts
                     // 2 whatever order LoadAll returns.
                     AllTextures[num] = Textures[i];
                 }
-                // With a frame count of 4, suffixes 0,1,1,3 leave slot 2 empty; this pass logs
-                // each gap.
+                // With a frame count of 4, suffixes 0,1,1,3 leave slot 2 empty; this pass fails
+                // the load at the first gap, as a bad suffix does.
                 for (int i = 0; i < TotalFrameCount; i++)
-                    LogHandler.Assert((AllTextures[i] != null), string.Format("Missing frame for {0} at {1}", SkinFolder, i));
+                    if (AllTextures[i] == null)
+                        throw new System.IO.InvalidDataException(string.Format("Missing frame for {0} at {1}", SkinFolder, i));
             }
             catch (System.Exception e)
             {
