@@ -65,14 +65,15 @@ namespace Assets.Scripts
             }
             // Reverses the getter: the first 8 hex digits are the address, and everything after is
             // the port. IPAddress(long) reads the value in the same host byte order, so strings
-            // made by the getter round-trip. Errors are only logged, and if the port part fails,
-            // ServerIP has already been replaced.
+            // made by the getter round-trip. Errors are only logged, and leave both ServerIP and
+            // ServerPort as they were.
             set
             {
                 try
                 {
+                    int port = int.Parse(value.Substring(8), NumberStyles.AllowHexSpecifier);
                     ServerIP = new IPAddress(long.Parse(value.Substring(0,8), NumberStyles.AllowHexSpecifier)).ToString();
-                    ServerPort = int.Parse(value.Substring(8), NumberStyles.AllowHexSpecifier);
+                    ServerPort = port;
                     LogHandler.LogWarning($"Converted hex string {value} to {ServerIP}:{ServerPort} ");
                 }
                 catch (Exception e)

@@ -18,7 +18,7 @@ namespace Assets.Scripts
 
         public static void Deserialize(string jsonString)
         {
-            JsonConvert.DeserializeObject<GameParameters>(jsonString);
+            JsonConvert.DeserializeObject<PlayerData>(jsonString);
         }
     }
 }

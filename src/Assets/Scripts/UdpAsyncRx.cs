@@ -49,7 +49,7 @@ namespace Assets.Scripts
                 catch (System.Exception ex)
                 {
                     LogHandler.Log($" **** UdpAsyncRx failed: {ex}");
-                    throw ex;
+                    break;
                 }
             }
             LogHandler.Log($"**** UdpAsyncRx EXIT: ");
