@@ -553,10 +553,9 @@ namespace Assets.Scripts
                         thrustInput = true;
                         boosting = true;
 
-                        // This uses the opposite sign from CollectCrystals: a bearing above 90
-                        // sets rotateRight here. The turn correction inside the window therefore
-                        // runs the other way.
-                        rotateRight = rotateDirection - 90 > 0;
+                        // As in CollectCrystals, a bearing above 90 turns left, toward the cover
+                        // point.
+                        rotateRight = rotateDirection - 90 < 0;
                         rotateLeft = !rotateRight;
                     }
                 }
@@ -872,9 +871,7 @@ namespace Assets.Scripts
                             rotateLeft = false;
                         }
                         DistanceToTargetSquared = (ship.transform.position - ship.MyTarget.transform.position).sqrMagnitude;
-                        // AIGetCloserDistance is compared against a squared distance without being
-                        // squared itself.
-                        if (DistanceToTargetSquared > GameParameters.AIGetCloserDistance)
+                        if (DistanceToTargetSquared > GameParameters.AIGetCloserDistance * GameParameters.AIGetCloserDistance)
                         {
                             thrustInput = true;
                             boosting = true;
@@ -921,9 +918,9 @@ namespace Assets.Scripts
                 Vector2 relativePoint = (Vector2)ship.MyTarget.transform.position - (Vector2)ship.transform.position;
                 float angle = Mathf.Atan2(relativePoint.y, relativePoint.x) * Mathf.Rad2Deg;
                 float positiveAngle = angle < 0 ? 360 + angle : angle;
-                // The check uses ship rotation minus bearing plus 90, so an exact alignment gives
-                // 0. It does not wrap around at 360.
-                if (Mathf.Abs(ship.GetRotation() - positiveAngle + 90) > 0.25f)
+                // The bearing relative to the ship's heading is 90 when aligned, wrapped into
+                // 0..360 so that headings either side of 0 compare alike.
+                if (Mathf.Abs((positiveAngle - ship.GetRotation() + 360.0f) % 360.0f - 90) > 0.25f)
                 {
                     rotateDirection = ((positiveAngle - ship.GetRotation() + 360.0f) % 360.0f);//+360 is to make sure negatives dont mess up
 
@@ -1292,7 +1289,7 @@ namespace Assets.Scripts
                     {
                         if (rayCastHit.GetComponentInParent<Asteroid>() != null)
                         {
-                            rayCastHit = rayCastHit.GetComponentInParent<GameObject>();
+                            rayCastHit = rayCastHit.GetComponentInParent<Asteroid>().gameObject;
                         }
                     }
 

@@ -49,8 +49,11 @@ namespace Assets.Scripts
         void OnDestroy()
         {
             // Clears the static reference so that nothing reaches this instance after it is
-            // destroyed.
-            instance = null;
+            // destroyed, unless a newer handler has already taken it.
+            if (instance == this)
+            {
+                instance = null;
+            }
         }
 
         void FixedUpdate()
@@ -456,7 +459,7 @@ namespace Assets.Scripts
                     if (at == gameController.LastAsteroidIdSent) break; //I have sent all asteroids
                     int index = gameController.LastAsteroidIdSent + GameParameters.AsteroidStartIndex;
                     Asteroid asteroid = (Asteroid)AllSpaceGameObjects[index];
-                    if (asteroid.HasBeenActive && asteroid.gameObject.activeSelf)
+                    if (asteroid != null && asteroid.HasBeenActive && asteroid.gameObject.activeSelf)
                     {
                         //Control isVisible, depending on gameObject.active
                         var isVisible = asteroid.gameObject.activeSelf ? 0 : 1;
