@@ -205,7 +205,7 @@ namespace Assets.Scripts {
                 mNetwork.Update();
                 int reads = 0;
                 // Only the last unreliable packet from each connection id is kept this frame.
-                // Earlier ones overwrite each other and are counted in reads.
+                // Earlier ones are released and counted in reads.
                 Dictionary<Int16, NetworkEvent> syncs = new Dictionary<Int16, NetworkEvent>();
                 NetworkEvent networkEvent;
                 // mNetwork is checked again on each pass because StartServer or Reset inside the
@@ -273,6 +273,7 @@ namespace Assets.Scripts {
                         case NetEventType.UnreliableMessageReceived:
                             Int16 key = networkEvent.ConnectionId.id;
                             if (syncs.ContainsKey(key)) {
+                                syncs[key].MessageData?.Dispose();
                                 syncs[key] = networkEvent;
                             } else {
                                 syncs.Add(key, networkEvent);
@@ -377,7 +378,7 @@ namespace Assets.Scripts {
                         // 14, 2 tossed gives 14-10-2 = 2, which is more than 1, so one packet is
                         // reported lost.
                         if (seqNum - LastSeqRx - packetsTossed  > 1) {
-                            LogHandler.LogWarning(string.Format("Missed {0} WebRTC packets from server seqNum {1} LastSeqRx {2} ",((seqNum - LastSeqRx - 1)), seqNum, LastSeqRx));
+                            LogHandler.LogWarning(string.Format("Missed {0} WebRTC packets from server seqNum {1} LastSeqRx {2} ",((seqNum - LastSeqRx - 1 - packetsTossed)), seqNum, LastSeqRx));
                         }
                         if (seqNum != 0) {
                             LastSeqRx = seqNum;
