@@ -173,6 +173,49 @@ public class MatchTests : SceneTest
         Assert.Equal(0, gc.CameraFollowID);
     }
 
+    [Fact]
+    public void WebRtc_ASilentLinkIsShutDownWhileTheWebsocketTalks()
+    {
+        JoinGame();
+        Byn.Awrtc.IBasicNetwork room = Byn.Awrtc.Unity.UnityCallFactory.Instance.CreateBasicNetwork(string.Empty, new Byn.Awrtc.IceServer[0]);
+        room.StartServer("MatchTests" + port);
+        WebRTCclass webRtc = (WebRTCclass)typeof(NetworkClient).GetField("WebRTC", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(NetworkClient.networkClient);
+        Send("W:MatchTests" + port);
+        RunUntil(() => webRtc.Operational);
+        RunUntil(() =>
+        {
+            Send("P:0:0:0:-1"); // pings over the websocket, nothing over WebRTC
+            return webRtc.IsShutdown;
+        });
+        room.Dispose();
+    }
+
+    [Fact]
+    public void WithoutWebRtc_TheWebsocketsMessagesAreRead()
+    {
+        GameParameters.NetworkUseWebRTC = false; // as title data may set it
+        try
+        {
+            JoinGame();
+            Send("H:All pilots to the zone");
+            RunUntil(() => BroadcastText.instance.gameObject.activeSelf);
+            Assert.Equal("All pilots to the zone", BroadcastText.instance.GetComponent<TMPro.TMP_Text>().text);
+        }
+        finally
+        {
+            GameParameters.NetworkUseWebRTC = true;
+        }
+    }
+
+    [Fact]
+    public void UpdateConstants_OneCallLaysTheRangesOutWithinThePool()
+    {
+        GameParameters.MaxFreighters = 30; // as the class holds it before the first call
+        GameParameters.UpdateConstants();
+        Assert.Equal(GameParameters.FreighterStartIndex + GameParameters.MaxFreighters, GameParameters.AsteroidStartIndex);
+        Assert.Equal(GameParameters.MaxSpaceObjects, GameParameters.BuffStartIndex + GameParameters.MaxBuffsInSpace);
+    }
+
 
     [Fact]
     public void IsInsideRedZone_FollowsTheZonePlaceZonesHolds()

@@ -22,10 +22,12 @@ public class PlayTests : SceneTest
     public PlayTests()
     {
         PlayFabStandIn.GameServerPort = port;
+        GameParameters.cTimeBetweenClientDisconnectsDeadWebRTC *= 6; // WebRTC's silence is timed by the frames, the server sends in real time
     }
 
     public override void Dispose()
     {
+        GameParameters.cTimeBetweenClientDisconnectsDeadWebRTC /= 6;
         server?.Kill();
         server?.WaitForExit();
         base.Dispose();
@@ -188,12 +190,38 @@ public class PlayTests : SceneTest
     }
 
     [Fact]
+    public void Matchmaking_WhenConfirmingReadsOfTheLockFailTheSearchGoesBackThroughTheDeadlineCheck()
+    {
+        MenuJobsTests.Pilot("ann");
+        ControlCenter cc = ControlCenter.instance;
+        string dummy = null;
+        int checks = 0;
+        Application.logMessageReceived += (line, trace, type) =>
+        {
+            if (line.Contains("WriteLockKey done"))
+            {
+                dummy = cc.DummyPlayerEntityId;
+                cc.DummyPlayerEntityId = "elsewhere"; // the confirming read finds no lock: a read error
+            }
+            else if (line.Contains("Unable to confirm lock key"))
+            {
+                cc.DummyPlayerEntityId = dummy; // writes still go through
+            }
+            checks += line.Contains("WaitingBeforeDeadmanCheck done") ? 1 : 0;
+        };
+        Run("call UIHandler.JoinGameNow");
+        Until(() => checks == 2);
+    }
+
+    [Fact]
     public void AsteroidsFromTheSnapshotsTakeBullets_ACrystalDroppedAtBobsDeathHealsUsOnce()
     {
         Play("600");
         Until(() => Gc.AllSpaceGameObjects[GameParameters.AsteroidStartIndex] is Asteroid && Gc.AllSpaceGameObjects[GameParameters.AsteroidStartIndex + GameParameters.AsteroidsInitialNumberOf - 1] is Asteroid);
         Asteroid asteroid = Gc.AllSpaceGameObjects.OfType<Asteroid>().First(a => !SpaceObject.IsOutOfMap(a.GetPosition() * 1.1f));
         Assert.Equal(SpaceObject.AsteroidType.AsteroidXL, asteroid.asteroidType);
+        asteroid.TakeDamage(GameParameters.ShipBulletDamage, Gc.PlayerShipID);
+        Assert.True(asteroid.gameObject.activeSelf); // one bullet does not break an XL asteroid
         Ours.SetPosition(asteroid.GetPosition() - new Vector2(0, 30));
         Ours.SetAngle(0);
         Run("key Space down");
