@@ -142,7 +142,8 @@ public class BuffInventoryHandler : MonoBehaviour
                     SelectionArrowTransform.transform.position = LitBuffsGameObjects[_selectedBuff].transform.GetChild(0).transform.position;
                 }
             }
-            if (InputHandler.InputMap.UI.Select.triggered)
+            // Only a lit buff, one the ship owns, can be selected.
+            if (InputHandler.InputMap.UI.Select.triggered && LitBuffsGameObjects[_selectedBuff].activeInHierarchy)
             {
                 BuffSelected(_selectedBuff);
             } else if (InputHandler.InputMap.UI.Back.triggered)
