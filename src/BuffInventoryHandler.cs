@@ -146,6 +146,7 @@ public class BuffInventoryHandler : MonoBehaviour
             if (InputHandler.InputMap.UI.Select.triggered && LitBuffsGameObjects[_selectedBuff].activeInHierarchy)
             {
                 BuffSelected(_selectedBuff);
+                mouseInTheHouse = false;
             } else if (InputHandler.InputMap.UI.Back.triggered)
             {
                 OpenClosePopup(false);
