@@ -558,6 +558,12 @@ public class CameraFollow : MonoBehaviour
         // Note this list will not have the names
         var sortedShipIds = GetSortedActiveShipsIds();
 
+        // With no ship but our own left there is nothing to step to, so the watched ship stays.
+        if (!sortedShipIds.Exists(id => id != GameController.instance.PlayerShipID))
+        {
+            return;
+        }
+
         // Start in the list
         // Here the currentlyWatching may not be an alive ship
         // What we really want is to go to the ship with the lowest ID

@@ -57,10 +57,10 @@ public class MatchTests : SceneTest
         return new AllShipsPositionsClass(position, health, 0, 0, shields, angle, velocity, ThrusterStateEnum.OFF, null, -1, WeaponSelectedEnum.None, 0, false, false, null);
     }
 
-    // A SyncClients snapshot as the server sends it, every ship alive.
-    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, BuffStatusClass> buffs = null, Dictionary<int, int> respawns = null)
+    // A SyncClients snapshot as the server sends it, every ship alive unless told who killed whom.
+    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, BuffStatusClass> buffs = null, Dictionary<int, int> respawns = null, int[] alive = null)
     {
-        int[] alive = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
+        alive = alive ?? Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
         return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, buffs, null, respawns, positions.Count, null);
     }
 
@@ -173,6 +173,22 @@ public class MatchTests : SceneTest
         Assert.Equal(0, gc.CameraFollowID);
     }
 
+    [Fact]
+    public void Spectate_WithNoOtherShipLeftTheCameraStays()
+    {
+        GameController gc = JoinGame();
+        Ships(gc);
+        int[] killed = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
+        killed[0] = 1;
+        killed[1] = 0;
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass>(), alive: killed)); // both ships dead
+        int watched = gc.CameraFollowID;
+        Assert.Equal("", Commands.Execute("call SpectateButton:Button.onClick.Invoke"));
+        killed[0] = GameParameters.PlayerNotSeenYetFromServer;
+        gc.HandleOcc(Sync(3, new Dictionary<int, AllShipsPositionsClass>(), alive: killed)); // only ours not marked killed
+        Assert.Equal("", Commands.Execute("call SpectateButton:Button.onClick.Invoke"));
+        Assert.Equal(watched, gc.CameraFollowID);
+    }
 
     [Fact]
     public void IsInsideRedZone_FollowsTheZonePlaceZonesHolds()
