@@ -143,7 +143,7 @@ public class MatchTests : SceneTest
     }
 
     [Fact]
-    public void Buff_DroppedOnOurShipIsPickedUpAndShownInItsSlot()
+    public void Buff_DroppedOnOurShipIsPickedUpAndShownInItsSlot_AnUnownedOneCannotBeSelected()
     {
         GameController gc = JoinGame();
         Ship[] ships = Ships(gc);
@@ -157,6 +157,13 @@ public class MatchTests : SceneTest
         Assert.Equal(Buff.BuffType.BuffFireRate, ships[0].Buffs[0]);
         Assert.Equal("BuffFireRate", BuffUIManager.instances[0].BuffNameText.text);
         Assert.Equal("BuffFireRate", BuffUIManager.instances[0].GetComponent<Image>().overrideSprite.name);
+
+        Commands.Execute("call BuffInventory0:BuffInventoryHandler.ToggleBuffInventoryPopup");
+        Commands.Execute("key Enter down"); // select at once, on the first buff, which the ship does not own
+        EngineHost.Step(1f / 60f);
+        Commands.Execute("key Enter up");
+        EngineHost.Step(1f / 60f);
+        Assert.Equal(Buff.BuffType.BuffFireRate, ships[0].Buffs[0]);
     }
 
     [Fact]
