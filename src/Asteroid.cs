@@ -228,7 +228,7 @@ using System.Security.Cryptography.X509Certificates;
             {
                // A spawn point inside the red zone is dropped for good, so later calls stop
                // retrying it.
-               if (IsInsideRedZone(0))
+               if (IsInsideRedZone(asteroid.Position, 0))
                {
                   // Get rid of the asteroid spawn so no more respawn attempts
                   gameController.AllAsteroidsSpawnInfo[SpaceObjectId - GameParameters.AsteroidStartIndex] = null;
