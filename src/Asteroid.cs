@@ -61,7 +61,7 @@ using System.Security.Cryptography.X509Certificates;
       void Update()
       {
          location = transform.position;
-         angle = transform.rotation.z;
+         angle = transform.rotation.eulerAngles.z;
 
          SpaceObjectUpdate();
       }

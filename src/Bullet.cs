@@ -48,7 +48,7 @@ public class Bullet : SpaceObject
     void Update()
     {
         location = transform.position;
-        angle = transform.rotation.z;
+        angle = transform.rotation.eulerAngles.z;
         SpaceObjectUpdate();
     }
 

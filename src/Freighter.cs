@@ -88,7 +88,7 @@ public class Freighter : SpaceObject
     private void Update()
     {
         location = transform.position;
-        angle = transform.rotation.z;
+        angle = transform.rotation.eulerAngles.z;
 
         // Single set up for our child sprites to follow our lead
         foreach (var animator in ThrustAnimators)

@@ -922,8 +922,7 @@ public class Ship : SpaceObject
         {
             VictoryBehavior();
         }
-        // transform.rotation.z is the quaternion z component, not an angle in degrees.
-        angle = transform.rotation.z;
+        angle = transform.rotation.eulerAngles.z;
         location = transform.position;
         MyId = SpaceObjectId;
         // dont' do super updates, like rotations and forces because we're setting them directly in Server2Client for player sent commands
