@@ -67,6 +67,8 @@ public class MatchStatsItem : MonoBehaviour
 
     IEnumerator WaitAnimationOverAndLoop()
     {
+        // Play takes effect at the animator's next update, so the clip is read a frame later.
+        yield return null;
 
         // Grab the length of the current animation clip of the deathExplosionAnimator and store it in AnimationDuration
         float AnimationDuration = deathExplosionAnimator.GetCurrentAnimatorClipInfo(0)[0].clip.length;
