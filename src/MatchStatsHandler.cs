@@ -118,6 +118,8 @@ public class MatchStatsHandler : MonoBehaviour
 
     IEnumerator WaitAnimationOverAndLoop()
     {
+        // Play takes effect at the animator's next update, so the clip is read a frame later.
+        yield return null;
 
         // Grab the length of the current animation clip of the CauseOfDeathAnimator and store it in AnimationDuration
         float AnimationDuration = CauseOfDeathAnimator.GetCurrentAnimatorClipInfo(0)[0].clip.length;
