@@ -102,9 +102,9 @@ public class MatchStatsHandler : MonoBehaviour
         {
             for (int i = 0; i < (history.Count - _lastKillHistorySize); i++)
             {
-                // Placement counts from the number of new kills; with a baseline of 5 and 7
-                // entries, the new rows get 2 and 3.
-                InsertKillItem(history[_lastKillHistorySize + i], history.Count - _lastKillHistorySize + i);
+                // Placement counts down as in InitializeMatchStats; with a baseline of 5 and 7
+                // entries, the new rows get 2 and 1.
+                InsertKillItem(history[_lastKillHistorySize + i], history.Count - _lastKillHistorySize - i);
             }
             _lastKillHistorySize = history.Count;
         }
