@@ -98,7 +98,7 @@ public class MatchStatsHandler : MonoBehaviour
         List<KillInfo> history = GameController.instance.KillHistory;
 
         // we need to revise our rankings
-        if (_lastKillHistorySize > 0 && history.Count > _lastKillHistorySize)
+        if (StatsLoaded && history.Count > _lastKillHistorySize)
         {
             for (int i = 0; i < (history.Count - _lastKillHistorySize); i++)
             {
