@@ -144,13 +144,13 @@ public class Radar : MonoBehaviour
         GameObject safeCenterPoint = PlaceZones.instance.safeZone;
         // RotationForPointer also rewrites the distance text. The bounty call below overwrites the
         // text with the bounty distance whenever a bounty is active.
-        Vector3 rotVector = RotationForPointer(safeCenterPoint.transform.position);
+        Vector3 rotVector = RotationForPointer(safeCenterPoint.transform.position, true);
         PointerObject.transform.localEulerAngles = rotVector;
 
         if (bElimination)
         {
             Vector2 bountyPos = gameController.AllSpaceGameObjects[bountySpaceObjectId].GetPosition();
-            rotVector = RotationForPointer(bountyPos);
+            rotVector = RotationForPointer(bountyPos, false);
             BountyPointerObject.transform.localEulerAngles = rotVector;
 
             //update the distancce to place pointer
@@ -178,15 +178,18 @@ public class Radar : MonoBehaviour
         RenderTexture.transform.rotation = Quaternion.identity;
     }
 
-    Vector3 RotationForPointer(Vector2 targetPostion)
+    Vector3 RotationForPointer(Vector2 targetPostion, bool toZoneEdge)
 	{
         GameObject safeCenterPoint = PlaceZones.instance.safeZone;
         Vector2 dirPoint = (Vector2)player.transform.position;
         Vector2 dir = (targetPostion - dirPoint);
         float distance = Vector2.Distance(dirPoint, targetPostion);
-        // The safe zone's world X scale is taken away from the distance, so the reading drops
-        // toward the zone edge instead of its centre.
-        distance -= safeCenterPoint.transform.lossyScale.x;
+        // For the safe zone, its world X scale is taken away from the distance, so the reading
+        // drops toward the zone edge instead of its centre.
+        if (toZoneEdge)
+        {
+            distance -= safeCenterPoint.transform.lossyScale.x;
+        }
 
         MilesAwayFromZone = distance * 1.0936f;
         DistanceMeter.text = Math.Max(0, Math.Round(MilesAwayFromZone, 1)).ToString("N1") + " Yards";

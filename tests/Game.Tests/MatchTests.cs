@@ -58,10 +58,10 @@ public class MatchTests : SceneTest
     }
 
     // A SyncClients snapshot as the server sends it, every ship alive unless told who killed whom.
-    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, BuffStatusClass> buffs = null, Dictionary<int, int> respawns = null, int[] alive = null)
+    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, BuffStatusClass> buffs = null, Dictionary<int, int> respawns = null, int[] alive = null, int[] bounties = null)
     {
         alive = alive ?? Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
-        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, buffs, null, respawns, positions.Count, null);
+        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, buffs, null, respawns, positions.Count, bounties);
     }
 
     // Our ship 0 and another player's ship 1, as the server's ship slot, CreateShip and first sync make them.
@@ -195,6 +195,21 @@ public class MatchTests : SceneTest
         gc.HandleOcc(Sync(3, new Dictionary<int, AllShipsPositionsClass>(), alive: killed)); // only ours not marked killed
         Assert.Equal("", Commands.Execute("call SpectateButton:Button.onClick.Invoke"));
         Assert.Equal(watched, gc.CameraFollowID);
+    }
+
+    [Fact]
+    public void Radar_TheMeterShowsTheDistanceToOurBounty()
+    {
+        GameController gc = JoinGame();
+        Ship[] ships = Ships(gc);
+        Send("B:0=Ann(,,,,,,)");
+        RunUntil(() => !gc.InPregame);
+        int[] bounties = Enumerable.Repeat(-1, GameParameters.MaxShips).ToArray();
+        bounties[0] = 1;
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [1] = Entry(ships[0].GetPosition() + new Vector2(0, 100), 100, 0, 0, Vector2.zero) }, bounties: bounties));
+        EngineHost.Step(1f / 60f);
+        Assert.Equal(1, gc.BountySpaceObjectId);
+        Assert.Equal("109.4 Yards", Radar.instance.DistanceMeter.text); // 100 units
     }
 
     [Fact]
