@@ -201,8 +201,7 @@ public class BountyDisplay : MonoBehaviour
         {
             // Server only, assigns bounty to anyone. Just checks if they are dead.
             LogHandler.Assert(GameController.instance.Bounties != null, "Bounties null");
-            // This assert always fails, so every call also logs it.
-            LogHandler.Assert(false, "Only assign bounties on server");
+            LogHandler.Assert(!GameController.GameIsClient, "Only assign bounties on server");
 
             GameController gc = GameController.instance;
 
