@@ -146,7 +146,7 @@ public class BountyDisplay : MonoBehaviour
 
                 if (theShipBounty != null)
                 {
-                    LogHandler.Assert(theShipBounty.myType == SpaceObject.SpaceObjectType.Ship, "Bounty is not a ship! {BountySpaceObjectId}");
+                    LogHandler.Assert(theShipBounty.myType == SpaceObject.SpaceObjectType.Ship, $"Bounty is not a ship! {BountySpaceObjectId}");
 
                     if (theShipBounty.myType == SpaceObject.SpaceObjectType.Ship)
                     {
