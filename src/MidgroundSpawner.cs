@@ -145,11 +145,11 @@ public class MidgroundSpawner : MonoBehaviour
                     var max = mgAsset?.MaxLayer ?? -1;
                     if (max == -1)
                     {
-                        max = SpawnTemplates.Count - 1;
+                        max = SpawnTemplates.Count;
                     }
 
                     // The int range excludes max, so with the defaults on four layers the result
-                    // is 1 or 2, never the last layer.
+                    // is 1, 2 or 3.
                     var renderingLayer = printMap ? MapDetails[i].Layer : Random.Range(min, max);
 
                     var mgSprite = newObject.GetComponent<SpriteRenderer>();
