@@ -623,8 +623,8 @@ public class Ship : SpaceObject
                 // Enum.Parse throws if the key is not an IonTextures member name.
                 IonTextureSelection = (IonTextures)Enum.Parse(typeof(IonTextures), myDisplayInfo.ShipIonTrailKey);
             }
-            SetTrailColor(myRenderer.color);
             ShipCosmeticSetup();
+            SetTrailColor(myRenderer.color);
         }
         if (Buff.IsBuffSlotted(SpaceObjectId, Buff.BuffType.BuffCloak))
         {
