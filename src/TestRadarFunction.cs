@@ -15,7 +15,8 @@ public class TestRadarFunction : MonoBehaviour
     {
       if (UnityEngine.InputSystem.Keyboard.current?.spaceKey.wasPressedThisFrame ?? false)
       {
-        RTImage(gameObject.GetComponent<Camera>());
+        // The texture is not kept, so it is released at once.
+        Destroy(RTImage(gameObject.GetComponent<Camera>()));
       }
     }
   }
