@@ -132,6 +132,11 @@ public class CameraFollow : MonoBehaviour
                     }
                 } // More than 10 seconds into the game
             } // Ship is not alive
+            else
+            {
+                // The ship is alive again, so a sync wait that was running has ended.
+                timeStopWaitingforSync = 0;
+            }
         }
 
         // Checked again because the ChangeCamera calls above may have changed currentlyWatching.
