@@ -109,7 +109,8 @@ internal class InputHandler : MonoBehaviour
             return;//not any input yet
         }
 
-        if (DebugModifiersPressed() && Keyboard.current.xKey.wasPressedThisFrame)
+        // In a game the same keys are the X mode command below.
+        if (DebugModifiersPressed() && Keyboard.current.xKey.wasPressedThisFrame && (!UIHandler.InGame || GameController.instance == null))
         {
             LogHandler.Log(" X debug pressed");
             OpenInFileBrowser.Test();
