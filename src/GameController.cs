@@ -683,9 +683,9 @@ public class GameController : MonoBehaviour
         PlaceShipSpawns();
         for (int i = 0; i < GameParameters.MaxShips; i++)
         {
-            // The int overload of Random.Range excludes its upper bound, so the last remaining
-            // position is never picked while more than one is left. Range(0, 0) returns 0.
-            var loc = UnityEngine.Random.Range(0, ShipSpawnPositions.Count - 1);
+            // The int overload of Random.Range excludes its upper bound, so any remaining
+            // position may be picked.
+            var loc = UnityEngine.Random.Range(0, ShipSpawnPositions.Count);
             AllShipsStartLocations[i] = ShipSpawnPositions[loc];
             // Each picked position is removed, so no two ships share a start location. This needs
             // exactly MaxShips positions, which PlaceShipSpawns builds.
