@@ -142,9 +142,11 @@ public class BuffInventoryHandler : MonoBehaviour
                     SelectionArrowTransform.transform.position = LitBuffsGameObjects[_selectedBuff].transform.GetChild(0).transform.position;
                 }
             }
-            if (InputHandler.InputMap.UI.Select.triggered)
+            // Only a lit buff, one the ship owns, can be selected.
+            if (InputHandler.InputMap.UI.Select.triggered && LitBuffsGameObjects[_selectedBuff].activeInHierarchy)
             {
                 BuffSelected(_selectedBuff);
+                mouseInTheHouse = false;
             } else if (InputHandler.InputMap.UI.Back.triggered)
             {
                 OpenClosePopup(false);

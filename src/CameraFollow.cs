@@ -132,6 +132,11 @@ public class CameraFollow : MonoBehaviour
                     }
                 } // More than 10 seconds into the game
             } // Ship is not alive
+            else
+            {
+                // The ship is alive again, so a sync wait that was running has ended.
+                timeStopWaitingforSync = 0;
+            }
         }
 
         // Checked again because the ChangeCamera calls above may have changed currentlyWatching.
@@ -557,6 +562,12 @@ public class CameraFollow : MonoBehaviour
         // Select next in the sorted list
         // Note this list will not have the names
         var sortedShipIds = GetSortedActiveShipsIds();
+
+        // With no ship but our own left there is nothing to step to, so the watched ship stays.
+        if (!sortedShipIds.Exists(id => id != GameController.instance.PlayerShipID))
+        {
+            return;
+        }
 
         // Start in the list
         // Here the currentlyWatching may not be an alive ship

@@ -98,13 +98,13 @@ public class MatchStatsHandler : MonoBehaviour
         List<KillInfo> history = GameController.instance.KillHistory;
 
         // we need to revise our rankings
-        if (_lastKillHistorySize > 0 && history.Count > _lastKillHistorySize)
+        if (StatsLoaded && history.Count > _lastKillHistorySize)
         {
             for (int i = 0; i < (history.Count - _lastKillHistorySize); i++)
             {
-                // Placement counts from the number of new kills; with a baseline of 5 and 7
-                // entries, the new rows get 2 and 3.
-                InsertKillItem(history[_lastKillHistorySize + i], history.Count - _lastKillHistorySize + i);
+                // Placement counts down as in InitializeMatchStats; with a baseline of 5 and 7
+                // entries, the new rows get 2 and 1.
+                InsertKillItem(history[_lastKillHistorySize + i], history.Count - _lastKillHistorySize - i);
             }
             _lastKillHistorySize = history.Count;
         }
@@ -118,6 +118,8 @@ public class MatchStatsHandler : MonoBehaviour
 
     IEnumerator WaitAnimationOverAndLoop()
     {
+        // Play takes effect at the animator's next update, so the clip is read a frame later.
+        yield return null;
 
         // Grab the length of the current animation clip of the CauseOfDeathAnimator and store it in AnimationDuration
         float AnimationDuration = CauseOfDeathAnimator.GetCurrentAnimatorClipInfo(0)[0].clip.length;

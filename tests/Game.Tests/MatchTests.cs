@@ -57,11 +57,11 @@ public class MatchTests : SceneTest
         return new AllShipsPositionsClass(position, health, 0, 0, shields, angle, velocity, ThrusterStateEnum.OFF, null, -1, WeaponSelectedEnum.None, 0, false, false, null);
     }
 
-    // A SyncClients snapshot as the server sends it, every ship alive.
-    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, BuffStatusClass> buffs = null, Dictionary<int, int> respawns = null)
+    // A SyncClients snapshot as the server sends it, every ship alive unless told who killed whom.
+    static ObjectControlCommand Sync(int seq, Dictionary<int, AllShipsPositionsClass> positions, PlayerStatsClass stats = null, Dictionary<int, BuffStatusClass> buffs = null, Dictionary<int, int> respawns = null, int[] alive = null, int[] bounties = null)
     {
-        int[] alive = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
-        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, buffs, null, respawns, positions.Count, null);
+        alive = alive ?? Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
+        return new ObjectControlCommand(100, positions, alive, null, null, seq, stats, null, buffs, null, respawns, positions.Count, bounties);
     }
 
     // Our ship 0 and another player's ship 1, as the server's ship slot, CreateShip and first sync make them.
@@ -143,7 +143,7 @@ public class MatchTests : SceneTest
     }
 
     [Fact]
-    public void Buff_DroppedOnOurShipIsPickedUpAndShownInItsSlot()
+    public void Buff_DroppedOnOurShipIsPickedUpAndShownInItsSlot_AnUnownedOneCannotBeSelected()
     {
         GameController gc = JoinGame();
         Ship[] ships = Ships(gc);
@@ -157,6 +157,13 @@ public class MatchTests : SceneTest
         Assert.Equal(Buff.BuffType.BuffFireRate, ships[0].Buffs[0]);
         Assert.Equal("BuffFireRate", BuffUIManager.instances[0].BuffNameText.text);
         Assert.Equal("BuffFireRate", BuffUIManager.instances[0].GetComponent<Image>().overrideSprite.name);
+
+        Commands.Execute("call BuffInventory0:BuffInventoryHandler.ToggleBuffInventoryPopup");
+        Commands.Execute("key Enter down"); // select at once, on the first buff, which the ship does not own
+        EngineHost.Step(1f / 60f);
+        Commands.Execute("key Enter up");
+        EngineHost.Step(1f / 60f);
+        Assert.Equal(Buff.BuffType.BuffFireRate, ships[0].Buffs[0]);
     }
 
     [Fact]
@@ -216,6 +223,37 @@ public class MatchTests : SceneTest
         Assert.Equal(GameParameters.MaxSpaceObjects, GameParameters.BuffStartIndex + GameParameters.MaxBuffsInSpace);
     }
 
+    [Fact]
+    public void Spectate_WithNoOtherShipLeftTheCameraStays()
+    {
+        GameController gc = JoinGame();
+        Ships(gc);
+        int[] killed = Enumerable.Repeat(GameParameters.PlayerNotSeenYetFromServer, GameParameters.MaxShips).ToArray();
+        killed[0] = 1;
+        killed[1] = 0;
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass>(), alive: killed)); // both ships dead
+        int watched = gc.CameraFollowID;
+        Assert.Equal("", Commands.Execute("call SpectateButton:Button.onClick.Invoke"));
+        killed[0] = GameParameters.PlayerNotSeenYetFromServer;
+        gc.HandleOcc(Sync(3, new Dictionary<int, AllShipsPositionsClass>(), alive: killed)); // only ours not marked killed
+        Assert.Equal("", Commands.Execute("call SpectateButton:Button.onClick.Invoke"));
+        Assert.Equal(watched, gc.CameraFollowID);
+    }
+
+    [Fact]
+    public void Radar_TheMeterShowsTheDistanceToOurBounty()
+    {
+        GameController gc = JoinGame();
+        Ship[] ships = Ships(gc);
+        Send("B:0=Ann(,,,,,,)");
+        RunUntil(() => !gc.InPregame);
+        int[] bounties = Enumerable.Repeat(-1, GameParameters.MaxShips).ToArray();
+        bounties[0] = 1;
+        gc.HandleOcc(Sync(2, new Dictionary<int, AllShipsPositionsClass> { [1] = Entry(ships[0].GetPosition() + new Vector2(0, 100), 100, 0, 0, Vector2.zero) }, bounties: bounties));
+        EngineHost.Step(1f / 60f);
+        Assert.Equal(1, gc.BountySpaceObjectId);
+        Assert.Equal("109.4 Yards", Radar.instance.DistanceMeter.text); // 100 units
+    }
 
     [Fact]
     public void IsInsideRedZone_FollowsTheZonePlaceZonesHolds()
