@@ -434,6 +434,7 @@ public partial class ControlCenter : MonoBehaviour
                     url = "https://secure.xsolla.com/paystation3/?access_token=[TOKEN]";
                     url = url.Replace("[TOKEN]", ProviderToken);
                     XsollaPurchaseURLSet = true;
+                    inProgressSettingURL = false;
                     BeforePurchaseKlinkBlance = PersistentData.Klinks;
                     StartCoroutine(CheckOnPurchase());
                 }, error =>

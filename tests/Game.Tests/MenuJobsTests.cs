@@ -107,6 +107,8 @@ public class MenuJobsTests : SceneTest
         PlayFabStandIn.GrantVirtualCurrency("buyer", 500);
         Run("wait 6");
         Assert.Contains("KlinksText: 500", Run("show BuyKlinksButton"));
+        Run("wait 5\ncall BuyKlinksButton:Button.onClick.Invoke"); // the balance check is over: a new token, the page opens again
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Log.ToString(), "OpenURL: https://secure.xsolla.com/").Count);
 
         Run(magma + "SelectThis\"\ncall StoreHandler.OpenPurchasePopup");
         Assert.Equal("True", Run("get StoreHandler.ConfirmPurchaseButton.interactable").Trim());
