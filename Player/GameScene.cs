@@ -91,7 +91,7 @@ public static partial class Scenes
         {
             Obj(slots, weapon + "Slot", typeof(Image)).AddComponent<WeaponUIManager>().Weapon = weapon;
         }
-        Panel(canvas, "broadcastInput", false, typeof(TMP_InputField), typeof(BroadcastInput));
+        Panel(canvas, "broadcastInput", true, typeof(TMP_InputField), typeof(BroadcastInput)); // active in the scene; its Start hides it
         GameObject bounty = Obj(canvas, "BountyDisplay", typeof(BountyDisplay));
         Objs(bounty, "BountyParentGameObject", "ShipGameObject", "ShipNameGameObject");
         Obj(bounty, "BountySheetGameObject", typeof(Image), typeof(Animator));

@@ -21,8 +21,8 @@ public class BroadcastInput : MonoBehaviour
     
     void Start()
     {
-        // the broadcaster is a child of the Canvas, and so is originally set to disabled. 
-        gameObject.SetActive(true);
+        // the broadcaster is a child of the Canvas, and is hidden at start until it is opened.
+        gameObject.SetActive(false);
         myInputField = GetComponentInChildren<TMP_InputField>();
     }
 

@@ -173,6 +173,17 @@ public class MatchTests : SceneTest
         Assert.Equal(0, gc.CameraFollowID);
     }
 
+    [Fact]
+    public void BroadcastInput_HiddenAtStartAndStaysOpenOnceOpened()
+    {
+        GameController gc = JoinGame();
+        EngineHost.Step(1f);
+        Assert.False(gc.broadcastInput.gameObject.activeSelf);
+        Assert.False(BroadcastInput.IsBroadcastInputActiveRecently);
+        gc.OpenBroadcastInput();
+        EngineHost.Step(0.5f);
+        Assert.True(gc.broadcastInput.gameObject.activeSelf && BroadcastInput.IsBroadcastInputActiveRecently);
+    }
 
     [Fact]
     public void IsInsideRedZone_FollowsTheZonePlaceZonesHolds()
