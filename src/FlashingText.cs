@@ -15,9 +15,8 @@ public class FlashingText : MonoBehaviour
 
     private void Awake()
     {
-        // Defaults only replace a null array; an empty serialized array is kept and makes Update
-        // index out of range.
-        if (ColorsToFlashBetween == null)
+        // Defaults replace a null or empty array, so Update always has colours to index.
+        if (ColorsToFlashBetween == null || ColorsToFlashBetween.Length == 0)
         {
             ColorsToFlashBetween = new Color[3];
             ColorsToFlashBetween[0] = Color.red;

@@ -57,4 +57,15 @@ public class MenuTests : SceneTest
         Assert.Equal("", page.SignupErrorMessageField.text);
         Assert.True(signupEnabled());
     }
+
+    [Fact]
+    public void FlashingText_WithNoColoursSetFlashesFromRedToMagenta()
+    {
+        GameObject label = new GameObject("FlashingLabel");
+        Text text = label.AddComponent<Text>();
+        label.AddComponent<FlashingText>();
+        EngineHost.Step(0.1f);
+        Assert.Equal((1f, 0f), (text.color.r, text.color.g));
+        Assert.True(text.color.b > 0);
+    }
 }
