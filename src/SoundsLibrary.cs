@@ -89,9 +89,9 @@ public class SoundsLibrary : MonoBehaviour
 
     private void Awake()
     {
-        // Skips setup when an instance is already known, so a second copy neither persists nor
-        // fills its dictionary.
-        if (s_Instance != null)
+        // Skips setup when another instance is already known, so a second copy neither persists
+        // nor fills its dictionary.
+        if (s_Instance != null && s_Instance != this)
         {
             LogHandler.Log("Ignoring request for another copy of SoundsLibrary to be started.");
             return;

@@ -73,7 +73,7 @@ public class StatisticHandler
     public static void IncrementPlayerStat(int playerId, StatisticEnums statEnum, int amount)
     {
 
-        string PlayfabID = GameController.instance.PlayerPlayfabIDs[playerId];
+        string PlayfabID = (playerId < 0 || playerId >= GameParameters.MaxPlayerShips) ? null : GameController.instance.PlayerPlayfabIDs[playerId];
         // Guests and players without a PlayFab ID are not tracked.
         if ((playerId < 0 || playerId >= GameParameters.MaxPlayerShips)
             || string.IsNullOrEmpty(PlayfabID)

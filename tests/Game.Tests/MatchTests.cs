@@ -186,6 +186,38 @@ public class MatchTests : SceneTest
     }
 
     [Fact]
+    public void IncrementPlayerStat_ANegativePlayerIndexIsSkipped()
+    {
+        JoinGame();
+        StatisticHandler.IncrementPlayerStat(-1, StatisticHandler.StatisticEnums.LifeTimeWins, 1);
+        Assert.Contains("Skiping IncrementPlayerStat -1", Log.ToString());
+    }
+
+    // A script whose Awake reads the library, as a ship's does.
+    class SoundsReader : MonoBehaviour
+    {
+        void Awake()
+        {
+            Assert.NotNull(SoundsLibrary.Instance);
+        }
+    }
+
+    [Fact]
+    public void SoundsLibrary_ReadBeforeItsAwakeStillHoldsItsClips()
+    {
+        Object.FindObjectsOfType<SoundsLibrary>().ToList().ForEach(s => Object.Destroy(s.gameObject)); // none yet, as at the first scene
+        EngineHost.Step(1f / 60f);
+        GameObject sounds = new GameObject("SoundsLibrary");
+        sounds.SetActive(false);
+        sounds.AddComponent<SoundsReader>();
+        SoundsLibrary library = sounds.AddComponent<SoundsLibrary>();
+        library.HitSound = new AudioClip();
+        sounds.SetActive(true);
+        Assert.Same(library, SoundsLibrary.Instance);
+        Assert.Same(library.HitSound, SoundsLibrary.Instance["HitSound"]);
+    }
+
+    [Fact]
     public void IsInsideRedZone_FollowsTheZonePlaceZonesHolds()
     {
         GameObject field = new GameObject("PlayField");
