@@ -205,10 +205,15 @@ public partial class ControlCenter : MonoBehaviour
         PlayFabProfilesAPI.GetTitlePlayersFromMasterPlayerAccountIds(request,((result) =>
         {
             LogHandler.Log($"ReadPlayerObjectUsingMasterAccountId received back {result.TitlePlayerAccounts.Count} sets");
-            // The lookup throws if the returned map has no entry for this id, and the error
-            // callback below never calls ResultCallBack, so in that case or on a failed request
-            // the caller is never answered.
-            var titleKey = result.TitlePlayerAccounts[masterPlayFabId];
+            // A map without this id, like a failed request below, answers the caller with a single
+            // "error" key, as ReadPlayerObject does.
+            if (!result.TitlePlayerAccounts.TryGetValue(masterPlayFabId, out var titleKey))
+            {
+                string error = $"Unable to convert {masterPlayFabId} to title: no title player";
+                LogHandler.LogError(error);
+                ResultCallBack.Invoke(new Dictionary<string, string> { { "error", error } });
+                return;
+            }
             LogHandler.Log($@"converted {masterPlayFabId} to title {titleKey.Id} ");
             // Read in the player object t here
             ReadPlayerObject(dictionaryName,ResultCallBack, titleKey.Id,"title_player_account" );
@@ -216,6 +221,7 @@ public partial class ControlCenter : MonoBehaviour
         }),((error =>
         {
             LogHandler.LogError($"Unable to convert {masterPlayFabId} to title {error.GenerateErrorReport()} ");
+            ResultCallBack.Invoke(new Dictionary<string, string> { { "error", error.GenerateErrorReport() } });
         })));
     }
 

@@ -43,6 +43,7 @@ public class SteamScript : MonoBehaviour
     {
         // Uses realtime so a changed time scale doesn't stretch the retry wait.
         yield return new WaitForSecondsRealtime(GameParameters.cSteamLoginTimeBetweenRetries);
+        SteamLoginProgress = false;
     }
 
     bool SteamLoginProgress = false;
@@ -50,7 +51,8 @@ public class SteamScript : MonoBehaviour
     int TimesRetriedOnTicketFailure = 0;
     public void Login(Action<LoginResult> ResultCallback)
     {
-        // Stops overlapping attempts. A call while the flag is set does nothing.
+        // Stops overlapping attempts. A call while the flag is set does nothing; the flag is cleared
+        // when an attempt fails or finishes.
         if (!SteamLoginProgress)
         {
             SteamLoginProgress = true;
@@ -71,6 +73,7 @@ public class SteamScript : MonoBehaviour
                 PersistentData.ErrorMessageForMenu = "Steam Manager did not initialize";
                 ControlCenter.LoginResult = PersistentData.ErrorMessageForMenu;
                 LogHandler.LogError(PersistentData.ErrorMessageForMenu);
+                SteamLoginProgress = false;
                 // UIHandler may not exist in the current scene.
                 if (UIHandler.instance != null)
                 {

@@ -227,6 +227,24 @@ public class MenuJobsTests : SceneTest
     }
 
     [Fact]
+    public void ReadingTheObjectOfAnUnknownPlayerAnswersWithAnError()
+    {
+        Pilot("reader");
+        Dictionary<string, string> answer = null;
+        ControlCenter.instance.ReadPlayerObjectUsingMasterAccountId("customization", result => answer = result, "0123456789ABCDEF");
+        Run("wait 1");
+        Assert.Contains("error", answer.Keys);
+    }
+
+    [Fact]
+    public void SteamLoginWithoutSteamFailsEachTimeItIsTried()
+    {
+        SteamScript.instance.Login(null);
+        SteamScript.instance.Login(null);
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Log.ToString(), @"SteamScript\.\d+\) Steam Manager did not initialize").Count);
+    }
+
+    [Fact]
     public void AdminChordWorksOnlyForTheAdminGroup()
     {
         string chord(string name)
