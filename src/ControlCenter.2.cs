@@ -291,7 +291,7 @@ public partial class ControlCenter : MonoBehaviour
         {
             if ((playerId >= 0) && (playerId < GameController.instance.PlayerPlayfabIDs.Length))
             {
-                var id = GameController.instance.PlayerPlayfabIDs[playerId] ?? string.Empty;
+                var id = GameController.instance.PlayerPlayfabIDs[playerId] ?? "Bad PlayFab Id entry";
 
                 LogHandler.Log("PlayerRemoved PLayfabID: " + id);
                 // Matching ignores case. If no entry matches, Find returns null and Remove removes

@@ -155,7 +155,7 @@ public partial class ControlCenter : MonoBehaviour
 
             //Quick check
             int sumFreighters = 0;
-            for (int x = 0; x < GameParameters.FreighterCountByZone.Length - 1; x++)
+            for (int x = 0; x < GameParameters.FreighterCountByZone.Length; x++)
             {
                 sumFreighters += GameParameters.FreighterCountByZone[x];
             }

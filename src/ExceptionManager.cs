@@ -13,6 +13,11 @@ public class ExceptionManager : MonoBehaviour
         DontDestroyOnLoad(gameObject);
     }
 
+    void OnDestroy()
+    {
+        Application.logMessageReceived -= HandleException;
+    }
+
     void HandleException(string logString, string stackTrace, LogType type)
     {
         if (type == LogType.Exception)
