@@ -177,7 +177,7 @@ public class MatchTests : SceneTest
     public void BroadcastInput_HiddenAtStartAndStaysOpenOnceOpened()
     {
         GameController gc = JoinGame();
-        EngineHost.Step(1f);
+        RunUntil(() => Time.fixedTime > 1);
         Assert.False(gc.broadcastInput.gameObject.activeSelf);
         Assert.False(BroadcastInput.IsBroadcastInputActiveRecently);
         gc.OpenBroadcastInput();
