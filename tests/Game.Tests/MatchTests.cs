@@ -256,6 +256,50 @@ public class MatchTests : SceneTest
     }
 
     [Fact]
+    public void BroadcastInput_HiddenAtStartAndStaysOpenOnceOpened()
+    {
+        GameController gc = JoinGame();
+        RunUntil(() => Time.fixedTime > 1);
+        Assert.False(gc.broadcastInput.gameObject.activeSelf);
+        Assert.False(BroadcastInput.IsBroadcastInputActiveRecently);
+        gc.OpenBroadcastInput();
+        EngineHost.Step(0.5f);
+        Assert.True(gc.broadcastInput.gameObject.activeSelf && BroadcastInput.IsBroadcastInputActiveRecently);
+    }
+
+    [Fact]
+    public void IncrementPlayerStat_ANegativePlayerIndexIsSkipped()
+    {
+        JoinGame();
+        StatisticHandler.IncrementPlayerStat(-1, StatisticHandler.StatisticEnums.LifeTimeWins, 1);
+        Assert.Contains("Skiping IncrementPlayerStat -1", Log.ToString());
+    }
+
+    // A script whose Awake reads the library, as a ship's does.
+    class SoundsReader : MonoBehaviour
+    {
+        void Awake()
+        {
+            Assert.NotNull(SoundsLibrary.Instance);
+        }
+    }
+
+    [Fact]
+    public void SoundsLibrary_ReadBeforeItsAwakeStillHoldsItsClips()
+    {
+        Object.FindObjectsOfType<SoundsLibrary>().ToList().ForEach(s => Object.Destroy(s.gameObject)); // none yet, as at the first scene
+        EngineHost.Step(1f / 60f);
+        GameObject sounds = new GameObject("SoundsLibrary");
+        sounds.SetActive(false);
+        sounds.AddComponent<SoundsReader>();
+        SoundsLibrary library = sounds.AddComponent<SoundsLibrary>();
+        library.HitSound = new AudioClip();
+        sounds.SetActive(true);
+        Assert.Same(library, SoundsLibrary.Instance);
+        Assert.Same(library.HitSound, SoundsLibrary.Instance["HitSound"]);
+    }
+
+    [Fact]
     public void IsInsideRedZone_FollowsTheZonePlaceZonesHolds()
     {
         GameObject field = new GameObject("PlayField");

@@ -107,6 +107,8 @@ public class MenuJobsTests : SceneTest
         PlayFabStandIn.GrantVirtualCurrency("buyer", 500);
         Run("wait 6");
         Assert.Contains("KlinksText: 500", Run("show BuyKlinksButton"));
+        Run("wait 5\ncall BuyKlinksButton:Button.onClick.Invoke"); // the balance check is over: a new token, the page opens again
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Log.ToString(), "OpenURL: https://secure.xsolla.com/").Count);
 
         Run(magma + "SelectThis\"\ncall StoreHandler.OpenPurchasePopup");
         Assert.Equal("True", Run("get StoreHandler.ConfirmPurchaseButton.interactable").Trim());
@@ -243,6 +245,24 @@ public class MenuJobsTests : SceneTest
             get QualitySettings.vSyncCount
             set SettingsMenu.VsyncToggle.isOn false
             get QualitySettings.vSyncCount"));
+    }
+
+    [Fact]
+    public void ReadingTheObjectOfAnUnknownPlayerAnswersWithAnError()
+    {
+        Pilot("reader");
+        Dictionary<string, string> answer = null;
+        ControlCenter.instance.ReadPlayerObjectUsingMasterAccountId("customization", result => answer = result, "0123456789ABCDEF");
+        Run("wait 1");
+        Assert.Contains("error", answer.Keys);
+    }
+
+    [Fact]
+    public void SteamLoginWithoutSteamFailsEachTimeItIsTried()
+    {
+        SteamScript.instance.Login(null);
+        SteamScript.instance.Login(null);
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Log.ToString(), @"SteamScript\.\d+\) Steam Manager did not initialize").Count);
     }
 
     [Fact]
