@@ -37,24 +37,24 @@ namespace Assets.Scripts
         /// </summary>
         public static void OpenInMac(string path)
         {
-            bool flag = false;
-            string path2 = path.Replace("\\", "/");
-            if (Directory.Exists(path2))
+            bool isFolder = false;
+            string macPath = path.Replace("\\", "/");
+            if (Directory.Exists(macPath))
             {
-                flag = true;
+                isFolder = true;
             }
             // Strips surrounding quotes and escapes inner ones, then wraps the whole path in
             // quotes so spaces stay in one argument.
-            path2 = path2.Trim('"').Replace("\"", "\\\"");
-            if (!path2.StartsWith("\""))
+            macPath = macPath.Trim('"').Replace("\"", "\\\"");
+            if (!macPath.StartsWith("\""))
             {
-                path2 = "\"" + path2;
+                macPath = "\"" + macPath;
             }
-            if (!path2.EndsWith("\""))
+            if (!macPath.EndsWith("\""))
             {
-                path2 += "\"";
+                macPath += "\"";
             }
-            string arguments = (flag ? "" : "-R ") + path2;
+            string arguments = (isFolder ? "" : "-R ") + macPath;
             try
             {
                 // A Win32Exception, such as when "open" cannot be started, is caught and
@@ -74,19 +74,19 @@ namespace Assets.Scripts
         /// </summary>
         public static void OpenInWin(string path)
         {
-            bool flag = false;
+            bool isFolder = false;
             path = (path ?? "");
-            string path2 = path.Replace("/", "\\");
-            if (Directory.Exists(path2))
+            string winPath = path.Replace("/", "\\");
+            if (Directory.Exists(winPath))
             {
-                flag = true;
+                isFolder = true;
             }
 
             try
             {
                 // "/root" opens a folder, while "/select" highlights a file in its parent. Inner
                 // quotes are removed because the path is wrapped in quotes here.
-                Process.Start("explorer.exe", (flag ? "/root,\"" : "/select,\"") + path2.Replace("\"", "") + "\"");
+                Process.Start("explorer.exe", (isFolder ? "/root,\"" : "/select,\"") + winPath.Replace("\"", "") + "\"");
             }
             catch (Win32Exception ex)
             {
