@@ -42,17 +42,17 @@ namespace Assets.Scripts
                 for (int i = 0; i < TotalFrameCount; i++)
                 {
                     var tName = Textures[i].name;
-                    var lu = tName.LastIndexOf('_');
-                    LogHandler.Assert((lu >= 0), "Error parsing skins at " + SkinFolder + " file " + tName + " missing underscore");
-                    string sNumber = tName.Substring(lu + 1);
+                    var lastUnderscore = tName.LastIndexOf('_');
+                    LogHandler.Assert((lastUnderscore >= 0), "Error parsing skins at " + SkinFolder + " file " + tName + " missing underscore");
+                    string sNumber = tName.Substring(lastUnderscore + 1);
                     LogHandler.Assert(!string.IsNullOrEmpty(sNumber), "Error parsing skins at " + SkinFolder + " file " + tName + " bad sequence number");
                     // Throws on a non-numeric suffix; the catch below then sets the count to 0 and
                     // skips building sprites and materials.
-                    int num = int.Parse(sNumber); //0,1,2,3..
-                    LogHandler.Assert(num >= 0 && num < TotalFrameCount, string.Format("Error parsing skins at {0} file {1} number too large! Reslice them origin 0 {2}", SkinFolder, tName, num));
+                    int frameNumber = int.Parse(sNumber); //0,1,2,3..
+                    LogHandler.Assert(frameNumber >= 0 && frameNumber < TotalFrameCount, string.Format("Error parsing skins at {0} file {1} number too large! Reslice them origin 0 {2}", SkinFolder, tName, frameNumber));
                     // Frames are placed by their suffix, not load order, so "ship_2" lands in slot
                     // 2 whatever order LoadAll returns.
-                    AllTextures[num] = Textures[i];
+                    AllTextures[frameNumber] = Textures[i];
                 }
                 // With a frame count of 4, suffixes 0,1,1,3 leave slot 2 empty; this pass fails
                 // the load at the first gap, as a bad suffix does.
