@@ -8,7 +8,7 @@ namespace Assets.Scripts
     {
         public static byte[] CompressToByte(byte[] data)
         {
-            byte[] b = null;
+            byte[] compressed = null;
             if (data != null)
             {
                 try
@@ -22,7 +22,7 @@ namespace Assets.Scripts
                         // Closing flushes the final compressed block; reading ms before this would
                         // return truncated output.
                         stream.Close();
-                        b = ms.ToArray();
+                        compressed = ms.ToArray();
                     }
                 }
                 catch (System.Exception ex)
@@ -31,7 +31,7 @@ namespace Assets.Scripts
                 }
             }
             // Returns null for null input or when compression throws.
-            return b;
+            return compressed;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Assets.Scripts
         {
             if (data == null)
                 return null;
-            byte[] b = null;
+            byte[] decompressed = null;
             try
             {
                 System.IO.MemoryStream inMs = new System.IO.MemoryStream(data);
@@ -52,15 +52,15 @@ namespace Assets.Scripts
                     stream.CopyTo(outMs);
                     stream.Close();
                     outMs.Seek(0, SeekOrigin.Begin);
-                    b = outMs.ToArray();
+                    decompressed = outMs.ToArray();
                 }
             }
             catch (System.Exception ex)
             {
                 LogHandler.LogError(string.Format("DecompressToByte failed {0}", ex));
-                b = null;
+                decompressed = null;
             }
-            return b;
+            return decompressed;
 
         }
 
@@ -76,14 +76,14 @@ namespace Assets.Scripts
                 {
                     using (MemoryStream stream = new MemoryStream(data, index, dataSize))
                     {
-                        using (DeflateStream gzip = new DeflateStream(stream, CompressionMode.Decompress, true))
+                        using (DeflateStream deflate = new DeflateStream(stream, CompressionMode.Decompress, true))
                         {
                             // StreamReader detects a byte-order mark and otherwise decodes as
                             // UTF-8.
-                            using (StreamReader reader = new StreamReader(gzip))
+                            using (StreamReader reader = new StreamReader(deflate))
                             {
                                 value = reader.ReadToEnd();
-                                gzip.Close();
+                                deflate.Close();
                             }
                         }
                     }
