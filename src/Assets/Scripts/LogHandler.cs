@@ -94,9 +94,9 @@ namespace Assets.Scripts
                 return;
             }
 
-            string hhmmss = CurrentUTCtag();
+            string utcTag = CurrentUTCtag();
 
-            string timestamp = string.Format("{0}/{1}/{2}", Time.fixedTime, Time.fixedUnscaledTime, hhmmss);
+            string timestamp = string.Format("{0}/{1}/{2}", Time.fixedTime, Time.fixedUnscaledTime, utcTag);
 
             file = ReduceFileName(file);
             string message = string.Format( "({0}/{1}.{2}) {3}", timestamp, file, line, msg );
@@ -257,10 +257,10 @@ namespace Assets.Scripts
                 packNum += 1;
 
 
-                string subject2 = string.Format("{0} ({1} of {2})", subject, packNum, numPack);
-                LogHandler.LogWarning("Setting up log email " + subject2);
+                string packSubject = string.Format("{0} ({1} of {2})", subject, packNum, numPack);
+                LogHandler.LogWarning("Setting up log email " + packSubject);
 
-                GameController.instance.TransmitString("LOG:"+subject2+"\n"+LogEmail);
+                GameController.instance.TransmitString("LOG:"+packSubject+"\n"+LogEmail);
             }
             while (bodyBalance.Length > 0);
 
