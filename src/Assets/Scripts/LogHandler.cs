@@ -76,11 +76,11 @@ namespace Assets.Scripts
             long timeSpan = DateTime.UtcNow.Ticks >> 24;
 
             // bitwise & to get only the last 20bits of the ticks
-            timeSpan &= (long)0xfffff;
+            timeSpan &= 0xfffff;
 
             // adding on ms for accurate sequencing, we need to preserve the leading zeros, so we add a leading bit
             // the normally incremental 20 bits of tick is our base number, 0xfffff (   1048575) , then the msec number to follow
-            string formattedTimeSpan = string.Format("{0:x}", timeSpan + (long)0x100000 ).Substring(1);
+            string formattedTimeSpan = string.Format("{0:x}", timeSpan + 0x100000 ).Substring(1);
 
             return  formattedTimeSpan;
 
