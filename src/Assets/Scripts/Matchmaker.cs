@@ -332,10 +332,10 @@ namespace Assets.Scripts
 
                         }
 
-                    }, (string ErrorCallBack) =>
+                    }, (string error) =>
                     {
                         PickServerState = PickServerStates.GenerateKey;
-                        LogHandler.LogError("key Lock is damaged, ignoring it. lock:  " + (ErrorCallBack ?? "null"));
+                        LogHandler.LogError("key Lock is damaged, ignoring it. lock:  " + (error ?? "null"));
                     });
                     break;
                 case PickServerStates.GenerateKey:
