@@ -486,10 +486,10 @@ namespace Assets.Scripts {
             if (playerId >= 0) { //skip for server (playerId<0)
                 PacketId = string.Format("{0}:", controlInfoItems[playerId].NextSeqNumber++);
             }
-            byte[] TempArray = Encoding.UTF8.GetBytes(PacketId);
-            byte[] NewMsgData = new byte[TempArray.Length + msgData.Length];
-            TempArray.CopyTo(NewMsgData, 0);
-            msgData.CopyTo(NewMsgData, TempArray.Length);
+            byte[] PacketIdBytes = Encoding.UTF8.GetBytes(PacketId);
+            byte[] NewMsgData = new byte[PacketIdBytes.Length + msgData.Length];
+            PacketIdBytes.CopyTo(NewMsgData, 0);
+            msgData.CopyTo(NewMsgData, PacketIdBytes.Length);
             return NewMsgData;
 
         }
