@@ -41,11 +41,11 @@ namespace Assets.Scripts
         }
 
 
-        public NetworkClient(GameController _gl)
+        public NetworkClient(GameController controller)
         {
             LogHandler.Log("Network Client Awake");
             PersistentData.ErrorMessageForMenu = string.Empty;
-            gameController = _gl;
+            gameController = controller;
             networkClient = this;
             try
             {

@@ -40,12 +40,12 @@ namespace Assets.Scripts
 
         RoomServerContext roomContext;
 
-        public NetworkServer(GameController _gl)
+        public NetworkServer(GameController controller)
         {
             // Only the most recently constructed server is kept in this static field.
             networkServer = this;
 
-            gameController = _gl;
+            gameController = controller;
 
             ClientInfo = new AllClientInfo();
             ClientInfo.ClientsConnected = new bool[MaxClients];         // is the client still connected
