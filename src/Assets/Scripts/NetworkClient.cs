@@ -68,14 +68,14 @@ namespace Assets.Scripts
                 NetworkTransport.Init(new GlobalConfig { MaxTimerTimeout = 20, MaxHosts = 1 });
 
 
-                ConnectionConfig CConfig = new ConnectionConfig();
+                ConnectionConfig defaultConfig = new ConnectionConfig();
 
                 LogHandler.LogWarning(String.Format("Coonection defaults NetworkDropThreshold: {0}  DisconnectTimeout: {1} ",
-                    CConfig.NetworkDropThreshold, CConfig.DisconnectTimeout) +
+                    defaultConfig.NetworkDropThreshold, defaultConfig.DisconnectTimeout) +
                         String.Format("MaxCombinedReliableMessageCount: {0} MaxSentMessageQueueSize: {1} ",
-                            CConfig.MaxCombinedReliableMessageCount, CConfig.MaxSentMessageQueueSize) +
+                            defaultConfig.MaxCombinedReliableMessageCount, defaultConfig.MaxSentMessageQueueSize) +
                             String.Format("MaxCombinedReliableMessageSize: {0} WebSocketReceiveBufferMaxSize: {1}",
-                            CConfig.MaxCombinedReliableMessageSize, CConfig.WebSocketReceiveBufferMaxSize));
+                            defaultConfig.MaxCombinedReliableMessageSize, defaultConfig.WebSocketReceiveBufferMaxSize));
                 // these features set connection to use UDP and send messages asap
                 ConnectionConfig ConfigNetworkClient = new ConnectionConfig()
                 {
@@ -91,7 +91,7 @@ namespace Assets.Scripts
                 ConfigNetworkClient.MaxSentMessageQueueSize = ConfigNetworkClient.MaxSentMessageQueueSize;
                 ConfigNetworkClient.MaxCombinedReliableMessageSize = ConfigNetworkClient.MaxCombinedReliableMessageSize;
 
-                int clientPort = GameController.ServerPort;
+                int serverPort = GameController.ServerPort;
 
                 // Channel order sets the IDs. Normal traffic goes on the sequenced channel, and
                 // the end-game request goes on the plain reliable one.
@@ -109,7 +109,7 @@ namespace Assets.Scripts
                 hostId = NetworkTransport.AddWebsocketHost(topology, 0);
 
                 byte error;
-                connectionId = NetworkTransport.Connect(hostId, GameController.ServerIP, clientPort, 0, out error);
+                connectionId = NetworkTransport.Connect(hostId, GameController.ServerIP, serverPort, 0, out error);
 
                 LogHandler.Log("Not WebGL Connecting to hostId " + hostId + " ServerIP " +
                     GameController.ServerIP + " ServerPort " + GameController.ServerPort + " ReliableChannelId " + ReliableChannelId);
@@ -232,14 +232,14 @@ namespace Assets.Scripts
 
                         LogHandler.Log("WebSocket ConnectEvent");
 
-                        byte error2;
+                        byte endGameSendError;
                         // A connect made only to tell the server to end the game sends EndMessage
                         // on the plain Reliable channel and then disconnects straight away,
                         // without the CONNECT handshake.
                         if (PersistentData.ClientRequestsServerToEndGame)
                         {
                             NetworkTransport.Send(hostId, connectionId, ReliableChannelIdRequestStopGame,
-                                GameController.EndMessage, GameController.EndMessage.Length, out error2);
+                                GameController.EndMessage, GameController.EndMessage.Length, out endGameSendError);
                             PersistentData.ClientRequestsServerToEndGame = false;
                             LogHandler.LogError(string.Format("Contacting Server on channel {0} to stop any games in progess",
                                 ReliableChannelIdRequestStopGame));
