@@ -501,10 +501,10 @@ namespace Assets.Scripts
             {
                 // The CONNECT body is semicolon-delimited: client GUID, the literal X, the
                 // spectate flag and the code.
-                string msg2 = string.Format("CONNECT:{0};X;{1};{2}", PersistentData.ClientGUID,
+                string connectMsg = string.Format("CONNECT:{0};X;{1};{2}", PersistentData.ClientGUID,
                     PersistentData.SpectateOnlyFlag, PersistentData.ValidClashCashCode);
-                LogHandler.Log("CONNECT TO SERVER: " + msg2);  // name follows a semi colon delimiter, set it once
-                bool retval = Send(msg2);
+                LogHandler.Log("CONNECT TO SERVER: " + connectMsg);  // name follows a semi colon delimiter, set it once
+                bool retval = Send(connectMsg);
                 if (!retval)
                 {
                     LogHandler.LogError("CONNECT TO SERVER " + GameController.ServerIP + " FAILED: ");
@@ -545,12 +545,12 @@ namespace Assets.Scripts
                     PersistentData.LifetimeStats.Item1.ToString(), PersistentData.LifetimeStats.Item2.ToString()  // Mining Rank, Kill rank
             
                     });
-            string msg2 = "READY:" + msg + ";" + PersistentData.MyPlayerPlayfabID;
-            LogHandler.Log("Sending Ready() " + msg2);
+            string readyMsg = "READY:" + msg + ";" + PersistentData.MyPlayerPlayfabID;
+            LogHandler.Log("Sending Ready() " + readyMsg);
 
             try
             {
-                if (!Send(msg2))
+                if (!Send(readyMsg))
                 {
                     HandleDisconnect();
                 }
@@ -864,18 +864,18 @@ namespace Assets.Scripts
 
            void HandleIdwEBRtc(string msgStr, string msgBody)
         {
-            int TempId;
-            if (int.TryParse(msgBody, out TempId))
+            int webRtcId;
+            if (int.TryParse(msgBody, out webRtcId))
             {
                 // Only a changed ID takes effect. It resets the per-player receive sequence, and
                 // the whole message is echoed back over the websocket so the server can match this
                 // connection to its WebRTC peer.
-                if (MyIdWebRtc != TempId)
+                if (MyIdWebRtc != webRtcId)
                 {
                     LogHandler.LogWarning(string.Format("Got new IdWebRTC ID now {0} sending back {1} and clearing webRTC last rx sequence number", 
-                        TempId, msgStr));
+                        webRtcId, msgStr));
                     WebRTC.ClearPlayersLastRxSeq();
-                    MyIdWebRtc = TempId;
+                    MyIdWebRtc = webRtcId;
                     // OK give it back
                     try
                     {
@@ -907,12 +907,12 @@ namespace Assets.Scripts
                 LogHandler.LogWarning("Ignoring empty HandleAsteroidDeadMsg ");
                 return;
             }
-            // expect Ais separated by semi colons
+            // expect asteroid ids separated by semi colons
             char[] semi = { ';' };
             // Leading and trailing semicolons are trimmed so a trailing ';' does not produce an
             // empty ID that would be logged as bad.
-            string[] Ais = msgBody.Trim(semi).Split(semi);
-            foreach (string AstIdStr in Ais)
+            string[] asteroidIdStrs = msgBody.Trim(semi).Split(semi);
+            foreach (string AstIdStr in asteroidIdStrs)
             {
                 if (!string.IsNullOrEmpty(AstIdStr))
                 {
