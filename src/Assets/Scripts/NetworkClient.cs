@@ -87,7 +87,7 @@ namespace Assets.Scripts
                 // Only WebSocketReceiveBufferMaxSize changes from the default, raised to 20000
                 // bytes; the other two keep their defaults.
                 ConfigNetworkClient.WebSocketReceiveBufferMaxSize = ConfigNetworkClient.WebSocketReceiveBufferMaxSize;
-                ConfigNetworkClient.WebSocketReceiveBufferMaxSize = (ushort)20000;
+                ConfigNetworkClient.WebSocketReceiveBufferMaxSize = 20000;
                 ConfigNetworkClient.MaxSentMessageQueueSize = ConfigNetworkClient.MaxSentMessageQueueSize;
                 ConfigNetworkClient.MaxCombinedReliableMessageSize = ConfigNetworkClient.MaxCombinedReliableMessageSize;
 
