@@ -463,10 +463,9 @@ namespace Assets.Scripts
                     LogHandler.LogError("Send Compressed too small " + comppressedMsg.Length + " msg len " + msg.Length + " msg " + msg);
                 }
 
-                int tempChannelId = ReliableChannelId;
                 // Everything sent here goes on the ReliableSequenced channel, so the server
                 // receives it in order.
-                retVal = NetworkTransport.Send(hostId, connectionId, tempChannelId, comppressedMsg, comppressedMsg.Length, out error);
+                retVal = NetworkTransport.Send(hostId, connectionId, ReliableChannelId, comppressedMsg, comppressedMsg.Length, out error);
 
                 if (error != (byte)NetworkError.Ok)
                 {
@@ -474,7 +473,7 @@ namespace Assets.Scripts
 
                     LogHandler.LogWarning(string.Format("Send error hostId: {0} " + 
                         "connectionId: {1} channelId: {2} NetworkError: {3}  msg:{4}",
-                        hostId, connectionId, tempChannelId, (NetworkError)error, msg));
+                        hostId, connectionId, ReliableChannelId, (NetworkError)error, msg));
                 }
 
                 // Any send failure tears down the connection; HandleDisconnect then either rejoins
