@@ -177,10 +177,10 @@ namespace Assets.Scripts
 
         public void RxDataMsg(int playerId, int connectionId, byte[] RxBuffer, int index, int dataSize, bool fromWebRTC)
         {
-            var TextChat = new ArraySegment<byte>(RxBuffer, index, dataSize);
+            var msgBytes = new ArraySegment<byte>(RxBuffer, index, dataSize);
             // Only the dataSize bytes starting at index are decoded; the rest of the buffer is
             // ignored.
-            HandleMessage(playerId, Encoding.UTF8.GetString(TextChat.ToArray()), connectionId, fromWebRTC);
+            HandleMessage(playerId, Encoding.UTF8.GetString(msgBytes.ToArray()), connectionId, fromWebRTC);
         }
 
 
@@ -191,11 +191,11 @@ namespace Assets.Scripts
 
         public void SendBroadcastMsg(string msgStr)
         {
-            string context = Broadcast.GetPacketType(msgStr);
+            string packetType = Broadcast.GetPacketType(msgStr);
 
             // The packet type taken from the message is placed between the terminal prefix and the
             // text. Receivers split on ':', so the type must not contain one.
-            roomContext.TransmitMessage(Messages.cmdTermPrefix + context + ":" + msgStr, reliable: true);
+            roomContext.TransmitMessage(Messages.cmdTermPrefix + packetType + ":" + msgStr, reliable: true);
         }
 
         public bool IsSpectateSlotsAvailable()
