@@ -609,8 +609,7 @@ namespace Assets.Scripts
             // Indented output makes packets larger but readable in logs. Ignoring reference loops
             // stops serialization from failing on objects that point back to their parents; the
             // repeated reference is left out instead.
-            string result = JsonConvert.SerializeObject(this, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
-            return result;
+            return JsonConvert.SerializeObject(this, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
         }
 
         public void Deserialize(string jsonString)
