@@ -184,12 +184,12 @@ namespace Assets.Scripts
                 }
             }
 
-            List<int> list = clientShip.GetSpaceObjectsInRange();
+            List<int> objectsInBubble = clientShip.GetSpaceObjectsInRange();
             // Adds the client's own ship so that its own state is always sent, even when no range
             // check has picked it up.
-            if (!list.Contains(SpaceObjectId)) //What happens on respawn?, the client ship may not have been detected by anyone
+            if (!objectsInBubble.Contains(SpaceObjectId)) //What happens on respawn?, the client ship may not have been detected by anyone
             {
-                list.Add(SpaceObjectId);
+                objectsInBubble.Add(SpaceObjectId);
             }
 
             //Let's add the bounty ship
@@ -200,7 +200,7 @@ namespace Assets.Scripts
                 int bounty = gameController.Bounties[SpaceObjectId];
                 if (bounty >= 0)
                 {
-                    list.Add(bounty);
+                    objectsInBubble.Add(bounty);
                 }
             }
 
@@ -210,7 +210,7 @@ namespace Assets.Scripts
             {
                 // Freighters are always included, whatever the bubble. Ships are included only if
                 // they are in the bubble list.
-                if (list.Contains(id) || id >= GameParameters.FreighterStartIndex)
+                if (objectsInBubble.Contains(id) || id >= GameParameters.FreighterStartIndex)
                 {
                     SpaceObject item = AllSpaceGameObjects[id];
                     if (item != null)
@@ -247,9 +247,9 @@ namespace Assets.Scripts
             {
                 dictChangedAsteroids = new Dictionary<int, ObjectControlCommand.SpaceObjedctStatusClass>();
                 //Are the asteroids to be transmitted in the bubble?
-                for (int id = 0; id < list.Count; ++id) //This checks list of ships in bubble, see get spaceObjects inRange Above.
+                for (int id = 0; id < objectsInBubble.Count; ++id) //This checks list of ships in bubble, see get spaceObjects inRange Above.
                 {
-                    int index = list[id];
+                    int index = objectsInBubble[id];
                     if (AllSpaceGameObjects[index].myType == SpaceObject.SpaceObjectType.Asteroid)
                     {
                         Asteroid asteroid = (Asteroid)AllSpaceGameObjects[index];
@@ -336,7 +336,7 @@ namespace Assets.Scripts
                         // Buffs and crystals are filtered to the bubble only when both
                         // SyncBubbleActive and SyncBubbleVersion2 are set. Otherwise all of them
                         // are sent.
-                        if (!GameParameters.SyncBubbleActive || !GameParameters.SyncBubbleVersion2 || list.Contains(index))
+                        if (!GameParameters.SyncBubbleActive || !GameParameters.SyncBubbleVersion2 || objectsInBubble.Contains(index))
                         {
                             Buff item = (Buff)AllSpaceGameObjects[index];
                             if (item != null)
@@ -352,7 +352,7 @@ namespace Assets.Scripts
                 {
                     int index = id + GameParameters.HealthCrystalStartIndex;
 
-                    if (!GameParameters.SyncBubbleActive || !GameParameters.SyncBubbleVersion2 || list.Contains(index))
+                    if (!GameParameters.SyncBubbleActive || !GameParameters.SyncBubbleVersion2 || objectsInBubble.Contains(index))
                     {
                         if (AllSpaceGameObjects[index] != null && AllSpaceGameObjects[index].gameObject.activeSelf)
                         {
@@ -446,7 +446,7 @@ namespace Assets.Scripts
                 dictChangedAsteroids = new Dictionary<int, ObjectControlCommand.SpaceObjedctStatusClass>(GameParameters.MaxAsteroidsPerSync);
                 //Do we have space to include them all?
                 //If not, round robin for the ones not included
-                int at = gameController.LastAsteroidIdSent;
+                int firstAsteroidId = gameController.LastAsteroidIdSent;
                 // Round robin. It starts one past the last asteroid sent and stops when
                 // MaxAsteroidsPerSync entries are filled or when it wraps back to the start. For
                 // example, with MaxAsteroids 100, a last id of 98 and a cap of 10, it tries 99, 0,
@@ -456,18 +456,18 @@ namespace Assets.Scripts
                     // The last id is stored back on gameController, so the next sync carries on
                     // where this one stopped.
                     gameController.LastAsteroidIdSent = (gameController.LastAsteroidIdSent + 1) % GameParameters.MaxAsteroids;
-                    if (at == gameController.LastAsteroidIdSent) break; //I have sent all asteroids
+                    if (firstAsteroidId == gameController.LastAsteroidIdSent) break; //I have sent all asteroids
                     int index = gameController.LastAsteroidIdSent + GameParameters.AsteroidStartIndex;
                     Asteroid asteroid = (Asteroid)AllSpaceGameObjects[index];
                     if (asteroid != null && asteroid.HasBeenActive && asteroid.gameObject.activeSelf)
                     {
-                        //Control isVisible, depending on gameObject.active
-                        var isVisible = asteroid.gameObject.activeSelf ? 0 : 1;
+                        //Control asteroidState, depending on gameObject.active
+                        var asteroidState = asteroid.gameObject.activeSelf ? 0 : 1;
 
                         int spaceObjectId = asteroid.SpaceObjectId;
                         SpaceObject.AsteroidType asteroidType = asteroid.asteroidType;
                         int ancestorSpaceObjectId = asteroid.AncestorSpaceObjectId;
-                        ObjectControlCommand.SpaceObjedctStatusClass spaceObjectStatus = new ObjectControlCommand.SpaceObjedctStatusClass(spaceObjectId, asteroid.GetPosition(), asteroid.GetScale(), asteroid.GetSpin(), asteroid.GetVelocity(), asteroid.GetHealth(), (ObjectControlCommand.SpaceObjedctStatusClass.AsteroidState)isVisible, asteroidType, ancestorSpaceObjectId);
+                        ObjectControlCommand.SpaceObjedctStatusClass spaceObjectStatus = new ObjectControlCommand.SpaceObjedctStatusClass(spaceObjectId, asteroid.GetPosition(), asteroid.GetScale(), asteroid.GetSpin(), asteroid.GetVelocity(), asteroid.GetHealth(), (ObjectControlCommand.SpaceObjedctStatusClass.AsteroidState)asteroidState, asteroidType, ancestorSpaceObjectId);
                         dictChangedAsteroids.Add(index, spaceObjectStatus);
                     }
 
