@@ -891,15 +891,15 @@ namespace Assets.Scripts
 
         void TrackTarget()
         {
-            bool ShouldChillAI = TargetInSight();
-            if (ShouldChillAI)
+            bool targetInSight = TargetInSight();
+            if (targetInSight)
             {
                 fireInput = true;
             }
 
             // The reflex delay starts only on the tick the target leaves the firing line. Dynamic
             // ships skip it by resetting the timer to zero.
-            if (!ShouldChillAI && ship.SawTargetLastFrame)
+            if (!targetInSight && ship.SawTargetLastFrame)
             {
                 ship.ReflexTimer = Time.fixedTime + UnityEngine.Random.Range(GameParameters.AIReflexDelayMin, GameParameters.AIReflexDelayMax);
 
@@ -951,7 +951,7 @@ namespace Assets.Scripts
 
             // The stored value is read on the next tick to detect the moment line of sight is
             // lost.
-            ship.SawTargetLastFrame = ShouldChillAI;
+            ship.SawTargetLastFrame = targetInSight;
         }
 
         void RamEnemy(SpaceObject Enemy)
@@ -1139,7 +1139,7 @@ namespace Assets.Scripts
             float Distance = Mathf.Infinity;
             Collider2D[] Things = Physics2D.OverlapCircleAll(ship.transform.position, DetectionRadius);
             
-            bool PreferBasicOverPoweredUp = false;
+            bool playerTargetChosen = false;
             for (int i = 0; i < Things.Length; i++)
             {
                 var ColliderThings = Things[i];
@@ -1173,11 +1173,11 @@ namespace Assets.Scripts
                                         // After a player is chosen, later candidates must be
                                         // players and nearer to replace it. An AI ship never
                                         // displaces a chosen player.
-                                        if (!(PreferBasicOverPoweredUp && (OtherShip.ShipIsAIControlled==true || DistanceToOtherShip >= Distance)))
+                                        if (!(playerTargetChosen && (OtherShip.ShipIsAIControlled==true || DistanceToOtherShip >= Distance)))
                                         {
                                             if(TargetIsPlayer)
                                             {
-                                                PreferBasicOverPoweredUp = true;
+                                                playerTargetChosen = true;
                                                 LogHandler.Log($"Ai ship {this.ship.SpaceObjectId} Player killer going after {OtherShip.SpaceObjectId}");
                                             }
                                             PotentialTarget = OtherShip;
@@ -1379,9 +1379,9 @@ namespace Assets.Scripts
             Freighter guardThisFreighter = null;
 
             var PotentialFreighterslist = GameObject.FindGameObjectsWithTag("Freighter");
-            foreach (var myFreighter in PotentialFreighterslist)
+            foreach (var freighterObject in PotentialFreighterslist)
             {
-                var FreighterCheck = myFreighter.GetComponent<Freighter>();
+                var FreighterCheck = freighterObject.GetComponent<Freighter>();
                 if (FreighterCheck == null || SpaceObject.IsInsideRedZone(FreighterCheck, 0f)) continue;
 
                 var Distance = (FreighterCheck.transform.position - ship.transform.position).sqrMagnitude;
