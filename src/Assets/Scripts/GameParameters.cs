@@ -116,7 +116,7 @@ namespace Assets.Scripts
         public static float cAntiTeleportThresholdSqrd = 4.0f;
 
         [DataMember]
-        public static float cAntiTeleportFPS = (float)(1.0 / 50.0); // precalculate more points at a slower rate. Increase velocity and step multiplier
+        public static float cAntiTeleportFPS = (float)FPS50; // precalculate more points at a slower rate. Increase velocity and step multiplier
 
         [DataMember]
         public static float cAntiTeleportStepMultiplier = 0.04f; // Cover 2.2 steps
