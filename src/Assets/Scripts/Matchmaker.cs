@@ -285,20 +285,20 @@ namespace Assets.Scripts
                             // non-numeric second part, is treated as free and overwritten.
                             if ((lockData.Length == 3) && (long.TryParse(lockData[1], out long expireTime))) {
                                 DateTime expires = DateTime.FromBinary(expireTime);
-                                DateTime localNow = WebUtils.GetCurrentUniversalTime();
-                                if (localNow.Kind != DateTimeKind.Utc) {
-                                    LogHandler.LogError($"Key lock currentUniversalTime not UTC: {localNow.Kind}");
+                                DateTime universalNow = WebUtils.GetCurrentUniversalTime();
+                                if (universalNow.Kind != DateTimeKind.Utc) {
+                                    LogHandler.LogError($"Key lock currentUniversalTime not UTC: {universalNow.Kind}");
                                 }
                                 if (expires.Kind != DateTimeKind.Utc) {
                                     LogHandler.LogError($"Key lock time from Playfab not UTC: {expires.Kind}");
                                 }
                                 // An expiry equal to now counts as expired.
-                                if (expires.CompareTo(localNow) <= 0) {
-                                    LogHandler.Log($"LockTimer Univ expired:  {expires} local expired: {expires.ToLocalTime()} Universal now:  {localNow} Local: {localNow.ToLocalTime()} ");
+                                if (expires.CompareTo(universalNow) <= 0) {
+                                    LogHandler.Log($"LockTimer Univ expired:  {expires} local expired: {expires.ToLocalTime()} Universal now:  {universalNow} Local: {universalNow.ToLocalTime()} ");
                                     PickServerState = PickServerStates.GenerateKey;
                                 } else {
-                                    LogHandler.Log($"Key Lock not expired! {expires} now is {localNow}");
-                                    double lockTimeRemaining = (expires - localNow).TotalSeconds;
+                                    LogHandler.Log($"Key Lock not expired! {expires} now is {universalNow}");
+                                    double lockTimeRemaining = (expires - universalNow).TotalSeconds;
 
                                     // A lock more than 600 seconds in the future is taken to be
                                     // bogus and is overwritten, so a bad clock cannot block server
@@ -345,9 +345,9 @@ namespace Assets.Scripts
                         // that finds our own unexpired lock sets this counter to 1 instead, so it
                         // needs only one more matching read.
                         KeyReadCounter = 2;
-                        DateTime localNow = WebUtils.GetCurrentUniversalTime();
-                        DateTime expirationTimeUniversal = localNow.AddSeconds(GameParameters.MatchmakerLockExpirationTime);
-                        LogHandler.LogWarning($"GenerateKey now local internal: {DateTime.Now} from net {localNow.ToLocalTime()} will expire local {expirationTimeUniversal.ToLocalTime()} universal: {expirationTimeUniversal}");
+                        DateTime universalNow = WebUtils.GetCurrentUniversalTime();
+                        DateTime expirationTimeUniversal = universalNow.AddSeconds(GameParameters.MatchmakerLockExpirationTime);
+                        LogHandler.LogWarning($"GenerateKey now local internal: {DateTime.Now} from net {universalNow.ToLocalTime()} will expire local {expirationTimeUniversal.ToLocalTime()} universal: {expirationTimeUniversal}");
                         TimeZoneInfo timeZoneInfoLocal = TimeZoneInfo.Local;
                         // ToBinary keeps the DateTime Kind, so FromBinary on the reader's side
                         // gives back a UTC time that compares directly with
