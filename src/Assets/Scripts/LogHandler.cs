@@ -76,11 +76,11 @@ namespace Assets.Scripts
             long timeSpan = DateTime.UtcNow.Ticks >> 24;
 
             // bitwise & to get only the last 20bits of the ticks
-            timeSpan &= (long)0xfffff;
+            timeSpan &= 0xfffff;
 
             // adding on ms for accurate sequencing, we need to preserve the leading zeros, so we add a leading bit
             // the normally incremental 20 bits of tick is our base number, 0xfffff (   1048575) , then the msec number to follow
-            string formattedTimeSpan = string.Format("{0:x}", timeSpan + (long)0x100000 ).Substring(1);
+            string formattedTimeSpan = string.Format("{0:x}", timeSpan + 0x100000 ).Substring(1);
 
             return  formattedTimeSpan;
 
@@ -94,9 +94,9 @@ namespace Assets.Scripts
                 return;
             }
 
-            string hhmmss = CurrentUTCtag();
+            string utcTag = CurrentUTCtag();
 
-            string timestamp = string.Format("{0}/{1}/{2}", Time.fixedTime, Time.fixedUnscaledTime, hhmmss);
+            string timestamp = string.Format("{0}/{1}/{2}", Time.fixedTime, Time.fixedUnscaledTime, utcTag);
 
             file = ReduceFileName(file);
             string message = string.Format( "({0}/{1}.{2}) {3}", timestamp, file, line, msg );
@@ -257,10 +257,10 @@ namespace Assets.Scripts
                 packNum += 1;
 
 
-                string subject2 = string.Format("{0} ({1} of {2})", subject, packNum, numPack);
-                LogHandler.LogWarning("Setting up log email " + subject2);
+                string packSubject = string.Format("{0} ({1} of {2})", subject, packNum, numPack);
+                LogHandler.LogWarning("Setting up log email " + packSubject);
 
-                GameController.instance.TransmitString("LOG:"+subject2+"\n"+LogEmail);
+                GameController.instance.TransmitString("LOG:"+packSubject+"\n"+LogEmail);
             }
             while (bodyBalance.Length > 0);
 

@@ -41,11 +41,11 @@ namespace Assets.Scripts
         }
 
 
-        public NetworkClient(GameController _gl)
+        public NetworkClient(GameController controller)
         {
             LogHandler.Log("Network Client Awake");
             PersistentData.ErrorMessageForMenu = string.Empty;
-            gameController = _gl;
+            gameController = controller;
             networkClient = this;
             try
             {
@@ -68,14 +68,14 @@ namespace Assets.Scripts
                 NetworkTransport.Init(new GlobalConfig { MaxTimerTimeout = 20, MaxHosts = 1 });
 
 
-                ConnectionConfig CConfig = new ConnectionConfig();
+                ConnectionConfig defaultConfig = new ConnectionConfig();
 
                 LogHandler.LogWarning(String.Format("Coonection defaults NetworkDropThreshold: {0}  DisconnectTimeout: {1} ",
-                    CConfig.NetworkDropThreshold, CConfig.DisconnectTimeout) +
+                    defaultConfig.NetworkDropThreshold, defaultConfig.DisconnectTimeout) +
                         String.Format("MaxCombinedReliableMessageCount: {0} MaxSentMessageQueueSize: {1} ",
-                            CConfig.MaxCombinedReliableMessageCount, CConfig.MaxSentMessageQueueSize) +
+                            defaultConfig.MaxCombinedReliableMessageCount, defaultConfig.MaxSentMessageQueueSize) +
                             String.Format("MaxCombinedReliableMessageSize: {0} WebSocketReceiveBufferMaxSize: {1}",
-                            CConfig.MaxCombinedReliableMessageSize, CConfig.WebSocketReceiveBufferMaxSize));
+                            defaultConfig.MaxCombinedReliableMessageSize, defaultConfig.WebSocketReceiveBufferMaxSize));
                 // these features set connection to use UDP and send messages asap
                 ConnectionConfig ConfigNetworkClient = new ConnectionConfig()
                 {
@@ -87,11 +87,11 @@ namespace Assets.Scripts
                 // Only WebSocketReceiveBufferMaxSize changes from the default, raised to 20000
                 // bytes; the other two keep their defaults.
                 ConfigNetworkClient.WebSocketReceiveBufferMaxSize = ConfigNetworkClient.WebSocketReceiveBufferMaxSize;
-                ConfigNetworkClient.WebSocketReceiveBufferMaxSize = (ushort)20000;
+                ConfigNetworkClient.WebSocketReceiveBufferMaxSize = 20000;
                 ConfigNetworkClient.MaxSentMessageQueueSize = ConfigNetworkClient.MaxSentMessageQueueSize;
                 ConfigNetworkClient.MaxCombinedReliableMessageSize = ConfigNetworkClient.MaxCombinedReliableMessageSize;
 
-                int clientPort = GameController.ServerPort;
+                int serverPort = GameController.ServerPort;
 
                 // Channel order sets the IDs. Normal traffic goes on the sequenced channel, and
                 // the end-game request goes on the plain reliable one.
@@ -109,7 +109,7 @@ namespace Assets.Scripts
                 hostId = NetworkTransport.AddWebsocketHost(topology, 0);
 
                 byte error;
-                connectionId = NetworkTransport.Connect(hostId, GameController.ServerIP, clientPort, 0, out error);
+                connectionId = NetworkTransport.Connect(hostId, GameController.ServerIP, serverPort, 0, out error);
 
                 LogHandler.Log("Not WebGL Connecting to hostId " + hostId + " ServerIP " +
                     GameController.ServerIP + " ServerPort " + GameController.ServerPort + " ReliableChannelId " + ReliableChannelId);
@@ -232,14 +232,14 @@ namespace Assets.Scripts
 
                         LogHandler.Log("WebSocket ConnectEvent");
 
-                        byte error2;
+                        byte endGameSendError;
                         // A connect made only to tell the server to end the game sends EndMessage
                         // on the plain Reliable channel and then disconnects straight away,
                         // without the CONNECT handshake.
                         if (PersistentData.ClientRequestsServerToEndGame)
                         {
                             NetworkTransport.Send(hostId, connectionId, ReliableChannelIdRequestStopGame,
-                                GameController.EndMessage, GameController.EndMessage.Length, out error2);
+                                GameController.EndMessage, GameController.EndMessage.Length, out endGameSendError);
                             PersistentData.ClientRequestsServerToEndGame = false;
                             LogHandler.LogError(string.Format("Contacting Server on channel {0} to stop any games in progess",
                                 ReliableChannelIdRequestStopGame));
@@ -463,10 +463,9 @@ namespace Assets.Scripts
                     LogHandler.LogError("Send Compressed too small " + comppressedMsg.Length + " msg len " + msg.Length + " msg " + msg);
                 }
 
-                int tempChannelId = ReliableChannelId;
                 // Everything sent here goes on the ReliableSequenced channel, so the server
                 // receives it in order.
-                retVal = NetworkTransport.Send(hostId, connectionId, tempChannelId, comppressedMsg, comppressedMsg.Length, out error);
+                retVal = NetworkTransport.Send(hostId, connectionId, ReliableChannelId, comppressedMsg, comppressedMsg.Length, out error);
 
                 if (error != (byte)NetworkError.Ok)
                 {
@@ -474,7 +473,7 @@ namespace Assets.Scripts
 
                     LogHandler.LogWarning(string.Format("Send error hostId: {0} " + 
                         "connectionId: {1} channelId: {2} NetworkError: {3}  msg:{4}",
-                        hostId, connectionId, tempChannelId, (NetworkError)error, msg));
+                        hostId, connectionId, ReliableChannelId, (NetworkError)error, msg));
                 }
 
                 // Any send failure tears down the connection; HandleDisconnect then either rejoins
@@ -501,10 +500,10 @@ namespace Assets.Scripts
             {
                 // The CONNECT body is semicolon-delimited: client GUID, the literal X, the
                 // spectate flag and the code.
-                string msg2 = string.Format("CONNECT:{0};X;{1};{2}", PersistentData.ClientGUID,
+                string connectMsg = string.Format("CONNECT:{0};X;{1};{2}", PersistentData.ClientGUID,
                     PersistentData.SpectateOnlyFlag, PersistentData.ValidClashCashCode);
-                LogHandler.Log("CONNECT TO SERVER: " + msg2);  // name follows a semi colon delimiter, set it once
-                bool retval = Send(msg2);
+                LogHandler.Log("CONNECT TO SERVER: " + connectMsg);  // name follows a semi colon delimiter, set it once
+                bool retval = Send(connectMsg);
                 if (!retval)
                 {
                     LogHandler.LogError("CONNECT TO SERVER " + GameController.ServerIP + " FAILED: ");
@@ -545,12 +544,12 @@ namespace Assets.Scripts
                     PersistentData.LifetimeStats.Item1.ToString(), PersistentData.LifetimeStats.Item2.ToString()  // Mining Rank, Kill rank
             
                     });
-            string msg2 = "READY:" + msg + ";" + PersistentData.MyPlayerPlayfabID;
-            LogHandler.Log("Sending Ready() " + msg2);
+            string readyMsg = "READY:" + msg + ";" + PersistentData.MyPlayerPlayfabID;
+            LogHandler.Log("Sending Ready() " + readyMsg);
 
             try
             {
-                if (!Send(msg2))
+                if (!Send(readyMsg))
                 {
                     HandleDisconnect();
                 }
@@ -864,18 +863,18 @@ namespace Assets.Scripts
 
            void HandleIdwEBRtc(string msgStr, string msgBody)
         {
-            int TempId;
-            if (int.TryParse(msgBody, out TempId))
+            int webRtcId;
+            if (int.TryParse(msgBody, out webRtcId))
             {
                 // Only a changed ID takes effect. It resets the per-player receive sequence, and
                 // the whole message is echoed back over the websocket so the server can match this
                 // connection to its WebRTC peer.
-                if (MyIdWebRtc != TempId)
+                if (MyIdWebRtc != webRtcId)
                 {
                     LogHandler.LogWarning(string.Format("Got new IdWebRTC ID now {0} sending back {1} and clearing webRTC last rx sequence number", 
-                        TempId, msgStr));
+                        webRtcId, msgStr));
                     WebRTC.ClearPlayersLastRxSeq();
-                    MyIdWebRtc = TempId;
+                    MyIdWebRtc = webRtcId;
                     // OK give it back
                     try
                     {
@@ -907,12 +906,12 @@ namespace Assets.Scripts
                 LogHandler.LogWarning("Ignoring empty HandleAsteroidDeadMsg ");
                 return;
             }
-            // expect Ais separated by semi colons
+            // expect asteroid ids separated by semi colons
             char[] semi = { ';' };
             // Leading and trailing semicolons are trimmed so a trailing ';' does not produce an
             // empty ID that would be logged as bad.
-            string[] Ais = msgBody.Trim(semi).Split(semi);
-            foreach (string AstIdStr in Ais)
+            string[] asteroidIdStrs = msgBody.Trim(semi).Split(semi);
+            foreach (string AstIdStr in asteroidIdStrs)
             {
                 if (!string.IsNullOrEmpty(AstIdStr))
                 {

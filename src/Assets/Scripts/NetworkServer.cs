@@ -40,12 +40,12 @@ namespace Assets.Scripts
 
         RoomServerContext roomContext;
 
-        public NetworkServer(GameController _gl)
+        public NetworkServer(GameController controller)
         {
             // Only the most recently constructed server is kept in this static field.
             networkServer = this;
 
-            gameController = _gl;
+            gameController = controller;
 
             ClientInfo = new AllClientInfo();
             ClientInfo.ClientsConnected = new bool[MaxClients];         // is the client still connected
@@ -177,10 +177,10 @@ namespace Assets.Scripts
 
         public void RxDataMsg(int playerId, int connectionId, byte[] RxBuffer, int index, int dataSize, bool fromWebRTC)
         {
-            var TextChat = new ArraySegment<byte>(RxBuffer, index, dataSize);
+            var msgBytes = new ArraySegment<byte>(RxBuffer, index, dataSize);
             // Only the dataSize bytes starting at index are decoded; the rest of the buffer is
             // ignored.
-            HandleMessage(playerId, Encoding.UTF8.GetString(TextChat.ToArray()), connectionId, fromWebRTC);
+            HandleMessage(playerId, Encoding.UTF8.GetString(msgBytes.ToArray()), connectionId, fromWebRTC);
         }
 
 
@@ -191,11 +191,11 @@ namespace Assets.Scripts
 
         public void SendBroadcastMsg(string msgStr)
         {
-            string context = Broadcast.GetPacketType(msgStr);
+            string packetType = Broadcast.GetPacketType(msgStr);
 
             // The packet type taken from the message is placed between the terminal prefix and the
             // text. Receivers split on ':', so the type must not contain one.
-            roomContext.TransmitMessage(Messages.cmdTermPrefix + context + ":" + msgStr, reliable: true);
+            roomContext.TransmitMessage(Messages.cmdTermPrefix + packetType + ":" + msgStr, reliable: true);
         }
 
         public bool IsSpectateSlotsAvailable()
@@ -609,8 +609,7 @@ namespace Assets.Scripts
             // Indented output makes packets larger but readable in logs. Ignoring reference loops
             // stops serialization from failing on objects that point back to their parents; the
             // repeated reference is left out instead.
-            string result = JsonConvert.SerializeObject(this, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
-            return result;
+            return JsonConvert.SerializeObject(this, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
         }
 
         public void Deserialize(string jsonString)
