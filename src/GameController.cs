@@ -173,9 +173,9 @@ public class GameController : MonoBehaviour
         private bool connected = false;
         GameController instance;
         public string playerName_;//captured from the player for diagnostics
-        public Status(GameController _gl)
+        public Status(GameController controller)
         {
-            instance = _gl;
+            instance = controller;
         }
         public void Start()
         {
@@ -216,21 +216,21 @@ public class GameController : MonoBehaviour
 
         public void SetStatusText()
         {
-            string GiftLiftStatus = gameliftStatus ? "GAMELIFT | " : "LOCAL | ";
+            string gameliftText = gameliftStatus ? "GAMELIFT | " : "LOCAL | ";
             
             if(GameController.instance != null)
             {
-                string NumConnectedText =   "1-Redzone, 2-Center, 3-AI toggle, 4-AI Pcfist, 5-Crystl\n";
-                NumConnectedText    +=      "6-Gofr, 7-Frghtr, 8-Bnty, 9-Btrst, B-Msg, D-Doom, H-Tag, \n";
-                NumConnectedText    +=      "K-Kilme, S-Scroll, O-God, R-Rndm, X-O+R, L-SendLog\n";
-                NumConnectedText    +=      "P-Paus,T-kilWbRTC,U-UI,W-Watch,X-Plr,Z-ShpLck,Kypd#-Buf\n";
-                NumConnectedText    +=      "end-Endsrv,~ is CLS, Use CTL-ALT | ";
+                string debugKeysText =   "1-Redzone, 2-Center, 3-AI toggle, 4-AI Pcfist, 5-Crystl\n";
+                debugKeysText    +=      "6-Gofr, 7-Frghtr, 8-Bnty, 9-Btrst, B-Msg, D-Doom, H-Tag, \n";
+                debugKeysText    +=      "K-Kilme, S-Scroll, O-God, R-Rndm, X-O+R, L-SendLog\n";
+                debugKeysText    +=      "P-Paus,T-kilWbRTC,U-UI,W-Watch,X-Plr,Z-ShpLck,Kypd#-Buf\n";
+                debugKeysText    +=      "end-Endsrv,~ is CLS, Use CTL-ALT | ";
 
-                string NumConnectedText2 = connected ? "ID " + instance.PlayerShipID.ToString() : "DISCONNECTED";
+                string connectionText = connected ? "ID " + instance.PlayerShipID.ToString() : "DISCONNECTED";
 
                 if (UIHandler.uIHandler != null)
                 {
-                    UIHandler.uIHandler.ChangeCustomText(NumConnectedText + GiftLiftStatus + NumConnectedText2 + " " + PersistentData.MyPlayerName);
+                    UIHandler.uIHandler.ChangeCustomText(debugKeysText + gameliftText + connectionText + " " + PersistentData.MyPlayerName);
                 }
             }
             
