@@ -806,14 +806,14 @@ public class GameController : MonoBehaviour
                     var id = nameParts[0];
                     var info = nameParts[1];
                     (string name, ShipTemplate TheTemplate, int Kills, int Wins) = ParsePlayerName(info);
-                    int dangerId = 0;
+                    int shipId = 0;
 
                     // If the id does not parse it stays 0, so the data is written into slot 0.
-                    int.TryParse(id, out dangerId);
-                    LifetimeStats[dangerId] = (Kills, Wins);
-                    PlayerLongNames[dangerId] = info;
-                    PlayerNames[dangerId] = name;
-                    ShipDisplayInfos[dangerId] = TheTemplate;
+                    int.TryParse(id, out shipId);
+                    LifetimeStats[shipId] = (Kills, Wins);
+                    PlayerLongNames[shipId] = info;
+                    PlayerNames[shipId] = name;
+                    ShipDisplayInfos[shipId] = TheTemplate;
                 }
             }
         }
@@ -1133,13 +1133,13 @@ public class GameController : MonoBehaviour
             GameParameters.sAISpawnByPlayerCount > 0)
         {
             
-            var (airsr, aicnt) = GetPlayerShipWithLeastAIs();
+            var (leastCrowdedShip, aiCount) = GetPlayerShipWithLeastAIs();
             // AI ships are placed near the least crowded human ship only while that ship has fewer
             // than sAISpawnByPlayerCount AIs around it. Otherwise the freighter or start-location
             // rules below apply.
-            if ( aicnt < GameParameters.sAISpawnByPlayerCount && airsr != null)
+            if ( aiCount < GameParameters.sAISpawnByPlayerCount && leastCrowdedShip != null)
             {
-                ( X ,  Y ) = GetSpawnPositionByObject(airsr.GetPosition());
+                ( X ,  Y ) = GetSpawnPositionByObject(leastCrowdedShip.GetPosition());
                 hasPlacedShip = true;
             }
         }
@@ -1574,14 +1574,14 @@ public class GameController : MonoBehaviour
             TimeForNextClientKeepAlive = 0; //kick if off immediately
             // The HUD images are handed to the player ship right after creation. The ship itself
             // drives the health, shield, boost and energy bars.
-            Ship so1 = (Ship)(AllSpaceGameObjects[PlayerShipID]);
-            if (so1 != null)
+            Ship playerShip = (Ship)(AllSpaceGameObjects[PlayerShipID]);
+            if (playerShip != null)
             {
-                so1.healthBar = HealthBarImage;
-                so1.shieldBar = ShieldBarImage;
-                so1.boostBar = BoostBarImage;
-                so1.EnergyBar = EnergyBar;
-                so1.warningTextObj = WarningTextObject;
+                playerShip.healthBar = HealthBarImage;
+                playerShip.shieldBar = ShieldBarImage;
+                playerShip.boostBar = BoostBarImage;
+                playerShip.EnergyBar = EnergyBar;
+                playerShip.warningTextObj = WarningTextObject;
             }
             else
             {
