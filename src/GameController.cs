@@ -425,8 +425,6 @@ public class GameController : MonoBehaviour
         PersistentData.ErrorMessageForClashForCash = string.Empty;
         ClearAllClientsSyncSeqNos();
         // Frame rate is left uncapped with vsync off, and physics runs at TimeBetweenPhysicsSteps.
-        float targetfps = (1 / GameParameters.TimeBetweenFrames);
-        float target = GameParameters.TimeBetweenFrames;
         //reminder unity's frame rate is gated to the vertical refresh of the device by default. Enhanced surfaces mean more sensitive aiming.
         Application.targetFrameRate = -1;
         Time.fixedDeltaTime = GameParameters.TimeBetweenPhysicsSteps;
@@ -608,23 +606,17 @@ public class GameController : MonoBehaviour
             float so_EnergyEarned = so.GetEnergyEarned();
             float so_Health = so.GetHealth();
 
-            int so_Energy2 = so_Energy;
-            float so_EnergyEarned2 = so_EnergyEarned;
-
             float so_shield = so.GetShield();
-
-            float angle = so_angle;
-            Vector2 velocity = so_Velocity;
 
             ThrusterStateEnum so_thruster = so.GetThruster();
  
             so_csp = new AllShipsPositionsClass(so_Position,
                                                 so_Health,
-                                                so_Energy2,
-                                                so_EnergyEarned2,
+                                                so_Energy,
+                                                so_EnergyEarned,
                                                 so_shield,
-                                                angle,
-                                                velocity,
+                                                so_angle,
+                                                so_Velocity,
                                                 so_thruster,
                                                 GameParameters.bServerAuthorityBuffs ? null : so.Buffs,
                                                 so.NextBuffSlot,
@@ -835,7 +827,6 @@ public class GameController : MonoBehaviour
         {
             LogHandler.Log($"Starting the game with {ActualDebugShips} ships");
             LogHandler.Log($"StartTheGame Universal Timestamp: {DateTime.Now.ToUniversalTime()}  Local: {DateTime.Now.ToLocalTime()}");
-			string ShipId = string.Empty;           
             
 			CreateAiShips.instance.StartCreatingAiShips();
             server.SendBeginGame();//tell all clients to start
