@@ -183,16 +183,16 @@ public class CreateAiShips : MonoBehaviour
     public ShipTemplate GenerateRandomCosmeticShip(int shipType)
     {
         // Get count of thrust types
-        int maxThrust = (int)System.Enum.GetNames(typeof(Ship.ThrustTypes)).Length;
+        int maxThrust = System.Enum.GetNames(typeof(Ship.ThrustTypes)).Length;
 
         // Get String count like a sequential array index
-        int maxIon = (int)System.Enum.GetNames(typeof(Ship.IonTextures)).Length;
+        int maxIon = System.Enum.GetNames(typeof(Ship.IonTextures)).Length;
         // These counts assume each enum runs from zero with no gaps, otherwise the cast can
         // produce a number with no name.
-        int maxExplosion = (int)System.Enum.GetNames(typeof(Ship.ExplosionTypes)).Length;
-        int maxBullet = (int)System.Enum.GetNames(typeof(Ship.BulletTypes)).Length;
-        int maxBooster = (int)System.Enum.GetNames(typeof(Ship.BoostTypes)).Length;
-        int maxSkin = (int)AssetLabeler.instance.AllShipTextures.Length;
+        int maxExplosion = System.Enum.GetNames(typeof(Ship.ExplosionTypes)).Length;
+        int maxBullet = System.Enum.GetNames(typeof(Ship.BulletTypes)).Length;
+        int maxBooster = System.Enum.GetNames(typeof(Ship.BoostTypes)).Length;
+        int maxSkin = AssetLabeler.instance.AllShipTextures.Length;
 
         // Template is used to add type safety.  
         ShipTemplate commands = new ShipTemplate()

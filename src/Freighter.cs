@@ -70,7 +70,7 @@ public class Freighter : SpaceObject
 
         // Integer division; for example, MaxHealth 100 with 5 segments gives 20 health per
         // segment.
-        SegmentAmount = (int)MaxHealth / HealthSegments.Length; // Calculate how much damage makes one bar blank.
+        SegmentAmount = MaxHealth / HealthSegments.Length; // Calculate how much damage makes one bar blank.
 
         ThrustAnimators = new Animator[2];
         ThrustAnimators[0] = ThrustAnims[0].GetComponent<Animator>();
@@ -223,7 +223,7 @@ public class Freighter : SpaceObject
     public static void CreateFreighter(int SpaceObjectId, AllShipsPositionsClass freighterInfo)
     {
         // Allow us to set freighter on level start both as new and existing (if needed)
-        GameObject freightergo = (GameObject)Instantiate(gameController.FreighterPrefab);
+        GameObject freightergo = Instantiate(gameController.FreighterPrefab);
         // The prefab must carry a Freighter as its SpaceObject component, or this cast throws.
         Freighter freighter = (Freighter)freightergo.GetComponent<SpaceObject>();
         freighter.SpaceObjectId = SpaceObjectId;
@@ -239,7 +239,7 @@ public class Freighter : SpaceObject
 
     public override void SpawnDeathSound(string explosion = null)
     {
-        GameObject theDeath = (GameObject)Instantiate(gameController.ShipDeathPrefab, transform.position, Quaternion.identity);
+        GameObject theDeath = Instantiate(gameController.ShipDeathPrefab, transform.position, Quaternion.identity);
         float explosionScale = GameParameters.FreighterExplosionScale;
         theDeath.transform.localScale = new Vector3(explosionScale, explosionScale, explosionScale);
 

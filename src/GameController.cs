@@ -1140,7 +1140,7 @@ public class GameController : MonoBehaviour
             ((Ship.IsShipPlayer(SpaceObjectId) && GameParameters.sShipInitialSpawnByFreighter)|| 
              (Ship.IsShipAI(SpaceObjectId) && GameParameters.sAIInitialSpawnByFreighter)))
         {
-            var freighter = GetFreighterWithLeastAIs().Item1 as SpaceObject;
+            var freighter = GetFreighterWithLeastAIs().Item1;
             if (freighter != null)
             {
                 ( X ,  Y ) = GetSpawnPositionByObject(freighter.GetPosition());
@@ -1502,8 +1502,8 @@ public class GameController : MonoBehaviour
                     so.SetPosition(new Vector2(LocationX, LocationY));
                     // Each later ship would be placed up to 40 units further off on each axis, but
                     // only one ship passes the filter above.
-                    LocationX += UnityEngine.Random.Range((int)-40, (int)40);
-                    LocationY += UnityEngine.Random.Range((int)-40, (int)40);
+                    LocationX += UnityEngine.Random.Range(-40, 40);
+                    LocationY += UnityEngine.Random.Range(-40, 40);
                     so.gameObject.SetActive(wasActive);
                 }
             }

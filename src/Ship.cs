@@ -762,7 +762,7 @@ public class Ship : SpaceObject
                         healthText = GameObject.Find("HealthBarText").GetComponent<Text>();
                     }
 
-                    healthText.text = $"{(int)health} <color=#e0f0f0f0>| {MaxHealth}</color>";
+                    healthText.text = $"{health} <color=#e0f0f0f0>| {MaxHealth}</color>";
 
                     if (healthOutline == null)
                     {
@@ -786,7 +786,7 @@ public class Ship : SpaceObject
             }
             if (shieldBar != null && shieldBar.isActiveAndEnabled)
             {
-                float new_fill_amount = (float)shield / (float)MaxShield;
+                float new_fill_amount = shield / (float)MaxShield;
 
                 if (new_fill_amount != shieldBar.fillAmount) {
                     shieldBar.fillAmount = new_fill_amount;
@@ -1781,7 +1781,7 @@ public class Ship : SpaceObject
         {
             // Without the bounce buff, a hit does either 0 or 1 damage: 1 when the raw value
             // reaches 1.
-            collisionDamage = (int)(collisionDamage < 1 ? 0 : 1);
+            collisionDamage = collisionDamage < 1 ? 0 : 1;
         }
 
         // Only a collision where exactly one side is a bouncer bounces.
