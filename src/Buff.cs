@@ -178,7 +178,7 @@ public class Buff : SpaceObject
         if (Ship.IsShipAlive(SpaceObjectId))
         {
             Ship ship = (Ship)gameController.AllSpaceGameObjects[SpaceObjectId];
-            for (int i = 0; ret && i < 4; ++i)
+            for (int i = 0; ret && i < GameParameters.MaxBuffsPerShip; ++i)
             {
                 if (ship.Buffs[i] == BuffType.none)
                 {
@@ -214,7 +214,7 @@ public class Buff : SpaceObject
             // A preset NextBuffSlot means replace that slot; otherwise the first empty slot of the
             // first three is used.
             int NewInventorySlot = ship.NextBuffSlot;
-            for (int i = 0; NewInventorySlot < 0 && i < 3; ++i)
+            for (int i = 0; NewInventorySlot < 0 && i < GameParameters.ExtraBuffSlot; ++i)
             {
                 if (ship.Buffs[i] == Buff.BuffType.none)
                 {
@@ -278,8 +278,8 @@ public class Buff : SpaceObject
 
             // TriBlaster goes into slot 3 only when slot 3 is empty and slots 0 to 2 are all
             // filled.
-            bool gotTriStripes = ship.Buffs[3] == Buff.BuffType.none;
-            for (int i = 0; gotTriStripes && i < 3; ++i)
+            bool gotTriStripes = ship.Buffs[GameParameters.ExtraBuffSlot] == Buff.BuffType.none;
+            for (int i = 0; gotTriStripes && i < GameParameters.ExtraBuffSlot; ++i)
             {
                 if (ship.Buffs[i] == Buff.BuffType.none)
                 {
@@ -291,7 +291,7 @@ public class Buff : SpaceObject
                 // With the bounty subsystem on, only AI ships get the TriBlaster here.
                 if (!GameParameters.bSubSystemBounty || Ship.IsShipAI(ship.SpaceObjectId))
                 {
-                    ship.Buffs[3] = Buff.BuffType.BuffTriBlaster;
+                    ship.Buffs[GameParameters.ExtraBuffSlot] = Buff.BuffType.BuffTriBlaster;
                     ship.Weapon = ObjectControlCommand.WeaponSelectedEnum.Triblaster;
                     ship.myAS.PlayOneShot(SoundsLibrary.Instance.WeaponChangeSound, Assets.Scripts.PersistentData.VolumeLevel);
                     LogHandler.Log($"Ship {shipSpaceObjectId} awarded buff {Buff.BuffType.BuffTriBlaster} ");

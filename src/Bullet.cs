@@ -92,7 +92,7 @@ public class Bullet : SpaceObject
                         CollisionSO.TakeDamage(damage, MyCreatorId, false, false, false, false, ShotFromTriblaster);
                         // Flag this was shot by you. Need to be really carefull to
                         // Not assign target to server ships
-                        if ((CollisionSO.gameObject.layer == 12) && (CollisionSO.myType == SpaceObjectType.Ship) &&
+                        if ((CollisionSO.gameObject.layer == (int)GameController.Layers.Players) && (CollisionSO.myType == SpaceObjectType.Ship) &&
                                 (SpaceObject.gameController.AllSpaceGameObjects[MyCreatorId] != null))
                         {
                             ((Ship)CollisionSO).MyTarget = SpaceObject.gameController.AllSpaceGameObjects[MyCreatorId];
@@ -105,7 +105,7 @@ public class Bullet : SpaceObject
                     }
                     // The bullet is hidden rather than destroyed at once, so the one-shot hit
                     // sound on its own AudioSource can play. It is removed 5 seconds later.
-                    gameObject.layer = 30; // RenderDisabled _layer
+                    gameObject.layer = (int)GameController.Layers.Hidden; // RenderDisabled _layer
                     foreach (Transform child in gameObject.transform)
                     {
                         child.gameObject.layer = gameObject.layer;

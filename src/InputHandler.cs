@@ -226,7 +226,7 @@ internal class InputHandler : MonoBehaviour
                     {
                         Vector2 here = GameController.instance.AllSpaceGameObjects[GameController.instance.PlayerShipID].GetPosition();
 
-                        string msg = $"U:10,{here.x},{here.y}";
+                        string msg = $"U:{(int)Buff.BuffType.BuffCloak},{here.x},{here.y}";
 
                         GameController.instance.TransmitString(msg);
                         LogHandler.LogWarning($" Requesting drop buff msg: {msg}");

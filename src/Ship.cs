@@ -1308,7 +1308,7 @@ public class Ship : SpaceObject
         {
             hex = 0; // hack for 0 being red and visible, use this as a detector
         }
-        for (int type = 0; type < 13; type++)
+        for (int type = 0; type < GameParameters.MaxBuffTypes; type++)
         {
             bool exists = IsBufInInventory((Buff.BuffType)type);
             hex += (exists ? 1 : 0) << type;
@@ -1322,7 +1322,7 @@ public class Ship : SpaceObject
         bool alreadyHad = false;
         if (BuffInventory == null)
         {
-            BuffInventory = new List<Buff.BuffType>(13); // initialize with capacity of possible buffs for robustness
+            BuffInventory = new List<Buff.BuffType>(GameParameters.MaxBuffTypes); // initialize with capacity of possible buffs for robustness
         }
 
         if (GameParameters.bSubSystemBuffInventory)
@@ -1351,7 +1351,7 @@ public class Ship : SpaceObject
         // initialize shiplike spaceObject buffs
         BuffInventory = new List<Buff.BuffType>(4);
         NextBuffSlot = -1;
-        Buffs = new Buff.BuffType[4];
+        Buffs = new Buff.BuffType[GameParameters.MaxBuffsPerShip];
         for (int i = 0; i < Buffs.Length; i++)
         {
             Buffs[i] = Buff.BuffType.none;
@@ -1881,8 +1881,8 @@ public class Ship : SpaceObject
         Collider2D[] detects = Physics2D.OverlapCircleAll(transform.position, GameParameters.AITargetDetectionRadius);
         foreach (Collider2D detect in detects)
         {
-            // Layer 12 is the ship layer this check expects; only the nearest other ship is kept.
-            if (detect.gameObject.layer == 12 && detect.gameObject.GetComponent<Ship>() != null)
+            // Only objects on the Players layer count; only the nearest other ship is kept.
+            if (detect.gameObject.layer == (int)GameController.Layers.Players && detect.gameObject.GetComponent<Ship>() != null)
             {
                 float curDetectShipDistance = (detect.transform.position - transform.position).sqrMagnitude;
                 if (curDetectShipDistance < detectedShipDistance && detect.gameObject != this.gameObject)

@@ -77,7 +77,7 @@ public partial class SpaceObject
 
     public virtual void ResetBuffs()
     {
-        Buffs = new Buff.BuffType[4] { Buff.BuffType.none, Buff.BuffType.none, Buff.BuffType.none, Buff.BuffType.none };
+        Buffs = new Buff.BuffType[GameParameters.MaxBuffsPerShip] { Buff.BuffType.none, Buff.BuffType.none, Buff.BuffType.none, Buff.BuffType.none };
     }
 
     public virtual void PlayCollisionSound(bool bounceCollision)
