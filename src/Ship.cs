@@ -1009,9 +1009,9 @@ public class Ship : SpaceObject
     private void SetCloakColors(float cloackOpacityPercentage)
     {
         var myOpacity = IsOneAndOnlyPlayerShip ? GameParameters.CloakInfo.SelfOpacity : GameParameters.CloakInfo.Opacity ;
-        var vari = (1.0f - myOpacity) * cloackOpacityPercentage + myOpacity;
-        var myNametag = IsOneAndOnlyPlayerShip ? GameParameters.CloakInfo.SelfOpacity :GameParameters.CloakInfo.NametagOpacity ;
-        var nametagopacity = (1.0f - myNametag) * cloackOpacityPercentage + myNametag;
+        var shipOpacity = (1.0f - myOpacity) * cloackOpacityPercentage + myOpacity;
+        var cloakedNametagOpacity = IsOneAndOnlyPlayerShip ? GameParameters.CloakInfo.SelfOpacity :GameParameters.CloakInfo.NametagOpacity ;
+        var nametagopacity = (1.0f - cloakedNametagOpacity) * cloackOpacityPercentage + cloakedNametagOpacity;
         foreach (SpriteRenderer r in gameObject.GetComponentsInChildren<SpriteRenderer>(true))
         {
 
@@ -1021,12 +1021,12 @@ public class Ship : SpaceObject
             // so sprites that are deliberately translucent keep their alpha.
             if (c.a == 1 || c.a == OpacityPercent) // only effect opacity if the sprite is normally opaque or already cloaked by shipAlive()
             {
-                r.color = new Color(c.r, c.g, c.b, vari);
+                r.color = new Color(c.r, c.g, c.b, shipOpacity);
             }
 
         }
 
-        myRenderer.color = new Color(1f, 1f, 1f, vari);
+        myRenderer.color = new Color(1f, 1f, 1f, shipOpacity);
         ClonedShipInfo.renderer.color = myRenderer.color;
 
         // nametagParentGameObject is a prefab that's instantiated and not a child
@@ -1044,8 +1044,8 @@ public class Ship : SpaceObject
             }
         }
 
-        SetIonTrailerOpacity(vari); // cloaked ships shouldn't draw maximum opacity thruster trails, but still draw them faintly
-        OpacityPercent = vari;
+        SetIonTrailerOpacity(shipOpacity); // cloaked ships shouldn't draw maximum opacity thruster trails, but still draw them faintly
+        OpacityPercent = shipOpacity;
         NametagOpacity = nametagopacity;
     }
 
@@ -1629,15 +1629,15 @@ public class Ship : SpaceObject
         LogHandler.Log($"Ship {SpaceObjectId} SpawnDeathSound() explosionSoundKey {explosionSoundKey}");
 
 
-        var clipName = SoundsLibrary.Instance[explosionSoundKey];
-        if (clipName == null)
+        var explosionClip = SoundsLibrary.Instance[explosionSoundKey];
+        if (explosionClip == null)
         {
             LogHandler.Log($"Ship {SpaceObjectId} Replacing missing explosion sound key with generic Explosion sound");
-            clipName = SoundsLibrary.Instance.ShipExplosionSound;
+            explosionClip = SoundsLibrary.Instance.ShipExplosionSound;
         }
 
         // Dying in the red zone always uses the zone death sound.
-        AudioClip sound = IsInsideRedZone() ? SoundsLibrary.Instance.DeathToRedZoneSound : clipName;
+        AudioClip sound = IsInsideRedZone() ? SoundsLibrary.Instance.DeathToRedZoneSound : explosionClip;
         DeathSound deathSound = exp.GetComponent<DeathSound>();
         if (deathSound != null)
         {
