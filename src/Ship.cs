@@ -1981,8 +1981,8 @@ public class Ship : SpaceObject
             TimeOfNextAction = Time.fixedTime + UnityEngine.Random.Range(0.5f, 1.5f);
 
             bool accelerateShip = false;
-            bool boostShip = false;
             bool rotateRight = false;
+            bool rotateLeft = false;
             bool shoot = false;
 
             int action = UnityEngine.Random.Range(0, 7);
@@ -1996,16 +1996,16 @@ public class Ship : SpaceObject
                     shoot = gameController.IsAIDeadly;
                     break;
                 case 2:
-                    boostShip = true;
+                    rotateRight = true;
                     shoot = gameController.IsAIDeadly;
                     break;
                 case 3:
                     accelerateShip = true;
-                    rotateRight = true;
+                    rotateLeft = true;
                     break;
                 case 4:
                     accelerateShip = true;
-                    boostShip = true;
+                    rotateRight = true;
                     break;
                 case 5:
                     accelerateShip = true;
@@ -2021,12 +2021,12 @@ public class Ship : SpaceObject
             {
                 shoot = TargetInSight();
             }
-            AIocc = new ObjectControlCommand(SpaceObjectId, null, thruster, false, boostShip, rotateRight, shoot);
+            AIocc = new ObjectControlCommand(SpaceObjectId, null, thruster, false, rotateRight, rotateLeft, shoot);
         }
     }
 
     /// <summary>
-    /// Alternating ticks during the turning phase pick boost or forward thrust; the straight and
+    /// Alternating ticks during the turning phase turn the ship right or left; the straight and
     /// turning phases are timed by the two timers.
     /// </summary>
     public void VictoryBehavior()
@@ -2044,8 +2044,8 @@ public class Ship : SpaceObject
         {
             TimeForNextAIPacket = Time.fixedTime + GameParameters.TimeBetweenInputCheck;
 
-            bool forwardThrust = false;
-            bool boosting = false;
+            bool turnLeft = false;
+            bool turnRight = false;
             if (VictoryBehaviorTurning)
             {
                 if (VictoryBehaviorAlternator)
@@ -2059,11 +2059,11 @@ public class Ship : SpaceObject
 
                     if (VictoryBehaviorTurnRight)
                     {
-                        boosting = true;
+                        turnRight = true;
                     }
                     else
                     {
-                        forwardThrust = true;
+                        turnLeft = true;
                     }
                 }
             }
@@ -2080,8 +2080,8 @@ public class Ship : SpaceObject
             null,
             GetThruster(),
             false,
-            boosting,
-            forwardThrust,
+            turnRight,
+            turnLeft,
             false,
             false), null);
 
