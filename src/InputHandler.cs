@@ -412,13 +412,13 @@ internal class InputHandler : MonoBehaviour
             }
 
 
-            bool notEqualCheck = false;
+            bool buffKeyFinished = false;
             for (int i = 0; i < 12; i++)
             {
                 // Maps i to Numpad0..Numpad9 and wraps, so i = 10 and 11 check Numpad0 and Numpad1
                 // a second time; the loop never reads keys beyond Numpad9.
-                Key keyInt = (Key)((i % 10) + (int)Key.Numpad0);
-                if (DebugModifiersPressed() && Keyboard.current[keyInt].wasPressedThisFrame)
+                Key numpadKey = (Key)((i % 10) + (int)Key.Numpad0);
+                if (DebugModifiersPressed() && Keyboard.current[numpadKey].wasPressedThisFrame)
                 {
                     if (Time.time - LastKeyPressedTime < 1.0f && CurrentBuffKey >= Key.Numpad0 && CurrentBuffKey <= Key.Numpad9)
                     {
@@ -434,7 +434,7 @@ internal class InputHandler : MonoBehaviour
                         {
                             // Setting this flag stops the single-digit timeout below from also
                             // firing in the same frame for the key just finished.
-                            notEqualCheck = true;
+                            buffKeyFinished = true;
                             BuffKeyFinish(fullKey);
                         }
                     }
@@ -455,7 +455,7 @@ internal class InputHandler : MonoBehaviour
 
 
             }
-            if (!notEqualCheck)
+            if (!buffKeyFinished)
             {
                 // If no second digit arrives within one second, the stored digit alone becomes the
                 // buff number. Example: Numpad7 with nothing after it gives buff 7.
@@ -474,13 +474,13 @@ internal class InputHandler : MonoBehaviour
 
             if (InputMap.Ship.SelectWeapon.triggered)
             {
-                float v = InputMap.Ship.SelectWeapon.ReadValue<float>();
-                if (v > 0.5f)
+                float weaponAxis = InputMap.Ship.SelectWeapon.ReadValue<float>();
+                if (weaponAxis > 0.5f)
                 {
                     WeaponUIManager.instances[2].OnPointerClick(null);
 
                 }
-                else if (v < -0.5f)
+                else if (weaponAxis < -0.5f)
                 {
                     WeaponUIManager.instances[1].OnPointerClick(null);
 
@@ -494,18 +494,18 @@ internal class InputHandler : MonoBehaviour
             }
 
 
-            Vector2 v2 = InputMap.Ship.SelectBuffSlot.ReadValue<Vector2>();
+            Vector2 buffSlotAxis = InputMap.Ship.SelectBuffSlot.ReadValue<Vector2>();
             if (InputMap.Ship.SelectBuffSlot.triggered)
             {
-                if (v2.x < -0.5f)
+                if (buffSlotAxis.x < -0.5f)
                 {
                     BuffUIManager.instances[0].OnPointerClick(null);
                 }
-                else if (v2.y > 0.5f)
+                else if (buffSlotAxis.y > 0.5f)
                 {
                     BuffUIManager.instances[1].OnPointerClick(null);
                 }
-                else if (v2.x > 0.5f)
+                else if (buffSlotAxis.x > 0.5f)
                 {
                     BuffUIManager.instances[2].OnPointerClick(null);
                 }
@@ -577,8 +577,8 @@ internal class InputHandler : MonoBehaviour
         }
         bool thrust = false;
         bool reverseThrust = false;
-        bool huntLeft = false;
-        bool huntRight = false;
+        bool rotateLeft = false;
+        bool rotateRight = false;
         bool weaponFire = false;
         bool useBoost = false;
 
@@ -586,14 +586,14 @@ internal class InputHandler : MonoBehaviour
         if (true == GameController.instance.GameStarted && InputEnabled)
         {
 
-            float v = InputMap.Ship.Rotate.ReadValue<float>();
-            float v2 = InputMap.Ship.Thrust.ReadValue<float>();
+            float rotateAxis = InputMap.Ship.Rotate.ReadValue<float>();
+            float thrustAxis = InputMap.Ship.Thrust.ReadValue<float>();
 
-            thrust = v2 >= 0.5f;
-            reverseThrust = v2 <= -0.5f;
+            thrust = thrustAxis >= 0.5f;
+            reverseThrust = thrustAxis <= -0.5f;
 
-            huntLeft = v <= -0.5f;
-            huntRight = v >= 0.5f;
+            rotateLeft = rotateAxis <= -0.5f;
+            rotateRight = rotateAxis >= 0.5f;
 
             weaponFire = InputMap.Ship.Fire.ReadValue<float>() > 0;
             useBoost = InputMap.Ship.Boost.ReadValue<float>() > 0;
@@ -605,8 +605,8 @@ internal class InputHandler : MonoBehaviour
                 weaponFire = UnityEngine.Random.value < 0.75;
                 thrust = UnityEngine.Random.value < 0.5;
                 reverseThrust = UnityEngine.Random.value < 0.1;
-                huntLeft = UnityEngine.Random.value < 0.15;
-                huntRight = !huntLeft && UnityEngine.Random.value < 0.2;
+                rotateLeft = UnityEngine.Random.value < 0.15;
+                rotateRight = !rotateLeft && UnityEngine.Random.value < 0.2;
 
             }
 
@@ -625,9 +625,9 @@ internal class InputHandler : MonoBehaviour
             ObjectControlCommand.ThrusterStateEnum thrustState = thrust ? ObjectControlCommand.ThrusterStateEnum.ThrustersOn : ObjectControlCommand.ThrusterStateEnum.ThrustersOff;
 
             //if thruster state changed
-            if ((thrust | reverseThrust | huntRight | huntLeft | weaponFire | PreviousThrust) | useBoost | PreviousBoost)
+            if ((thrust | reverseThrust | rotateRight | rotateLeft | weaponFire | PreviousThrust) | useBoost | PreviousBoost)
             {
-                ObjectControlCommand occ = new ObjectControlCommand(myShipID, null, thrustState, reverseThrust, huntRight, huntLeft, weaponFire, useBoost);
+                ObjectControlCommand occ = new ObjectControlCommand(myShipID, null, thrustState, reverseThrust, rotateRight, rotateLeft, weaponFire, useBoost);
 
                 GameController.instance.HandleOcc(occ);
 
