@@ -167,8 +167,7 @@ public class Bullet : SpaceObject
     void PlayBulletHitAnimation()
     {
         GameObject ShotExplosion = Instantiate(SpaceObject.gameController.BulletHitPrefab, this.transform.position, Quaternion.identity);
-        Vector3 NewScale = ShotExplosion.transform.localScale * GameParameters.BulletExplosionSizeMultiplier;
-        ShotExplosion.transform.localScale = NewScale;
+        ShotExplosion.transform.localScale = ShotExplosion.transform.localScale * GameParameters.BulletExplosionSizeMultiplier;
     }
     public Vector2 GetLocation()
     {

@@ -169,11 +169,9 @@ public class Freighter : SpaceObject
     public static IEnumerable<SpaceObject> GetAllFreighters()
     {
         // Build an enumerable based on indexs and select all objects that are not null.  The result is a list of space objects for the sought after type.  
-        var activeFreighters = Enumerable.Range(GameParameters.FreighterStartIndex, GameParameters.MaxFreighters)
+        return Enumerable.Range(GameParameters.FreighterStartIndex, GameParameters.MaxFreighters)
             .Select(n => gameController.AllSpaceGameObjects[n])
             .Where(n => n != null && n.IsFreighterAlive());
-
-        return activeFreighters;
     }
 
     // Used to find a random freighter for chariting and player automated target selection

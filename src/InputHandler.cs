@@ -341,7 +341,6 @@ internal class InputHandler : MonoBehaviour
             }
             else if (DebugModifiersPressed() && Keyboard.current.digit9Key.wasPressedThisFrame)
             {
-                int bountyId = GameController.instance.BountySpaceObjectId;
                 if (GameParameters.bSubSystemBounty)
                 {
                     LogHandler.LogWarning($"Client requesting bounty to reset");
