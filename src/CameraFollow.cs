@@ -418,10 +418,10 @@ public class CameraFollow : MonoBehaviour
 
             currentlyWatching = id;
 
-            var checkGObject = GameController.instance.AllSpaceGameObjects[currentlyWatching];
-            if (checkGObject != null)
+            var watchedObject = GameController.instance.AllSpaceGameObjects[currentlyWatching];
+            if (watchedObject != null)
             {
-                CameraFollowGameObject = checkGObject.gameObject;
+                CameraFollowGameObject = watchedObject.gameObject;
                 LogHandler.Log($"spectator camera changed to available ship {currentlyWatching}");
             }
 
