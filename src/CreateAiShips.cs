@@ -195,7 +195,7 @@ public class CreateAiShips : MonoBehaviour
         int maxSkin = AssetLabeler.instance.AllShipTextures.Length;
 
         // Template is used to add type safety.  
-        ShipTemplate commands = new ShipTemplate()
+        ShipTemplate cosmetics = new ShipTemplate()
         {
             ShipTypeKey = AssetLabeler.instance.AllShipTypes[shipType].SpriteLabelsKey,
             ShipSkinKey = AssetLabeler.instance.AllShipTextures[UnityEngine.Random.Range(0, maxSkin)].TextureLabelsKey,
@@ -226,7 +226,7 @@ public class CreateAiShips : MonoBehaviour
             {   // Assume it is a free item that is never added back in
                 LogHandler.LogWarning("Missing " + skinType + " in catalog, will use it for AI as it is probaly a free item");
                 // Accept this one
-                commands.ShipSkinKey = skinType;
+                cosmetics.ShipSkinKey = skinType;
                 break;
             }
 
@@ -237,12 +237,12 @@ public class CreateAiShips : MonoBehaviour
                 continue;
             }
 
-            commands.ShipSkinKey = skinType;
+            cosmetics.ShipSkinKey = skinType;
             // Accept this one
             break;
         }
         // If every try hits a reward skin, the random skin chosen in the initialiser is kept,
         // which may itself be reward-only.
-        return commands; // Go with we got
+        return cosmetics; // Go with we got
     }
 }
