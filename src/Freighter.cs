@@ -260,8 +260,8 @@ public class Freighter : SpaceObject
         // At most one segment turns off per fixed step, so a large hit dims the bar over several
         // steps.
         int nextSegment = HealthSegmentIterator + 1;
-        int testInt = SegmentAmount * nextSegment;
-        if (CurrentHealth < MaxHealth - testInt)
+        int healthLostForNextSegment = SegmentAmount * nextSegment;
+        if (CurrentHealth < MaxHealth - healthLostForNextSegment)
         {
             // HealthSegmentIterator is not bounded against HealthSegments.Length.
             HealthSegments[HealthSegmentIterator].SetActive(false);
