@@ -1013,7 +1013,7 @@ public class GameController : MonoBehaviour
     }
     /// <summary>
     /// Takes play name data in format "Player Name (ship_moykey,ship_ion_mist,skin_blubot,ship_ion_red,ship_ex_bulnik,ship_booster_revolt,2,100,ME,boost)"
-    /// And generates tuple with (Player Name, ShipTemplate object, wins, kills)
+    /// And generates tuple with (Player Name, ShipTemplate object, kills, wins)
     /// </summary>
     /// <param name="name"></param>
     /// <returns></returns>
@@ -1045,10 +1045,10 @@ public class GameController : MonoBehaviour
             // stay -1.
             if (typePartsSplit.Length >= 9)
             {
-                int.TryParse(typePartsSplit[7], out lifeTimeWins);
-                int.TryParse(typePartsSplit[8], out lifeTimeKills);
+                int.TryParse(typePartsSplit[7], out lifeTimeKills);
+                int.TryParse(typePartsSplit[8], out lifeTimeWins);
             }
-            return (fullName, shipTemplate, lifeTimeWins, lifeTimeKills);
+            return (fullName, shipTemplate, lifeTimeKills, lifeTimeWins);
         }
         catch (Exception e)
         {
