@@ -70,7 +70,7 @@ public class Freighter : SpaceObject
 
         // Integer division; for example, MaxHealth 100 with 5 segments gives 20 health per
         // segment.
-        SegmentAmount = (int)MaxHealth / HealthSegments.Length; // Calculate how much damage makes one bar blank.
+        SegmentAmount = MaxHealth / HealthSegments.Length; // Calculate how much damage makes one bar blank.
 
         ThrustAnimators = new Animator[2];
         ThrustAnimators[0] = ThrustAnims[0].GetComponent<Animator>();
@@ -169,11 +169,9 @@ public class Freighter : SpaceObject
     public static IEnumerable<SpaceObject> GetAllFreighters()
     {
         // Build an enumerable based on indexs and select all objects that are not null.  The result is a list of space objects for the sought after type.  
-        var activeFreighters = Enumerable.Range(GameParameters.FreighterStartIndex, GameParameters.MaxFreighters)
+        return Enumerable.Range(GameParameters.FreighterStartIndex, GameParameters.MaxFreighters)
             .Select(n => gameController.AllSpaceGameObjects[n])
             .Where(n => n != null && n.IsFreighterAlive());
-
-        return activeFreighters;
     }
 
     // Used to find a random freighter for chariting and player automated target selection
@@ -223,7 +221,7 @@ public class Freighter : SpaceObject
     public static void CreateFreighter(int SpaceObjectId, AllShipsPositionsClass freighterInfo)
     {
         // Allow us to set freighter on level start both as new and existing (if needed)
-        GameObject freightergo = (GameObject)Instantiate(gameController.FreighterPrefab);
+        GameObject freightergo = Instantiate(gameController.FreighterPrefab);
         // The prefab must carry a Freighter as its SpaceObject component, or this cast throws.
         Freighter freighter = (Freighter)freightergo.GetComponent<SpaceObject>();
         freighter.SpaceObjectId = SpaceObjectId;
@@ -239,7 +237,7 @@ public class Freighter : SpaceObject
 
     public override void SpawnDeathSound(string explosion = null)
     {
-        GameObject theDeath = (GameObject)Instantiate(gameController.ShipDeathPrefab, transform.position, Quaternion.identity);
+        GameObject theDeath = Instantiate(gameController.ShipDeathPrefab, transform.position, Quaternion.identity);
         float explosionScale = GameParameters.FreighterExplosionScale;
         theDeath.transform.localScale = new Vector3(explosionScale, explosionScale, explosionScale);
 
@@ -262,8 +260,8 @@ public class Freighter : SpaceObject
         // At most one segment turns off per fixed step, so a large hit dims the bar over several
         // steps.
         int nextSegment = HealthSegmentIterator + 1;
-        int testInt = SegmentAmount * nextSegment;
-        if (CurrentHealth < MaxHealth - testInt)
+        int healthLostForNextSegment = SegmentAmount * nextSegment;
+        if (CurrentHealth < MaxHealth - healthLostForNextSegment)
         {
             // HealthSegmentIterator is not bounded against HealthSegments.Length.
             HealthSegments[HealthSegmentIterator].SetActive(false);

@@ -173,9 +173,9 @@ public class GameController : MonoBehaviour
         private bool connected = false;
         GameController instance;
         public string playerName_;//captured from the player for diagnostics
-        public Status(GameController _gl)
+        public Status(GameController controller)
         {
-            instance = _gl;
+            instance = controller;
         }
         public void Start()
         {
@@ -216,21 +216,21 @@ public class GameController : MonoBehaviour
 
         public void SetStatusText()
         {
-            string GiftLiftStatus = gameliftStatus ? "GAMELIFT | " : "LOCAL | ";
+            string gameliftText = gameliftStatus ? "GAMELIFT | " : "LOCAL | ";
             
             if(GameController.instance != null)
             {
-                string NumConnectedText =   "1-Redzone, 2-Center, 3-AI toggle, 4-AI Pcfist, 5-Crystl\n";
-                NumConnectedText    +=      "6-Gofr, 7-Frghtr, 8-Bnty, 9-Btrst, B-Msg, D-Doom, H-Tag, \n";
-                NumConnectedText    +=      "K-Kilme, S-Scroll, O-God, R-Rndm, X-O+R, L-SendLog\n";
-                NumConnectedText    +=      "P-Paus,T-kilWbRTC,U-UI,W-Watch,X-Plr,Z-ShpLck,Kypd#-Buf\n";
-                NumConnectedText    +=      "end-Endsrv,~ is CLS, Use CTL-ALT | ";
+                string debugKeysText =   "1-Redzone, 2-Center, 3-AI toggle, 4-AI Pcfist, 5-Crystl\n";
+                debugKeysText    +=      "6-Gofr, 7-Frghtr, 8-Bnty, 9-Btrst, B-Msg, D-Doom, H-Tag, \n";
+                debugKeysText    +=      "K-Kilme, S-Scroll, O-God, R-Rndm, X-O+R, L-SendLog\n";
+                debugKeysText    +=      "P-Paus,T-kilWbRTC,U-UI,W-Watch,X-Plr,Z-ShpLck,Kypd#-Buf\n";
+                debugKeysText    +=      "end-Endsrv,~ is CLS, Use CTL-ALT | ";
 
-                string NumConnectedText2 = connected ? "ID " + instance.PlayerShipID.ToString() : "DISCONNECTED";
+                string connectionText = connected ? "ID " + instance.PlayerShipID.ToString() : "DISCONNECTED";
 
                 if (UIHandler.uIHandler != null)
                 {
-                    UIHandler.uIHandler.ChangeCustomText(NumConnectedText + GiftLiftStatus + NumConnectedText2 + " " + PersistentData.MyPlayerName);
+                    UIHandler.uIHandler.ChangeCustomText(debugKeysText + gameliftText + connectionText + " " + PersistentData.MyPlayerName);
                 }
             }
             
@@ -425,8 +425,6 @@ public class GameController : MonoBehaviour
         PersistentData.ErrorMessageForClashForCash = string.Empty;
         ClearAllClientsSyncSeqNos();
         // Frame rate is left uncapped with vsync off, and physics runs at TimeBetweenPhysicsSteps.
-        float targetfps = (1 / GameParameters.TimeBetweenFrames);
-        float target = GameParameters.TimeBetweenFrames;
         //reminder unity's frame rate is gated to the vertical refresh of the device by default. Enhanced surfaces mean more sensitive aiming.
         Application.targetFrameRate = -1;
         Time.fixedDeltaTime = GameParameters.TimeBetweenPhysicsSteps;
@@ -608,23 +606,17 @@ public class GameController : MonoBehaviour
             float so_EnergyEarned = so.GetEnergyEarned();
             float so_Health = so.GetHealth();
 
-            int so_Energy2 = so_Energy;
-            float so_EnergyEarned2 = so_EnergyEarned;
-
             float so_shield = so.GetShield();
-
-            float angle = so_angle;
-            Vector2 velocity = so_Velocity;
 
             ThrusterStateEnum so_thruster = so.GetThruster();
  
             so_csp = new AllShipsPositionsClass(so_Position,
                                                 so_Health,
-                                                so_Energy2,
-                                                so_EnergyEarned2,
+                                                so_Energy,
+                                                so_EnergyEarned,
                                                 so_shield,
-                                                angle,
-                                                velocity,
+                                                so_angle,
+                                                so_Velocity,
                                                 so_thruster,
                                                 GameParameters.bServerAuthorityBuffs ? null : so.Buffs,
                                                 so.NextBuffSlot,
@@ -806,14 +798,14 @@ public class GameController : MonoBehaviour
                     var id = nameParts[0];
                     var info = nameParts[1];
                     (string name, ShipTemplate TheTemplate, int Kills, int Wins) = ParsePlayerName(info);
-                    int dangerId = 0;
+                    int shipId = 0;
 
                     // If the id does not parse it stays 0, so the data is written into slot 0.
-                    int.TryParse(id, out dangerId);
-                    LifetimeStats[dangerId] = (Kills, Wins);
-                    PlayerLongNames[dangerId] = info;
-                    PlayerNames[dangerId] = name;
-                    ShipDisplayInfos[dangerId] = TheTemplate;
+                    int.TryParse(id, out shipId);
+                    LifetimeStats[shipId] = (Kills, Wins);
+                    PlayerLongNames[shipId] = info;
+                    PlayerNames[shipId] = name;
+                    ShipDisplayInfos[shipId] = TheTemplate;
                 }
             }
         }
@@ -835,7 +827,6 @@ public class GameController : MonoBehaviour
         {
             LogHandler.Log($"Starting the game with {ActualDebugShips} ships");
             LogHandler.Log($"StartTheGame Universal Timestamp: {DateTime.Now.ToUniversalTime()}  Local: {DateTime.Now.ToLocalTime()}");
-			string ShipId = string.Empty;           
             
 			CreateAiShips.instance.StartCreatingAiShips();
             server.SendBeginGame();//tell all clients to start
@@ -1022,7 +1013,7 @@ public class GameController : MonoBehaviour
     }
     /// <summary>
     /// Takes play name data in format "Player Name (ship_moykey,ship_ion_mist,skin_blubot,ship_ion_red,ship_ex_bulnik,ship_booster_revolt,2,100,ME,boost)"
-    /// And generates tuple with (Player Name, ShipTemplate object, wins, kills)
+    /// And generates tuple with (Player Name, ShipTemplate object, kills, wins)
     /// </summary>
     /// <param name="name"></param>
     /// <returns></returns>
@@ -1054,10 +1045,10 @@ public class GameController : MonoBehaviour
             // stay -1.
             if (typePartsSplit.Length >= 9)
             {
-                int.TryParse(typePartsSplit[7], out lifeTimeWins);
-                int.TryParse(typePartsSplit[8], out lifeTimeKills);
+                int.TryParse(typePartsSplit[7], out lifeTimeKills);
+                int.TryParse(typePartsSplit[8], out lifeTimeWins);
             }
-            return (fullName, shipTemplate, lifeTimeWins, lifeTimeKills);
+            return (fullName, shipTemplate, lifeTimeKills, lifeTimeWins);
         }
         catch (Exception e)
         {
@@ -1133,13 +1124,13 @@ public class GameController : MonoBehaviour
             GameParameters.sAISpawnByPlayerCount > 0)
         {
             
-            var (airsr, aicnt) = GetPlayerShipWithLeastAIs();
+            var (leastCrowdedShip, aiCount) = GetPlayerShipWithLeastAIs();
             // AI ships are placed near the least crowded human ship only while that ship has fewer
             // than sAISpawnByPlayerCount AIs around it. Otherwise the freighter or start-location
             // rules below apply.
-            if ( aicnt < GameParameters.sAISpawnByPlayerCount && airsr != null)
+            if ( aiCount < GameParameters.sAISpawnByPlayerCount && leastCrowdedShip != null)
             {
-                ( X ,  Y ) = GetSpawnPositionByObject(airsr.GetPosition());
+                ( X ,  Y ) = GetSpawnPositionByObject(leastCrowdedShip.GetPosition());
                 hasPlacedShip = true;
             }
         }
@@ -1149,7 +1140,7 @@ public class GameController : MonoBehaviour
             ((Ship.IsShipPlayer(SpaceObjectId) && GameParameters.sShipInitialSpawnByFreighter)|| 
              (Ship.IsShipAI(SpaceObjectId) && GameParameters.sAIInitialSpawnByFreighter)))
         {
-            var freighter = GetFreighterWithLeastAIs().Item1 as SpaceObject;
+            var freighter = GetFreighterWithLeastAIs().Item1;
             if (freighter != null)
             {
                 ( X ,  Y ) = GetSpawnPositionByObject(freighter.GetPosition());
@@ -1511,8 +1502,8 @@ public class GameController : MonoBehaviour
                     so.SetPosition(new Vector2(LocationX, LocationY));
                     // Each later ship would be placed up to 40 units further off on each axis, but
                     // only one ship passes the filter above.
-                    LocationX += UnityEngine.Random.Range((int)-40, (int)40);
-                    LocationY += UnityEngine.Random.Range((int)-40, (int)40);
+                    LocationX += UnityEngine.Random.Range(-40, 40);
+                    LocationY += UnityEngine.Random.Range(-40, 40);
                     so.gameObject.SetActive(wasActive);
                 }
             }
@@ -1574,14 +1565,14 @@ public class GameController : MonoBehaviour
             TimeForNextClientKeepAlive = 0; //kick if off immediately
             // The HUD images are handed to the player ship right after creation. The ship itself
             // drives the health, shield, boost and energy bars.
-            Ship so1 = (Ship)(AllSpaceGameObjects[PlayerShipID]);
-            if (so1 != null)
+            Ship playerShip = (Ship)(AllSpaceGameObjects[PlayerShipID]);
+            if (playerShip != null)
             {
-                so1.healthBar = HealthBarImage;
-                so1.shieldBar = ShieldBarImage;
-                so1.boostBar = BoostBarImage;
-                so1.EnergyBar = EnergyBar;
-                so1.warningTextObj = WarningTextObject;
+                playerShip.healthBar = HealthBarImage;
+                playerShip.shieldBar = ShieldBarImage;
+                playerShip.boostBar = BoostBarImage;
+                playerShip.EnergyBar = EnergyBar;
+                playerShip.warningTextObj = WarningTextObject;
             }
             else
             {

@@ -762,7 +762,7 @@ public class Ship : SpaceObject
                         healthText = GameObject.Find("HealthBarText").GetComponent<Text>();
                     }
 
-                    healthText.text = $"{(int)health} <color=#e0f0f0f0>| {MaxHealth}</color>";
+                    healthText.text = $"{health} <color=#e0f0f0f0>| {MaxHealth}</color>";
 
                     if (healthOutline == null)
                     {
@@ -786,7 +786,7 @@ public class Ship : SpaceObject
             }
             if (shieldBar != null && shieldBar.isActiveAndEnabled)
             {
-                float new_fill_amount = (float)shield / (float)MaxShield;
+                float new_fill_amount = shield / (float)MaxShield;
 
                 if (new_fill_amount != shieldBar.fillAmount) {
                     shieldBar.fillAmount = new_fill_amount;
@@ -1009,9 +1009,9 @@ public class Ship : SpaceObject
     private void SetCloakColors(float cloackOpacityPercentage)
     {
         var myOpacity = IsOneAndOnlyPlayerShip ? GameParameters.CloakInfo.SelfOpacity : GameParameters.CloakInfo.Opacity ;
-        var vari = (1.0f - myOpacity) * cloackOpacityPercentage + myOpacity;
-        var myNametag = IsOneAndOnlyPlayerShip ? GameParameters.CloakInfo.SelfOpacity :GameParameters.CloakInfo.NametagOpacity ;
-        var nametagopacity = (1.0f - myNametag) * cloackOpacityPercentage + myNametag;
+        var shipOpacity = (1.0f - myOpacity) * cloackOpacityPercentage + myOpacity;
+        var cloakedNametagOpacity = IsOneAndOnlyPlayerShip ? GameParameters.CloakInfo.SelfOpacity :GameParameters.CloakInfo.NametagOpacity ;
+        var nametagopacity = (1.0f - cloakedNametagOpacity) * cloackOpacityPercentage + cloakedNametagOpacity;
         foreach (SpriteRenderer r in gameObject.GetComponentsInChildren<SpriteRenderer>(true))
         {
 
@@ -1021,12 +1021,12 @@ public class Ship : SpaceObject
             // so sprites that are deliberately translucent keep their alpha.
             if (c.a == 1 || c.a == OpacityPercent) // only effect opacity if the sprite is normally opaque or already cloaked by shipAlive()
             {
-                r.color = new Color(c.r, c.g, c.b, vari);
+                r.color = new Color(c.r, c.g, c.b, shipOpacity);
             }
 
         }
 
-        myRenderer.color = new Color(1f, 1f, 1f, vari);
+        myRenderer.color = new Color(1f, 1f, 1f, shipOpacity);
         ClonedShipInfo.renderer.color = myRenderer.color;
 
         // nametagParentGameObject is a prefab that's instantiated and not a child
@@ -1044,8 +1044,8 @@ public class Ship : SpaceObject
             }
         }
 
-        SetIonTrailerOpacity(vari); // cloaked ships shouldn't draw maximum opacity thruster trails, but still draw them faintly
-        OpacityPercent = vari;
+        SetIonTrailerOpacity(shipOpacity); // cloaked ships shouldn't draw maximum opacity thruster trails, but still draw them faintly
+        OpacityPercent = shipOpacity;
         NametagOpacity = nametagopacity;
     }
 
@@ -1308,7 +1308,7 @@ public class Ship : SpaceObject
         {
             hex = 0; // hack for 0 being red and visible, use this as a detector
         }
-        for (int type = 0; type < 13; type++)
+        for (int type = 0; type < GameParameters.MaxBuffTypes; type++)
         {
             bool exists = IsBufInInventory((Buff.BuffType)type);
             hex += (exists ? 1 : 0) << type;
@@ -1322,7 +1322,7 @@ public class Ship : SpaceObject
         bool alreadyHad = false;
         if (BuffInventory == null)
         {
-            BuffInventory = new List<Buff.BuffType>(13); // initialize with capacity of possible buffs for robustness
+            BuffInventory = new List<Buff.BuffType>(GameParameters.MaxBuffTypes); // initialize with capacity of possible buffs for robustness
         }
 
         if (GameParameters.bSubSystemBuffInventory)
@@ -1351,7 +1351,7 @@ public class Ship : SpaceObject
         // initialize shiplike spaceObject buffs
         BuffInventory = new List<Buff.BuffType>(4);
         NextBuffSlot = -1;
-        Buffs = new Buff.BuffType[4];
+        Buffs = new Buff.BuffType[GameParameters.MaxBuffsPerShip];
         for (int i = 0; i < Buffs.Length; i++)
         {
             Buffs[i] = Buff.BuffType.none;
@@ -1629,15 +1629,15 @@ public class Ship : SpaceObject
         LogHandler.Log($"Ship {SpaceObjectId} SpawnDeathSound() explosionSoundKey {explosionSoundKey}");
 
 
-        var clipName = SoundsLibrary.Instance[explosionSoundKey];
-        if (clipName == null)
+        var explosionClip = SoundsLibrary.Instance[explosionSoundKey];
+        if (explosionClip == null)
         {
             LogHandler.Log($"Ship {SpaceObjectId} Replacing missing explosion sound key with generic Explosion sound");
-            clipName = SoundsLibrary.Instance.ShipExplosionSound;
+            explosionClip = SoundsLibrary.Instance.ShipExplosionSound;
         }
 
         // Dying in the red zone always uses the zone death sound.
-        AudioClip sound = IsInsideRedZone() ? SoundsLibrary.Instance.DeathToRedZoneSound : clipName;
+        AudioClip sound = IsInsideRedZone() ? SoundsLibrary.Instance.DeathToRedZoneSound : explosionClip;
         DeathSound deathSound = exp.GetComponent<DeathSound>();
         if (deathSound != null)
         {
@@ -1781,7 +1781,7 @@ public class Ship : SpaceObject
         {
             // Without the bounce buff, a hit does either 0 or 1 damage: 1 when the raw value
             // reaches 1.
-            collisionDamage = (int)(collisionDamage < 1 ? 0 : 1);
+            collisionDamage = collisionDamage < 1 ? 0 : 1;
         }
 
         // Only a collision where exactly one side is a bouncer bounces.
@@ -1881,8 +1881,8 @@ public class Ship : SpaceObject
         Collider2D[] detects = Physics2D.OverlapCircleAll(transform.position, GameParameters.AITargetDetectionRadius);
         foreach (Collider2D detect in detects)
         {
-            // Layer 12 is the ship layer this check expects; only the nearest other ship is kept.
-            if (detect.gameObject.layer == 12 && detect.gameObject.GetComponent<Ship>() != null)
+            // Only objects on the Players layer count; only the nearest other ship is kept.
+            if (detect.gameObject.layer == (int)GameController.Layers.Players && detect.gameObject.GetComponent<Ship>() != null)
             {
                 float curDetectShipDistance = (detect.transform.position - transform.position).sqrMagnitude;
                 if (curDetectShipDistance < detectedShipDistance && detect.gameObject != this.gameObject)
@@ -1981,8 +1981,8 @@ public class Ship : SpaceObject
             TimeOfNextAction = Time.fixedTime + UnityEngine.Random.Range(0.5f, 1.5f);
 
             bool accelerateShip = false;
-            bool boostShip = false;
             bool rotateRight = false;
+            bool rotateLeft = false;
             bool shoot = false;
 
             int action = UnityEngine.Random.Range(0, 7);
@@ -1996,16 +1996,16 @@ public class Ship : SpaceObject
                     shoot = gameController.IsAIDeadly;
                     break;
                 case 2:
-                    boostShip = true;
+                    rotateRight = true;
                     shoot = gameController.IsAIDeadly;
                     break;
                 case 3:
                     accelerateShip = true;
-                    rotateRight = true;
+                    rotateLeft = true;
                     break;
                 case 4:
                     accelerateShip = true;
-                    boostShip = true;
+                    rotateRight = true;
                     break;
                 case 5:
                     accelerateShip = true;
@@ -2021,12 +2021,12 @@ public class Ship : SpaceObject
             {
                 shoot = TargetInSight();
             }
-            AIocc = new ObjectControlCommand(SpaceObjectId, null, thruster, false, boostShip, rotateRight, shoot);
+            AIocc = new ObjectControlCommand(SpaceObjectId, null, thruster, false, rotateRight, rotateLeft, shoot);
         }
     }
 
     /// <summary>
-    /// Alternating ticks during the turning phase pick boost or forward thrust; the straight and
+    /// Alternating ticks during the turning phase turn the ship right or left; the straight and
     /// turning phases are timed by the two timers.
     /// </summary>
     public void VictoryBehavior()
@@ -2044,8 +2044,8 @@ public class Ship : SpaceObject
         {
             TimeForNextAIPacket = Time.fixedTime + GameParameters.TimeBetweenInputCheck;
 
-            bool forwardThrust = false;
-            bool boosting = false;
+            bool turnLeft = false;
+            bool turnRight = false;
             if (VictoryBehaviorTurning)
             {
                 if (VictoryBehaviorAlternator)
@@ -2059,11 +2059,11 @@ public class Ship : SpaceObject
 
                     if (VictoryBehaviorTurnRight)
                     {
-                        boosting = true;
+                        turnRight = true;
                     }
                     else
                     {
-                        forwardThrust = true;
+                        turnLeft = true;
                     }
                 }
             }
@@ -2080,8 +2080,8 @@ public class Ship : SpaceObject
             null,
             GetThruster(),
             false,
-            boosting,
-            forwardThrust,
+            turnRight,
+            turnLeft,
             false,
             false), null);
 
