@@ -175,7 +175,7 @@ public class BountyDisplay : MonoBehaviour
                 if (BountySpaceObjectId == -2 && Ship.IsShipAlive(myPlayerShipID) == true)
                 {
                     // For now just TriBlaster available as bounty reward
-                    myShip.Buffs[3] = Buff.BuffType.BuffTriBlaster;
+                    myShip.Buffs[GameParameters.ExtraBuffSlot] = Buff.BuffType.BuffTriBlaster;
                     myShip.Weapon = Assets.Scripts.ObjectControlCommand.WeaponSelectedEnum.Triblaster;
                     myShip.myAS.PlayOneShot(SoundsLibrary.Instance.WeaponChangeSound, PersistentData.VolumeLevel);
                     LogHandler.LogWarning($"Ship {myPlayerShipID} killed bounty awarded buff {Buff.BuffType.BuffTriBlaster} ");

@@ -260,7 +260,7 @@ public class BuffUIManager : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
                     buffInventoryHandler.ToggleBuffInventoryPopup();
                 }
             }
-            else if ((Buff.IsAllBuffsFull(MyId) == true) && (MySlot != 3))
+            else if ((Buff.IsAllBuffsFull(MyId) == true) && (MySlot != GameParameters.ExtraBuffSlot))
             {
                 if (ShipData.NextBuffSlot == MySlot)
                 {
