@@ -16,7 +16,7 @@ public class CameraKeepAspectRatio : MonoBehaviour
             return;
         }
 
-        float targetaspect = ((float)16.0f) / ((float)9.0f);
+        float targetaspect = 16.0f / 9.0f;
 
         float windowaspect = (float)Screen.width / (float)Screen.height;
 

@@ -80,7 +80,7 @@ public class FreighterRadar : MonoBehaviour
         if (GameController.instance.GameStarted && !GameController.instance.InPregame && GameController.instance.PlayerShipID >= 0)
         {
             //Get our player's fighter and see how close we are to a freighter
-            SpaceObject playerSpaceObject = GameController.instance.AllSpaceGameObjects[(int)GameController.instance.PlayerShipID];
+            SpaceObject playerSpaceObject = GameController.instance.AllSpaceGameObjects[GameController.instance.PlayerShipID];
             // AllSpaceGameObjects is indexed by PlayerShipID; the PlayerShipID >= 0 check above
             // keeps a negative id from reaching this lookup, and a null slot skips the radar
             // update for this frame.
