@@ -64,13 +64,13 @@ public class CameraKeepAspectRatio : MonoBehaviour
     void OnPreCull()
     {
         if (Application.isEditor) return;
-        Rect wp = Camera.main.rect;
-        Rect nr = new Rect(0, 0, 1, 1);
+        Rect viewportRect = Camera.main.rect;
+        Rect fullScreenRect = new Rect(0, 0, 1, 1);
 
-        Camera.main.rect = nr;
+        Camera.main.rect = fullScreenRect;
         GL.Clear(true, true, Color.black);
 
-        Camera.main.rect = wp;
+        Camera.main.rect = viewportRect;
     }
 
     // Use this for initialization
