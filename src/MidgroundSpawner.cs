@@ -111,7 +111,7 @@ public class MidgroundSpawner : MonoBehaviour
                 var posX = printMap ? MapDetails[i].XPos : Random.Range(MapSizeX, -MapSizeX);
                 var posY = printMap ? MapDetails[i].YPos : Random.Range(MapSizeY, -MapSizeY);
                 var candidatePosition = new Vector3(posX, posY, 3);
-                var proceed = false;
+                var tooClose = false;
                 // Replayed positions skip the spacing check so the recorded layout reproduces
                 // exactly.
                 if (!printMap)
@@ -122,11 +122,11 @@ public class MidgroundSpawner : MonoBehaviour
                         // distance of 4 checks against 16.
                         if ((candidatePosition - obj.transform.position).sqrMagnitude < GameParameters.MidgroundObjectMinDistance * GameParameters.MidgroundObjectMinDistance)
                         {
-                            proceed = true;
+                            tooClose = true;
                         }
                     }
                 }
-                if (!proceed)
+                if (!tooClose)
                 {
                     var rotation = printMap ? MapDetails[i].Rotation : Random.Range(0, 360);
                     GameObject newObject = Instantiate(objectToSpawn, candidatePosition, Quaternion.Euler(0, 0, rotation));
