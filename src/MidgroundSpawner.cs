@@ -116,11 +116,11 @@ public class MidgroundSpawner : MonoBehaviour
                 // exactly.
                 if (!printMap)
                 {
-                    foreach (GameObject obj in SpawnedObjects)
+                    foreach (GameObject spawnedObject in SpawnedObjects)
                     {
                         // Compares squared distances to avoid a square root, e.g. a minimum
                         // distance of 4 checks against 16.
-                        if ((candidatePosition - obj.transform.position).sqrMagnitude < GameParameters.MidgroundObjectMinDistance * GameParameters.MidgroundObjectMinDistance)
+                        if ((candidatePosition - spawnedObject.transform.position).sqrMagnitude < GameParameters.MidgroundObjectMinDistance * GameParameters.MidgroundObjectMinDistance)
                         {
                             tooClose = true;
                         }
@@ -206,22 +206,22 @@ public class MidgroundSpawner : MonoBehaviour
         var game = GameController.instance;
         Vector3 shipPos = game.AllSpaceGameObjects[game.CameraFollowID].gameObject.transform.position;
 
-        foreach (GameObject obj in SpawnedObjects)
+        foreach (GameObject spawnedObject in SpawnedObjects)
         {
             // An object is hidden when it is farther from the ship than the camera's half-height,
             // scaled by the square root of the multiplier.
-            if ((shipPos - obj.transform.position).sqrMagnitude > MainCamera.orthographicSize * MainCamera.orthographicSize * GameParameters.StarCameraSpaceMultiplier)
+            if ((shipPos - spawnedObject.transform.position).sqrMagnitude > MainCamera.orthographicSize * MainCamera.orthographicSize * GameParameters.StarCameraSpaceMultiplier)
             {
-                if (obj.activeSelf)
+                if (spawnedObject.activeSelf)
                 {
-                    obj.SetActive(false);
+                    spawnedObject.SetActive(false);
                 }
             }
             else
             {
-                if (!obj.activeSelf)
+                if (!spawnedObject.activeSelf)
                 {
-                    obj.SetActive(true);
+                    spawnedObject.SetActive(true);
                 }
             }
         }
