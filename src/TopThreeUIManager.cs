@@ -113,8 +113,8 @@ public class TopThreeUIManager : MonoBehaviour
     // Kill counts are read live, so a re-sort changes the order as scores change.
     for (int i = 0; i < LeaderList.Count - 1; i++)
     {
-      // Despite the name, true here means no swap has happened in this pass.
-      bool swapped = true;
+      // Stays true only while no swap has happened in this pass.
+      bool sorted = true;
       for (int x = 0; x < LeaderList.Count - 1; x++)
       {
         if (GetKills(LeaderList[x]) < GetKills(LeaderList[x + 1]))
@@ -123,10 +123,10 @@ public class TopThreeUIManager : MonoBehaviour
           LeaderList[x + 1] = LeaderList[x];
           LeaderList[x] = tempId;
 
-          swapped = false;
+          sorted = false;
         }
       }
-      if (swapped)
+      if (sorted)
       {
         //list is sorted, return
         break;
