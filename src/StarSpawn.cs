@@ -148,17 +148,17 @@ public class StarSpawn : MonoBehaviour
     private void ManageStarList()
     {
         Vector3 pos = GameController.instance.AllSpaceGameObjects[GameController.instance.CameraFollowID].gameObject.transform.position;
-        foreach (GameObject component in StarTiles)
+        foreach (GameObject starTile in StarTiles)
         {
             // Hides tiles farther than orthographicSize * sqrt(multiplier) from the ship. For
             // example, size 10 and multiplier 4 hide tiles beyond 20 units.
-            if ((pos - component.transform.position).sqrMagnitude > MainCamera.orthographicSize * MainCamera.orthographicSize * GameParameters.StarCameraSpaceMultiplier)
+            if ((pos - starTile.transform.position).sqrMagnitude > MainCamera.orthographicSize * MainCamera.orthographicSize * GameParameters.StarCameraSpaceMultiplier)
             {
-                component.SetActive(false);
+                starTile.SetActive(false);
             }
             else
             {
-                component.SetActive(true);
+                starTile.SetActive(true);
             }
         }
     }
