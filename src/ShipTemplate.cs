@@ -22,17 +22,17 @@ public class ShipTemplate
     public ShipTemplate() { }
 
     /// <summary>
-    /// tmp must not be null. A field added to this class must also be copied here, or copies will
+    /// source must not be null. A field added to this class must also be copied here, or copies will
     /// lose it.
     /// </summary>
-    public ShipTemplate(ShipTemplate tmp)
+    public ShipTemplate(ShipTemplate source)
     {
-        this.ShipTypeKey = tmp.ShipTypeKey;
-        this.ShipSkinKey = tmp.ShipSkinKey;
-        this.ShipThrusterKey = tmp.ShipThrusterKey;
-        this.ShipIonTrailKey = tmp.ShipIonTrailKey;
-        this.ShipExplosionKey = tmp.ShipExplosionKey;
-        this.ShipBoosterKey = tmp.ShipBoosterKey;
-        this.ShipBulletKey = tmp.ShipBulletKey;
+        this.ShipTypeKey = source.ShipTypeKey;
+        this.ShipSkinKey = source.ShipSkinKey;
+        this.ShipThrusterKey = source.ShipThrusterKey;
+        this.ShipIonTrailKey = source.ShipIonTrailKey;
+        this.ShipExplosionKey = source.ShipExplosionKey;
+        this.ShipBoosterKey = source.ShipBoosterKey;
+        this.ShipBulletKey = source.ShipBulletKey;
     }
 }
