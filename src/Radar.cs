@@ -155,19 +155,19 @@ public class Radar : MonoBehaviour
 
             //update the distancce to place pointer
             float distanceSQ = Vector2.SqrMagnitude(bountyPos - playerShip.GetPosition());
-            Sprite tmpSprite = BountyPointerRed;
+            Sprite pointerSprite = BountyPointerRed;
             // Colours go green up to the near distance, yellow up to the far distance, and red
             // beyond that.
             if (distanceSQ <= NearDistanceSquared)
             {
-                tmpSprite = BountyPointerGreen;
+                pointerSprite = BountyPointerGreen;
             }
             else if (distanceSQ <= FarDistanceSquared)
             {
-                tmpSprite = BountyPointerYellow;
+                pointerSprite = BountyPointerYellow;
             }
 
-            BountyPointerImage.sprite = tmpSprite;
+            BountyPointerImage.sprite = pointerSprite;
         }
 
         // The mask makes one full turn every RotationSpeed seconds, turning clockwise.
