@@ -206,24 +206,24 @@ public class AssetLabeler : MonoBehaviour
             SkinIconLabelsDict.Add(thisSprite.SpriteLabelsKey, thisSprite.SpriteLabelsAsset);
         }
 
-        foreach (TextureLabelerClass thisSprite in AllShipTextures)
+        foreach (TextureLabelerClass thisTexture in AllShipTextures)
         {
-            ShipTextureLabelsDict.Add(thisSprite.TextureLabelsKey, thisSprite.TextureLabelsAsset);
+            ShipTextureLabelsDict.Add(thisTexture.TextureLabelsKey, thisTexture.TextureLabelsAsset);
         }
 
-        foreach (TextureLabelerClass thisSprite in AllIonTrailTextures)
+        foreach (TextureLabelerClass thisTexture in AllIonTrailTextures)
         {
-            IonTrailLabelsDict.Add(thisSprite.TextureLabelsKey, thisSprite.TextureLabelsAsset);
+            IonTrailLabelsDict.Add(thisTexture.TextureLabelsKey, thisTexture.TextureLabelsAsset);
         }
 
-        foreach (FloatLabelerClass thisSprite in ShopShipThrusterLocations)
+        foreach (FloatLabelerClass thisOffset in ShopShipThrusterLocations)
         {
-            StoreThrusterOffset.Add(thisSprite.ShipTypeKey, thisSprite.ThrusterOffset);
+            StoreThrusterOffset.Add(thisOffset.ShipTypeKey, thisOffset.ThrusterOffset);
         }
 
-        foreach (FloatLabelerClass thisSprite in GameShipThrusterLocations)
+        foreach (FloatLabelerClass thisOffset in GameShipThrusterLocations)
         {
-            GameThrusterOffset.Add(thisSprite.ShipTypeKey, thisSprite.ThrusterOffset);
+            GameThrusterOffset.Add(thisOffset.ShipTypeKey, thisOffset.ThrusterOffset);
         }
 
         // Set last, so a true value means every loop above finished.
