@@ -101,17 +101,17 @@ public class StatisticHandler
             PlayersChangedStats[playerId] = new Dictionary<int, int>();
         }
 
-        Dictionary<int, int> dict = PlayersChangedStats[playerId];
+        Dictionary<int, int> changedStats = PlayersChangedStats[playerId];
 
         // Amounts add up until written. For example, +3 then +2 stores 5.
-        if(dict.TryGetValue((int)statEnum, out int val))
+        if(changedStats.TryGetValue((int)statEnum, out int pendingAmount))
         {
-            dict[(int)statEnum] = val + amount;
-            LogHandler.Log($"LogStat playerId: {playerId} Statistic: {statEnum} for {amount} now: {val + amount}");
+            changedStats[(int)statEnum] = pendingAmount + amount;
+            LogHandler.Log($"LogStat playerId: {playerId} Statistic: {statEnum} for {amount} now: {pendingAmount + amount}");
         }
         else
         {
-            dict.Add((int)statEnum, amount);
+            changedStats.Add((int)statEnum, amount);
             LogHandler.Log($"LogStat playerId: {playerId} Statistic: {statEnum} for {amount}");
         }
     }
