@@ -65,10 +65,10 @@ public class SceneRejoiner : MonoBehaviour
 
     void Update()
     {
-        Scene s = SceneManager.GetActiveScene();
+        Scene activeScene = SceneManager.GetActiveScene();
 
         // Nothing happens until the menu scene is active.
-        if (s.name != "MenuScene")
+        if (activeScene.name != "MenuScene")
         {
             return;
         }
