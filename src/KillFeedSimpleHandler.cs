@@ -79,7 +79,7 @@ public class KillFeedSimpleHandler : MonoBehaviour
 
     public void  AddKillFeedMessage(string player, string source, CauseOfDeath causeOfDeath)
     {
-        KillFeedElement ke = new KillFeedElement
+        KillFeedElement newElement = new KillFeedElement
         {
             timeToDestroy = Time.fixedTime + SecondsToLive,
             
@@ -88,13 +88,13 @@ public class KillFeedSimpleHandler : MonoBehaviour
 
         // Same wording means same event, so repeated reports of one death within the lifetime are
         // dropped; once the first copy expires the message can appear again.
-        if (KillFeed.All(e => e.message != ke.message))
+        if (KillFeed.All(e => e.message != newElement.message))
         {
-            KillFeed.Add(ke);
+            KillFeed.Add(newElement);
         }
         else
         {
-            LogHandler.LogWarning("KillFeed ignoring duplicate message: " + ke.message);
+            LogHandler.LogWarning("KillFeed ignoring duplicate message: " + newElement.message);
         }
     }
 
