@@ -230,14 +230,12 @@ public class PlaceZones : MonoBehaviour
 
         Vector2 zoneCenter = new Vector2(x + lastZone.currentZoneCenterPoint.x, y + lastZone.currentZoneCenterPoint.y);
 
-        ZoneClosureInfo closureInfo = new ZoneClosureInfo
+        return new ZoneClosureInfo
         {
             currentZoneCenterPoint = zoneCenter,
             currentZoneScale = zoneScale,
             OpenTime = openTimeSeconds,
         };
-
-        return closureInfo;
     }
 
 

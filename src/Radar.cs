@@ -198,7 +198,6 @@ public class Radar : MonoBehaviour
         float angle = Mathf.Atan2(dir.x, dir.y) * Mathf.Rad2Deg * -1.0f;
         float angleRight = (angle < 0) ? 360f + angle : angle;
 
-        Vector3 rotVector = new Vector3(0, 0, angleRight);
-        return rotVector;
+        return new Vector3(0, 0, angleRight);
     }
 }
