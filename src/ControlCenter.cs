@@ -131,11 +131,11 @@ public partial class ControlCenter : MonoBehaviour
         {
             if (!PersistentData.HasMenuRunAtLeastOnce)
             {
-               if (SceneManager.GetActiveScene().buildIndex != 1)
+               if (SceneManager.GetActiveScene().buildIndex != UIHandler.MenuSceneIndex)
                 {
                     LogHandler.LogWarning("Starting MenuScene as it hasn't been run once.");
 
-                    SceneManager.LoadScene(1);
+                    SceneManager.LoadScene(UIHandler.MenuSceneIndex);
                     return;
                 }
 
