@@ -83,7 +83,6 @@ public partial class ControlCenter : MonoBehaviour
         LogHandler.Assert(true, "GetTitleEntitytoken is used only on client currently ");
         LogHandler.Log(string.Format("GetTitleEntitytoken() IsDummyPlayerLoggedIn: {0}", IsDummyPlayerLoggedIn));
 
-        var request = new GetEntityTokenRequest();
         TitleEntityToken = null;
         PlayFabAuthenticationAPI.GetEntityToken(new GetEntityTokenRequest(),
             (result) =>
