@@ -25,25 +25,25 @@ public partial class ControlCenter : MonoBehaviour
         PlayFabMultiplayerAPI.ListBuildSummariesV2(new ListBuildSummariesRequest
         {
             AuthenticationContext = CurrentAuthenticationContext
-        }, resultCallback =>
+        }, result =>
         {
-            var buildSummaries = resultCallback.BuildSummaries;
+            var buildSummaries = result.BuildSummaries;
             LogHandler.Log(string.Format("BuildSummaries count {0}", buildSummaries.Count));
             // Cleared first so a build found by an earlier call is not kept when the current list
             // lacks it; the empty check below relies on this.
             ServerBuildId = null;
-            foreach (var bs in buildSummaries)
+            foreach (var buildSummary in buildSummaries)
             {
-                LogHandler.Log("Found a build " + bs.BuildName + " ServerBuildId: " + ServerBuildId + " ");
-                if (bs.BuildName == ServerBuildName)
+                LogHandler.Log("Found a build " + buildSummary.BuildName + " ServerBuildId: " + ServerBuildId + " ");
+                if (buildSummary.BuildName == ServerBuildName)
                 {
-                    ServerBuildId = bs.BuildId;
-                    var regionConfigurations = bs.RegionConfigurations;
-                    LogHandler.Log("Found the build desired: " + bs.BuildName + " ServerBuildId: " + ServerBuildId + " ");
+                    ServerBuildId = buildSummary.BuildId;
+                    var regionConfigurations = buildSummary.RegionConfigurations;
+                    LogHandler.Log("Found the build desired: " + buildSummary.BuildName + " ServerBuildId: " + ServerBuildId + " ");
                     // Replaced rather than cleared, so regions from a previous lookup never mix
                     // with the current build's regions.
                     AllRegionInfo = new List<string>(50);
-                    foreach (var region in bs.RegionConfigurations)
+                    foreach (var region in buildSummary.RegionConfigurations)
                     {
                         LogHandler.Log("Adding region: " + region.Region);
                         AllRegionInfo.Add(region.Region);

@@ -97,15 +97,15 @@ public partial class ControlCenter : MonoBehaviour
     // we are using this for logging in with Steam 
     private void LoggedInSuccess(LoginResult result)
     {
-        PlayFabClientAPI.GetPlayerProfile(new GetPlayerProfileRequest { PlayFabId = result.PlayFabId }, a =>
+        PlayFabClientAPI.GetPlayerProfile(new GetPlayerProfileRequest { PlayFabId = result.PlayFabId }, profileResult =>
         {
-            Debug.LogWarning("Received player profile for " + a.PlayerProfile.DisplayName);
-            PersistentData.LoginName = a.PlayerProfile.DisplayName;
+            Debug.LogWarning("Received player profile for " + profileResult.PlayerProfile.DisplayName);
+            PersistentData.LoginName = profileResult.PlayerProfile.DisplayName;
             AccountPage.instance.PlayerUsername = PersistentData.LoginName;
         },
-        e =>
+        error =>
         {
-            Debug.LogError("Errro on GetPlayerProfileRequest " + e.GenerateErrorReport());
+            Debug.LogError("Errro on GetPlayerProfileRequest " + error.GenerateErrorReport());
 
         }
         );
@@ -225,15 +225,15 @@ public partial class ControlCenter : MonoBehaviour
         {
             Email = email,
             Password = password
-        }, (result1) =>
+        }, (emailLoginResult) =>
         {
             Debug.Log("Successfully Loggedin user via email " + email + " now getting username");
             // Session fields are set before GetAccountInfo, so the follow-up request runs under
             // the new login.
-            EntityLoggedInPlayer = result1.EntityToken.Entity;
-            SessionLoggedInPlayer = result1.SessionTicket;
-            CurrentAuthenticationContext = result1.AuthenticationContext;
-            PersistentData.MyPlayerPlayfabID = result1.PlayFabId;
+            EntityLoggedInPlayer = emailLoginResult.EntityToken.Entity;
+            SessionLoggedInPlayer = emailLoginResult.SessionTicket;
+            CurrentAuthenticationContext = emailLoginResult.AuthenticationContext;
+            PersistentData.MyPlayerPlayfabID = emailLoginResult.PlayFabId;
             PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest
             {
                 PlayFabId = PersistentData.MyPlayerPlayfabID

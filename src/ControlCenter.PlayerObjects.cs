@@ -81,10 +81,10 @@ public partial class ControlCenter : MonoBehaviour
             objectProgression.Add(LastLoggedInStatUpdatedKey, LogTimeInfo);
             
             // after the read above finishes we write the objectc to the server signaling we are logging in
-            WritePlayerObject(LastLoggedInStatUpdated,objectProgression,((a) =>
+            WritePlayerObject(LastLoggedInStatUpdated,objectProgression,((writeResult) =>
             {
                 // Wait until the player object is updated with todays day before allowing the statistic to be updated
-                if (string.IsNullOrEmpty(a))
+                if (string.IsNullOrEmpty(writeResult))
                 {
                     LogHandler.Log($"LogStat LastLoggedInStatUpdatedKey done {LogTimeInfo}");
                     // The stat is only sent after the write reports an empty result, which is how

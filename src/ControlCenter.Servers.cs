@@ -241,7 +241,7 @@ public partial class ControlCenter : MonoBehaviour
             (result) => {
                 // Only the first port is used; a server that reports no ports makes this index
                 // throw inside the callback.
-                string myIP = string.Format("{0}:{1}", result.IPV4Address, result.Ports[0].Num);
+                string serverAddress = string.Format("{0}:{1}", result.IPV4Address, result.Ports[0].Num);
                 AvailableServers.Add(new ServerInfo()
                 {
                     buildId = ServerBuildId,
@@ -255,7 +255,7 @@ public partial class ControlCenter : MonoBehaviour
                 // Keyed by the region the service reports back, which must match the region key
                 // used in the request or this lookup throws.
                 SummaryEntriesReceived[result.Region]++;
-                LogHandler.Log($"GetMultiplePlayerServerInfo server {AvailableServers.Count} of {MultiplayerServerSummaries.Count} has {result.ConnectedPlayers.Count} Players at {myIP}");
+                LogHandler.Log($"GetMultiplePlayerServerInfo server {AvailableServers.Count} of {MultiplayerServerSummaries.Count} has {result.ConnectedPlayers.Count} Players at {serverAddress}");
 
             },
             (error) => {

@@ -164,7 +164,7 @@ public partial class ControlCenter : MonoBehaviour
             {
                 // PlayerBoostKey may be absent from older saves, so it falls back to
                 // "DefaultBoost" instead of failing the whole template.
-                ShipTemplate Success = new ShipTemplate
+                ShipTemplate template = new ShipTemplate
                 {
                     ShipBulletKey = result["PlayerBulletKey"],
 		            ShipExplosionKey = result["PlayerExplosionKey"],
@@ -174,8 +174,8 @@ public partial class ControlCenter : MonoBehaviour
 		            ShipThrusterKey = result["PlayerThrustKey"],
                     ShipBoosterKey = result.ContainsKey("PlayerBoostKey") ? result["PlayerBoostKey"] : "DefaultBoost"
                 };
-                LogHandler.Log("RequestShipTemplateFromPlayfab id: " + PlayFabId + " success: " + Success);
-                resultCallback.Invoke(Success);
+                LogHandler.Log("RequestShipTemplateFromPlayfab id: " + PlayFabId + " success: " + template);
+                resultCallback.Invoke(template);
                 return;
             }
             catch (Exception e)

@@ -301,28 +301,28 @@ public partial class ControlCenter : MonoBehaviour
                 break;
         }
 
-        PlayFabClientAPI.AddFriend(request, ResultCallback =>
+        PlayFabClientAPI.AddFriend(request, result =>
         {
-            LogHandler.Assert(ResultCallback.Created, $"PlayFabClientAPI.AddFriend returned created returned false");
+            LogHandler.Assert(result.Created, $"PlayFabClientAPI.AddFriend returned created returned false");
 
             // The caller's callback runs only when Created is true, so a success reply with
             // Created false never reaches the caller.
-            if (ResultCallback.Created)
+            if (result.Created)
             {
                 // FriendsCount is kept in step locally here and in RemoveFriend, without reloading
                 // the list.
                 FriendsSetsHandler.FriendsCount++;
                 resultCallback.Invoke(null);
             }
-        }, errorCallback =>
+        }, error =>
         {
-            LogHandler.LogWarning($"PlayFabClientAPI.AddFriend attemptNumber: {attemptNumber} error.Error: {errorCallback.Error} returned: {errorCallback.GenerateErrorReport()}");
+            LogHandler.LogWarning($"PlayFabClientAPI.AddFriend attemptNumber: {attemptNumber} error.Error: {error.Error} returned: {error.GenerateErrorReport()}");
             // The generic "Invalid input parameters" reply is expected when the id does not fit
             // the current field, so it never overwrites a more specific message.
-            if (!string.IsNullOrEmpty(errorCallback.ErrorMessage) && errorCallback.ErrorMessage != "Invalid input parameters")
+            if (!string.IsNullOrEmpty(error.ErrorMessage) && error.ErrorMessage != "Invalid input parameters")
             {
                 // its meaningful error message
-                AddFriendLastValidErrMsg = errorCallback.ErrorMessage;
+                AddFriendLastValidErrMsg = error.ErrorMessage;
                 LogHandler.LogWarning($"Capturing AddFriendLastValidErrMsg: {AddFriendLastValidErrMsg}");
             }
             // Attempts chain through the error callback, one at a time. After attempt 3 the caller
@@ -346,15 +346,15 @@ public partial class ControlCenter : MonoBehaviour
             FriendPlayFabId = playFabId,
         };
 
-        PlayFabClientAPI.RemoveFriend(request, ResultCallback =>
+        PlayFabClientAPI.RemoveFriend(request, result =>
         {
             LogHandler.LogWarning("PlayFabClientAPI.RemoveFriend returned true");
             FriendsSetsHandler.FriendsCount--;
             resultCallback.Invoke(null);
-        }, errorCallback =>
+        }, error =>
         {
-            LogHandler.LogWarning($"PlayFabClientAPI.RemoveFriend error.Error: {errorCallback.Error} returned: {errorCallback.GenerateErrorReport()}");
-            resultCallback.Invoke(errorCallback.ErrorMessage);
+            LogHandler.LogWarning($"PlayFabClientAPI.RemoveFriend error.Error: {error.Error} returned: {error.GenerateErrorReport()}");
+            resultCallback.Invoke(error.ErrorMessage);
         });
     }
 
