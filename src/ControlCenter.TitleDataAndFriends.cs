@@ -100,9 +100,8 @@ public partial class ControlCenter : MonoBehaviour
         LogHandler.LogWarning(Time.fixedTime.ToString() + " Setting default parameters in Playfab " + VariableName);
 
         GameParameters gameParameters = new GameParameters();
-        string gameParametersSerialized = gameParameters.Serialize();
 
-        return gameParametersSerialized;
+        return gameParameters.Serialize();
     }
 
     private void OnTitleDataSuccess(GetTitleDataResult result)
