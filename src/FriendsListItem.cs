@@ -192,11 +192,11 @@ public class FriendsListItem : MonoBehaviour
 
 
 
-        var LfrizbeeTupleStuff = ControlCenter.instance.ImportCustomizationFromAvatarURL(avatarUrl);
+        var avatarData = ControlCenter.instance.ImportCustomizationFromAvatarURL(avatarUrl);
 
-            shipTemplate = LfrizbeeTupleStuff.Item2;
-        ServerInfo = LfrizbeeTupleStuff.HostInformation;
-        PlayerStatus = LfrizbeeTupleStuff.Item4;
+            shipTemplate = avatarData.Item2;
+        ServerInfo = avatarData.HostInformation;
+        PlayerStatus = avatarData.Item4;
 
         LogHandler.Log(String.Format( "Setup friends item PlayFabId: {0} SteamFriend: {1} ServerInfo: {2} PlayerStatus: {3} lastLogin: {4} shipTemplate: {5}", PlayFabId, SteamFriend, ServerInfo, PlayerStatus, LastLogin?.ToString() ?? "null", shipTemplate ));
 
