@@ -169,7 +169,7 @@ public class FriendsListItem : MonoBehaviour
             {
                 if(eachStat.Version > LifeTimeWinsVersionSave)
                 {
-                    LifeTimeWinsVersionSave = (int)eachStat.Version;
+                    LifeTimeWinsVersionSave = eachStat.Version;
                     LifeTimeWinsValue = eachStat.Value;
                 }
             }
@@ -177,7 +177,7 @@ public class FriendsListItem : MonoBehaviour
             {
                 if (eachStat.Version > LifeTimeKillsVersionSave)
                 {
-                    LifeTimeKillsVersionSave = (int)eachStat.Version;
+                    LifeTimeKillsVersionSave = eachStat.Version;
                     LifeTimeKillsValue = eachStat.Value;
                 }
             }
