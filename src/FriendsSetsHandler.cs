@@ -111,28 +111,28 @@ public class FriendsSetsHandler : MonoBehaviour
         }
 
         // Create new friends
-        foreach (FriendInfo teammate in getFriendsListResult.Friends)
+        foreach (FriendInfo friend in getFriendsListResult.Friends)
         {
             LogHandler.Log("Friend Name: " +
-                (teammate.Profile?.DisplayName?.ToString() ?? "nul") +
+                (friend.Profile?.DisplayName?.ToString() ?? "nul") +
                 " SteamId: " +
-                (teammate.SteamInfo?.SteamId?.ToString() ?? "nul")  +
+                (friend.SteamInfo?.SteamId?.ToString() ?? "nul")  +
                 " LinkedAccounts: " +
-                (teammate.Profile?.LinkedAccounts?.Count.ToString() ?? "nul") +
+                (friend.Profile?.LinkedAccounts?.Count.ToString() ?? "nul") +
                 " LastLogin: " +
-                (teammate.Profile?.LastLogin?.ToString()  ?? "nul") +
+                (friend.Profile?.LastLogin?.ToString()  ?? "nul") +
                 " FriendPlayFabId: " +
-                teammate.FriendPlayFabId + " Tags.Count: " +
-                (teammate.Profile?.Tags?.Count.ToString() ?? "nul") +
+                friend.FriendPlayFabId + " Tags.Count: " +
+                (friend.Profile?.Tags?.Count.ToString() ?? "nul") +
                 " "
                 );
 
             var newFriendsListItem = Instantiate(FriendsItemObjectPrefab, FriendsListParentGameObject.transform);
 
             // Setup of the friends item returns false when item is a friend to avoid.
-            if (!newFriendsListItem.GetComponent<FriendsListItem>().SetupItem(teammate.FriendPlayFabId, teammate.SteamInfo, teammate.Profile, OnLineHandler))
+            if (!newFriendsListItem.GetComponent<FriendsListItem>().SetupItem(friend.FriendPlayFabId, friend.SteamInfo, friend.Profile, OnLineHandler))
             {
-                LogHandler.Log("Friend destroying invalid entry for " + teammate.FriendPlayFabId + " named: " + (teammate.Profile?.DisplayName?.ToString() ?? "nul"));
+                LogHandler.Log("Friend destroying invalid entry for " + friend.FriendPlayFabId + " named: " + (friend.Profile?.DisplayName?.ToString() ?? "nul"));
                 Destroy(newFriendsListItem);
             }
         }
