@@ -81,7 +81,7 @@ public class LeaderboardHandler : MonoBehaviour
         ControlCenter.instance.GetLeaderboardData(new string[] { KillStatisticName, WinStatisticName });
 
         RawImage PlayerRankingImage = PlayerRanking.GetComponent<RawImage>();
-        RawImage SignupTextImage = PlayerLeaderboardEntry.GetComponent<RawImage>();
+        RawImage PlayerEntryImage = PlayerLeaderboardEntry.GetComponent<RawImage>();
         if (ControlCenter.IsPlayerLoggedIn)
         {
             PlayerLeaderboardEntry.gameObject.SetActive(true);
@@ -90,7 +90,7 @@ public class LeaderboardHandler : MonoBehaviour
             PlayerRankingImage.SetNativeSize();
             // Only the logged-in branch hides this image; the logged-out branch leaves it as it
             // was.
-            SignupTextImage.enabled = false;
+            PlayerEntryImage.enabled = false;
         }
         else
         {
