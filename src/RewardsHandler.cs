@@ -254,7 +254,7 @@ public class RewardsHandler : MonoBehaviour
     /// </summary>
     public static int GetPlayerRewardLevelWins(int playerId)
 	{
-        int[] ColorTableUpgrade = GameParameters.cRewardShipsTrigger;
+        int[] rewardTriggers = GameParameters.cRewardShipsTrigger;
 
         int index;
         int myCurrentLifetimeStat = -1;
@@ -268,9 +268,9 @@ public class RewardsHandler : MonoBehaviour
 		}
         // The loop stops at the first trigger still above the stat. For example, triggers {1,5,10}
         // and a stat of 7 give 1.
-        for (index = 0; index < ColorTableUpgrade.Length;)
+        for (index = 0; index < rewardTriggers.Length;)
         {
-            if (myCurrentLifetimeStat < ColorTableUpgrade[index])
+            if (myCurrentLifetimeStat < rewardTriggers[index])
             {
                 break;
             }
@@ -283,7 +283,7 @@ public class RewardsHandler : MonoBehaviour
     public static int GetPlayerRewardLevelKills(int playerId)
     {
         // To calculate which state (0-4) the player is in based on reward stats
-        int[] ColorTableUpgrade = GameParameters.cRewardSkinsTrigger;
+        int[] rewardTriggers = GameParameters.cRewardSkinsTrigger;
         int myCurrentLifetimeStat; 
         if (playerId < 0)
         {
@@ -296,9 +296,9 @@ public class RewardsHandler : MonoBehaviour
 
 
         int index;
-        for (index = 0; index < ColorTableUpgrade.Length;)
+        for (index = 0; index < rewardTriggers.Length;)
         {
-            if (myCurrentLifetimeStat < ColorTableUpgrade[index])
+            if (myCurrentLifetimeStat < rewardTriggers[index])
             {
                 break;
             }
