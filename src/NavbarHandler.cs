@@ -264,11 +264,11 @@ public class NavbarHandler : MonoBehaviour
         }
 
         // Tab flags are cleared without invoke, so no button clicks fire during the reset.
-        foreach (NavBarTabButton S in navBarButtonScripts)
+        foreach (NavBarTabButton tab in navBarButtonScripts)
         {
-            if (S != null)
+            if (tab != null)
             {
-                S.SetSelected(false);
+                tab.SetSelected(false);
             }
         }
     }
