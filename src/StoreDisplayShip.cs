@@ -64,11 +64,11 @@ public class StoreDisplayShip : MonoBehaviour
         this.ShipThruster.gameObject.transform.localPosition = new Vector3(0.0f, thrusterOffset, 0.0f);
         // Copying the material keeps the skin texture change off the shared asset that other
         // Images use.
-        Material tempmat = ShipDesign.material;
-        tempmat = new Material(tempmat);
-        tempmat.SetTexture("Skin",AssetLabeler.instance.ShipTextureLabelsDict[SkinId]);
+        Material materialCopy = ShipDesign.material;
+        materialCopy = new Material(materialCopy);
+        materialCopy.SetTexture("Skin",AssetLabeler.instance.ShipTextureLabelsDict[SkinId]);
         Destroy(SkinMaterial);
-        ShipDesign.material = SkinMaterial = tempmat;
+        ShipDesign.material = SkinMaterial = materialCopy;
         // Ends in plain ship view, with the explosion, bullet and trail previews hidden.
         ToggleShipDisplays(true);
         ExplosionDisplay.gameObject.SetActive(false);
@@ -111,12 +111,12 @@ public class StoreDisplayShip : MonoBehaviour
         ToggleShipDisplays(true);
         // Restores the player's body sprite, which a dual-colour preview may have replaced.
         ShipDesign.sprite = AssetLabeler.instance.ShipSpriteLabelsDict[PlayerTemplate.ShipTypeKey];
-        Material tempmat = ShipDesign.material;
-        tempmat = new Material(tempmat);
-        tempmat.SetTexture("Skin", AssetLabeler.instance.ShipTextureLabelsDict[SkinID]);
+        Material materialCopy = ShipDesign.material;
+        materialCopy = new Material(materialCopy);
+        materialCopy.SetTexture("Skin", AssetLabeler.instance.ShipTextureLabelsDict[SkinID]);
         this.SkinId = SkinID;
         Destroy(SkinMaterial);
-        ShipDesign.material = SkinMaterial = tempmat;
+        ShipDesign.material = SkinMaterial = materialCopy;
     }
     /// <summary>
     /// Dual-colour skins are whole sprites keyed by skin id, shown over a "White" texture so the
@@ -124,11 +124,11 @@ public class StoreDisplayShip : MonoBehaviour
     /// </summary>
     public void SetShipDualColorSkin(string SkinID)
 	{
-        Material tempmat = ShipDesign.material;
-        tempmat = new Material(tempmat);
-        tempmat.SetTexture("Skin", AssetLabeler.instance.ShipTextureLabelsDict["White"]);
+        Material materialCopy = ShipDesign.material;
+        materialCopy = new Material(materialCopy);
+        materialCopy.SetTexture("Skin", AssetLabeler.instance.ShipTextureLabelsDict["White"]);
         Destroy(SkinMaterial);
-        ShipDesign.material = SkinMaterial = tempmat;
+        ShipDesign.material = SkinMaterial = materialCopy;
         ShipDesign.sprite = AssetLabeler.instance.ShipSpriteLabelsDict[SkinID];
     }
     public void ToggleShipDisplays(bool on)
