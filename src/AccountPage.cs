@@ -445,11 +445,11 @@ public class AccountPage : MonoBehaviour
     /// <returns></returns>
     public static bool IsEmail(string s)
     {
-        int i1 = s.IndexOf("@");
-        int i2 = s.LastIndexOf(".");
+        int atIndex = s.IndexOf("@");
+        int lastDotIndex = s.LastIndexOf(".");
         return (s.Length >= 5)
-                && (i1 >= 1)
-                && ((i2 - i1) > 1);
+                && (atIndex >= 1)
+                && ((lastDotIndex - atIndex) > 1);
     }
 
     /// <summary>
@@ -516,17 +516,17 @@ public class AccountPage : MonoBehaviour
             ChangeInfoErrorMessage.gameObject.SetActive(true);
             ChangeInfoErrorMessage.text = String.Empty;
             ControlCenter.instance.UpdatePlayerEmail(ChangeEmailNewEmail.text
-               , (ResultCallBack) =>
+               , (result) =>
                {
-                   if (String.IsNullOrEmpty(ResultCallBack))
+                   if (String.IsNullOrEmpty(result))
                    {
                        ChangeInfoErrorMessage.text = "Contact email changed. Verification email sent.";
                        LogHandler.Log("LoggedInForChangeEmail " + ChangeInfoErrorMessage.text);
                    }
                    else
                    {
-                       LogHandler.Log($"LoggedInForChangeEmail err {ResultCallBack}");
-                       ChangeInfoErrorMessage.text = ResultCallBack;
+                       LogHandler.Log($"LoggedInForChangeEmail err {result}");
+                       ChangeInfoErrorMessage.text = result;
                    }
                }
             );
