@@ -503,10 +503,6 @@ public class AccountPage : MonoBehaviour
         {
             string Email = ChangeEmailNewEmail.text;
 
-            // These indices are unused; IsEmail works them out again.
-            int i1 = Email.IndexOf("@");
-            int i2 = Email.LastIndexOf(".");
-
             if (!IsEmail(Email))
             {
                 ChangeEmailNewEmail.GetComponentInChildren<TextMeshProUGUI>().color = InvalidInputColor;
