@@ -92,11 +92,11 @@ public class StoreHandler : MonoBehaviour
                 // request.
                 ControlCenter.instance.CatalogItemsStorage = AllCatalogItems;
                 int i = 0;
-                foreach (CatalogItem e in AllCatalogItems) {
+                foreach (CatalogItem item in AllCatalogItems) {
                     i++;
-                    if(e.Bundle != null)
+                    if(item.Bundle != null)
                     {
-                        LogHandler.Log($"Found Bundle i {i} id {e.ItemId}");
+                        LogHandler.Log($"Found Bundle i {i} id {item.ItemId}");
                     }
                 }
                 PopulateStore();
@@ -196,23 +196,23 @@ public class StoreHandler : MonoBehaviour
         }
     }
     /// <summary>
-    /// Index is the item id and becomes the key in CatalogImages.
+    /// The item id becomes the key in CatalogImages.
     /// </summary>
-    private IEnumerator DownloadImage(string MediaUrl, string Index) 
+    private IEnumerator DownloadImage(string MediaUrl, string itemId) 
     {
         using UnityWebRequest request = UnityWebRequestTexture.GetTexture(MediaUrl); 
         yield return request.SendWebRequest();
         if (request.result != UnityWebRequest.Result.Success)
-            LogHandler.LogWarning("DownloadImage Index: " + Index + " url: " + MediaUrl + "\n" + "error: " + request.error + " Extended error: " + request.downloadHandler.text
+            LogHandler.LogWarning("DownloadImage Index: " + itemId + " url: " + MediaUrl + "\n" + "error: " + request.error + " Extended error: " + request.downloadHandler.text
                 + "\nrequest.result: " + request.result + " ");
         else
         {
-            Texture2D Image = ((DownloadHandlerTexture)request.downloadHandler).texture;
+            Texture2D texture = ((DownloadHandlerTexture)request.downloadHandler).texture;
             // Centre pivot, 100 pixels per unit.
-            Sprite PlayerImageSprite = Sprite.Create(Image, new Rect(0, 0, Image.width, Image.height), new Vector2(0.5f, 0.5f), 100.0f);
+            Sprite iconSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100.0f);
             // Add throws when the same id is downloaded twice, for example after PopulateStore
             // runs again.
-            CatalogImages.Add(Index, PlayerImageSprite);
+            CatalogImages.Add(itemId, iconSprite);
         }
     }
     /// <summary>
