@@ -112,8 +112,7 @@ public class StoreHandler : MonoBehaviour
     /// </summary>
     private void PopulateStore()
     {
-        var catalogResultList = AllCatalogItems;
-        foreach (CatalogItem entry in catalogResultList)
+        foreach (CatalogItem entry in AllCatalogItems)
         {
             GameObject newEntry = null;
             if (string.IsNullOrEmpty(entry.ItemClass))
