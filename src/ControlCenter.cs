@@ -166,32 +166,32 @@ public partial class ControlCenter : MonoBehaviour
             if (!PlayerPrefs.HasKey("VolumeLevel"))
             {
                 //Volume level should not exceed 1.
-                LogHandler.Log($"Creating {"VolumeLevel"} {PersistentData.VolumeLevel} ");
+                LogHandler.Log($"Creating VolumeLevel {PersistentData.VolumeLevel} ");
                 PlayerPrefs.SetFloat("VolumeLevel", 1f);
             }
 
             PersistentData.VolumeLevel = PlayerPrefs.GetFloat("VolumeLevel");
-            LogHandler.Log($"PlayerPrefs VolumeLevel  {"VolumeLevel"} {PersistentData.VolumeLevel} ");
+            LogHandler.Log($"PlayerPrefs VolumeLevel  VolumeLevel {PersistentData.VolumeLevel} ");
 
             if (!PlayerPrefs.HasKey("ShipSensitivity"))
             {
                 LogHandler.Log(
-                    $"Creating {"ShipSensitivity"} {PersistentData.ShipSensitivity} ");
+                    $"Creating ShipSensitivity {PersistentData.ShipSensitivity} ");
                 PlayerPrefs.SetFloat("ShipSensitivity", 0.5f);
             }
 
             PersistentData.ShipSensitivity = PlayerPrefs.GetFloat("ShipSensitivity");
-            LogHandler.Log($"PlayerPrefs {"ShipSensitivity"} {PersistentData.ShipSensitivity} ");
+            LogHandler.Log($"PlayerPrefs ShipSensitivity {PersistentData.ShipSensitivity} ");
 
             if (!PlayerPrefs.HasKey("ShipShieldGlow"))
             {
                 LogHandler.Log (
-                    $"Creating {"ShipShieldGlow"} {PersistentData.ShipShieldGlow} ");
+                    $"Creating ShipShieldGlow {PersistentData.ShipShieldGlow} ");
                 PlayerPrefs.SetInt("ShipShieldGlow", PersistentData.ShipShieldGlow ? 1 : 0);
             }
 
             PersistentData.ShipShieldGlow = PlayerPrefs.GetInt("ShipShieldGlow") != 0;
-            LogHandler.Log($"PlayerPrefs ShipShieldGlow {"ShipShieldGlow"} {PersistentData.ShipShieldGlow} ");
+            LogHandler.Log($"PlayerPrefs ShipShieldGlow ShipShieldGlow {PersistentData.ShipShieldGlow} ");
             PersistentData.GraphicsQuality = PlayerPrefs.GetInt("GraphicsQuality", PersistentData.GraphicsQuality);
             UpdateQualitySettings();
 
@@ -218,7 +218,7 @@ public partial class ControlCenter : MonoBehaviour
         // We try 10 times
         for (var LoginTry = 1; LoginTry <= 10; ++LoginTry)
         {
-            LogHandler.Log($"GetTitleDataAsync Log In try {LoginTry} of {10}");
+            LogHandler.Log($"GetTitleDataAsync Log In try {LoginTry} of 10");
 
             yield return new WaitForSecondsRealtime(0.3f);
 
@@ -272,7 +272,7 @@ public partial class ControlCenter : MonoBehaviour
         var startTime = Time.unscaledTime;
         for (var LoginTry = 1; LoginTry <= 10; ++LoginTry)
         {
-            LogHandler.Log($"GetTitleDataAsync GetTitleData try {LoginTry} of {10}");
+            LogHandler.Log($"GetTitleDataAsync GetTitleData try {LoginTry} of 10");
 
             yield return new WaitForSecondsRealtime(0.25f);
 
@@ -528,7 +528,7 @@ public partial class ControlCenter : MonoBehaviour
 
     public void LoginDummyPlayerForClashCashServerDataToken()
     {
-        string customID = $"{"CustomIDUsedToGetClashCashServer"}";
+        string customID = "CustomIDUsedToGetClashCashServer";
         LogHandler.LogWarning("LoginDummyPlayerForClashCashServerDataToken " + customID);
         LoginDummyPlayer(customID, null);
     }
