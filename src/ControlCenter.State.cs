@@ -21,9 +21,6 @@ using PlayFab.MultiplayerModels;
 using UnityEngine.UI;
 using UnityEngine.Rendering.Universal;
 
-// -----------------------------------------------------------------------------
-// ControlCenter.cs
-// -----------------------------------------------------------------------------
 public partial class ControlCenter : MonoBehaviour
 {
 	private string SignUpLock = string.Empty;
