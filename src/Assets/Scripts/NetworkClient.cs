@@ -541,7 +541,7 @@ namespace Assets.Scripts
                     (ControlCenter.IsPlayerLoggedIn ? PersistentData.PlayerTemplate.ShipIonTrailKey : "IonColorWhite"),
                     PersistentData.PlayerTemplate.ShipExplosionKey ,PersistentData.PlayerTemplate.ShipBulletKey ,
                     PersistentData.PlayerTemplate.ShipBoosterKey, 
-                    PersistentData.LifetimeStats.Item1.ToString(), PersistentData.LifetimeStats.Item2.ToString()  // Mining Rank, Kill rank
+                    PersistentData.LifetimeStats.Item1.ToString(), PersistentData.LifetimeStats.Item2.ToString()  // Kills, wins
             
                     });
             string readyMsg = "READY:" + msg + ";" + PersistentData.MyPlayerPlayfabID;

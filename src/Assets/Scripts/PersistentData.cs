@@ -117,7 +117,7 @@ namespace Assets.Scripts
 
         public static ImmutableDictionary<string, string> PlayerShipCustomization = null;
         public static bool SpectateOnlyFlag = false;
-        public static (int servers, int clients) LifetimeStats;
+        public static (int kills, int wins) LifetimeStats;
         public static string ClashCashCode = null;
 
         public static bool ValidClashCashCode = false;
