@@ -43,7 +43,7 @@ public class BuffInventoryHandler : MonoBehaviour
         LitBuffsGameObjects = new GameObject[buffOrder.Length];
         TimePopupOpened = -1;
         // buffOrder must hold exactly 12 entries, one per buff type from 0 up to
-        // BuffRadarCloaking.
+        // BuffClone.
         LogHandler.Assert(buffOrder.Length == 12, " MaxBufftypes {GameParameters.MaxBuffTypes} should be one more than Bufforder length {buffOrder.Length}");
         
         for(int i = 0; i < buffOrder.Length; i++)
