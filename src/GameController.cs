@@ -268,12 +268,12 @@ public class GameController : MonoBehaviour
             LogHandler.LogError("Control Center must run before GameController! Did you start in Menu scene?");
             if (!PersistentData.HasMenuRunAtLeastOnce)
             {
-                if (SceneManager.GetActiveScene().buildIndex != 1)
+                if (SceneManager.GetActiveScene().buildIndex != UIHandler.MenuSceneIndex)
                 {
                     LogHandler.LogWarning("Starting MenuScene as it hasn't been run once.");
                     PersistentData.HasMenuRunAtLeastOnce = true;
 
-                    SceneManager.LoadScene(1);
+                    SceneManager.LoadScene(UIHandler.MenuSceneIndex);
                     return;
                 }
                 else
